@@ -1,0 +1,9 @@
+namespace ArtHistoryFlashcards
+{
+  using System.Windows.Media;
+
+  public class SelectedColorEventArgs : System.EventArgs
+  {
+    public readonly Color SelectedColor;
+  }
+}

@@ -1,0 +1,149 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+
+
+namespace ArtHistoryFlashcards
+{
+    public class BBoxElement : Grid
+    {
+        private Point? dragOffset;
+        private Point? rotateOffset;
+        private const int controlPointSize = 9;
+
+        private static readonly Brush ControlPointStrokeBrush;
+        private static readonly Brush ControlPointFillBrush;
+        private static readonly Brush GridBrush;
+
+        public delegate void OnControlPointDragged(object sender, double offsetX, double offsetY, int draggingBits);
+
+        public event OnControlPointDragged ControlPointDragged;
+
+        public delegate void OnDragged(object sender, double offsetX, double offsetY);
+
+        public event OnDragged Dragged;
+
+        static BBoxElement()
+        {
+            BBoxElement.GridBrush = (Brush)new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)100, (byte)149, (byte)237));
+            BBoxElement.ControlPointStrokeBrush = ((Brush)new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)100, (byte)149, (byte)237)));
+            BBoxElement.ControlPointFillBrush = ((Brush)new SolidColorBrush(Colors.White));
+        }
+
+        private void OnDragControlPoint(object sender, MouseEventArgs args)
+        {
+            Rectangle rectangle = sender as Rectangle;
+            Point position = args.GetPosition((UIElement)null);
+            if (!this.dragOffset.HasValue)
+                return;
+            double offsetX = 0.0;
+            double offsetY = 0.0;
+            if (rectangle.HorizontalAlignment == HorizontalAlignment.Center || rectangle.VerticalAlignment != VerticalAlignment.Center)
+            {
+                offsetY = (position.Y - this.dragOffset.Value.Y) * (double)(rectangle.VerticalAlignment == VerticalAlignment.Top ? -1 : 1);
+                double num2 = this.Height + offsetY;
+                if (num2 > 0.0) this.Height = num2;
+            }
+            if (rectangle.VerticalAlignment == VerticalAlignment.Center || rectangle.HorizontalAlignment != HorizontalAlignment.Center)
+            {
+                offsetX = (position.X - this.dragOffset.Value.X) * (double)(rectangle.HorizontalAlignment == HorizontalAlignment.Left ? -1 : 1);
+                double num1 = this.Width + offsetX;
+                if (num1 > 0.0) this.Width = num1;
+            }
+            int draggingBits = 0;
+            if (rectangle.VerticalAlignment == VerticalAlignment.Top)
+                draggingBits |= 1;
+            else if (rectangle.VerticalAlignment == VerticalAlignment.Bottom)
+                draggingBits |= 8;
+            if (rectangle.HorizontalAlignment == HorizontalAlignment.Left)
+                draggingBits |= 2;
+            else if (rectangle.HorizontalAlignment == HorizontalAlignment.Right)
+                draggingBits |= 4;
+            if (this.ControlPointDragged != null)
+                this.ControlPointDragged((object)this, offsetX, offsetY, draggingBits);
+            this.dragOffset = new Point?(position);
+        }
+
+        private void OnReleaseControlPoint(object sender, MouseButtonEventArgs args)
+        {
+            this.dragOffset = new Point?();
+            (sender as Rectangle).ReleaseMouseCapture();
+        }
+
+        private void OnClickControlPoint(object sender, MouseButtonEventArgs args)
+        {
+            this.dragOffset = new Point?(args.GetPosition((UIElement)null));
+            (sender as Rectangle).CaptureMouse();
+            args.Handled = true;
+        }
+
+        private void CreateControlPoint(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
+        {
+            Rectangle control_point = new Rectangle();
+            control_point.Margin = new Thickness((double)(-controlPointSize / 2));
+            control_point.Stroke = BBoxElement.ControlPointStrokeBrush;
+            control_point.StrokeThickness = 1.0;
+            control_point.Fill = BBoxElement.ControlPointFillBrush;
+            control_point.Cursor = this.GrabCursorForAlignment(horizontalAlignment, verticalAlignment);
+            control_point.Width = 9.0;
+            control_point.Height = 9.0;
+            control_point.MouseLeftButtonDown += new MouseButtonEventHandler(this.OnClickControlPoint);
+            control_point.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnReleaseControlPoint);
+            control_point.MouseMove += new MouseEventHandler(this.OnDragControlPoint);
+            control_point.VerticalAlignment = verticalAlignment;
+            control_point.HorizontalAlignment = horizontalAlignment;
+            this.Children.Add((UIElement)control_point);
+        }
+
+        private Cursor GrabCursorForAlignment(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
+        {
+            if (verticalAlignment == VerticalAlignment.Center)
+                return Cursors.SizeWE;
+
+            if (horizontalAlignment == HorizontalAlignment.Center)
+                return Cursors.SizeNS;
+
+            if (horizontalAlignment == HorizontalAlignment.Left && verticalAlignment == VerticalAlignment.Top)
+                return Cursors.SizeNWSE;
+
+            if (verticalAlignment == VerticalAlignment.Top)
+                return Cursors.SizeNESW;
+
+            if (horizontalAlignment == HorizontalAlignment.Left && verticalAlignment == VerticalAlignment.Bottom)
+                return Cursors.SizeNESW;
+
+            if (verticalAlignment == VerticalAlignment.Bottom)
+                return Cursors.SizeNWSE;
+
+            throw new ArgumentOutOfRangeException();
+        }
+
+        private void BeginDragging(object sender, MouseButtonEventArgs args)
+        {
+            Rectangle rectangle = sender as Rectangle;
+            this.rotateOffset = new Point?(args.GetPosition((UIElement)null));
+            rectangle.CaptureMouse();
+            args.Handled = true;
+        }
+
+        private void EndDragging(object sender, MouseButtonEventArgs args)
+        {
+            this.rotateOffset = new Point?();
+            ((UIElement)(sender as Rectangle)).ReleaseMouseCapture();
+        }
+
+        private void OnRotatingControlPoint(object sender, MouseEventArgs args)
+        {
+            if (!this.rotateOffset.HasValue)
+                return;
+            Point position = args.GetPosition((UIElement)null);
+            if (this.Dragged != null)
+                this.Dragged((object)this, position.X - this.rotateOffset.Value.X, position.Y - this.rotateOffset.Value.Y);
+            this.rotateOffset = new Point?(position);
+        }
+    }
+}
