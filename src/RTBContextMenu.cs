@@ -17,13 +17,18 @@ namespace ArtHistoryFlashcards
         Button m_copyButton = null;
         Button m_pasteButton = null;
 
+        public RTBContextMenu(RichTextBox richTextBox)
+        {
+            m_richTextBox = richTextBox;
+        }
+
         protected override FrameworkElement GetContent()
         {
             FrameworkElement r_root = (FrameworkElement)((DataTemplate)Application.Current.Resources["RTBContextMenuTemplate"]).LoadContent();
             m_cutButton = (Button)r_root.FindName("CutButton");
-            m_cutButton.Click += OnCopyClick;
+            m_cutButton.Click += OnCutClick;
             m_copyButton = (Button)r_root.FindName("CopyButton");
-            m_copyButton.Click += OnCutClick;
+            m_copyButton.Click += OnCopyClick;
             m_pasteButton = (Button)r_root.FindName("PasteButton");
             m_pasteButton.Click += OnPasteClick;
             return r_root;

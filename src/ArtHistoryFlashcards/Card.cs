@@ -42,6 +42,11 @@ namespace ArtHistoryFlashcards
 		private Card()
 		{
 		}
+		internal Card(XElement storage, CardSet cardSet)
+		{
+			this.storage = storage;
+			this.cardSet = cardSet;
+		}
 		public string SpacedStatus
 		{
 			get

@@ -52,6 +52,12 @@ namespace ArtHistoryFlashcards {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageAsset() {
         }
+
+        public ImageAsset(string url, string file) {
+            this.InitializeComponent();
+            this.ImageUrl = url;
+            this.ImageFile = file;
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void FitToSize(Size container) {

@@ -27,6 +27,10 @@ namespace ArtHistoryFlashcards {
 
 		private DateTime? lastClick;
 
+		public TitleBar() {
+			this.InitializeComponent();
+		}
+
 		private void BtnCloseApp_Click(object sender, RoutedEventArgs e) {
 			Application.Current.MainWindow.Close();
 		}

@@ -19,6 +19,12 @@ namespace ArtHistoryFlashcards
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        public CardFace(XElement xml, bool isFront)
+        {
+            _xml = xml;
+            IsFront = isFront;
+        }
+
         public string Name
         {
             get { return IsFront ? "Front" : "Back"; }

@@ -409,5 +409,10 @@ namespace ArtHistoryFlashcards
     public class SelectedBrushEventArgs : EventArgs
     {
         public readonly Brush SelectedBrush;
+
+        public SelectedBrushEventArgs( Brush selectedBrush )
+        {
+            SelectedBrush = selectedBrush;
+        }
     }
 }

@@ -21,6 +21,14 @@ namespace ArtHistoryFlashcards
         private ReadOnlyObservableCollection<CardSet> readOnlyCardSets;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public CardGroup(XElement storageElement)
+            : base(storageElement, (string)storageElement.Attribute(h.av.arg(0x10E8)))
+        {
+            cardSets = new ObservableCollection<CardSet>();
+            PropertyChanged += CardGroup_PropertyChanged;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CardGroup_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == h.av.arg(0x10B2))

@@ -22,6 +22,13 @@ namespace ArtHistoryFlashcards
 
         private XElement storageElement;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected EditingBase(XElement storageElement, string name)
+        {
+            this.StorageElement = storageElement;
+            this.name = name;
+        }
+
         public XElement StorageElement
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

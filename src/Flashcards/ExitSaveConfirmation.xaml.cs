@@ -7,6 +7,11 @@ namespace ArtHistoryFlashcards
 {
     public partial class ExitSaveConfirmation : ChildWindow
     {
+        public ExitSaveConfirmation()
+        {
+            InitializeComponent();
+        }
+
         private void YesButton_Click(object sender, RoutedEventArgs e)
         {
             App.Instance.SaveAndShutdown();

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Flashcards.Utilities;
 using System.Windows.Printing;
 using System.Windows.Resources;
 using Telerik.Windows.Data;

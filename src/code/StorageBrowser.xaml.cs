@@ -19,6 +19,11 @@ namespace ArtHistoryFlashcards
 	{
 		public event EventHandler<SelectedCardSetChangedEventArgs> SelectedCardSetChanged;
 
+		public StorageBrowser()
+		{
+			InitializeComponent();
+		}
+
 		public void
 		ClearDirtyCardGroups()
 		{

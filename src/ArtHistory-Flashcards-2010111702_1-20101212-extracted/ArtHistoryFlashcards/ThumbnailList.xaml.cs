@@ -9,6 +9,11 @@ namespace ArtHistoryFlashcards
 {
   public partial class ThumbnailList : UserControl
   {
+    public ThumbnailList()
+    {
+      InitializeComponent();
+    }
+
     void _card_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       UpdateSpacedCardStats();

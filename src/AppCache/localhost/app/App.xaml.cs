@@ -6,11 +6,19 @@ using System.Windows.Controls;
 
 namespace ArtHistoryFlashcards
 {
-    public class App : Application
+    public partial class App : Application
     {
         private Window _mainWindow;
         private MACAddressManager _macAddressManager;
         private MacTest _macTest;
+
+        public App()
+        {
+            this.Startup += this.Application_Startup;
+            this.Exit += this.Application_Exit;
+            this.UnhandledException += this.Application_UnhandledException;
+            InitializeComponent();
+        }
 
         public static App Instance
         {
@@ -41,9 +49,18 @@ namespace ArtHistoryFlashcards
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            Settings.Instance.Reload();
+
             if (Application.Current.IsRunningOutOfBrowser)
             {
                 _mainWindow = MainWindow;
+                object width, height;
+                if (IsolatedStorageSettings.ApplicationSettings.TryGetValue("WindowWidth", out width) &&
+                    IsolatedStorageSettings.ApplicationSettings.TryGetValue("WindowHeight", out height))
+                {
+                    _mainWindow.Width = (double)width;
+                    _mainWindow.Height = (double)height;
+                }
                 Application.Current.CheckAndDownloadUpdateCompleted += OnCheckAndDownloadUpdateCompleted;
                 Application.Current.CheckAndDownloadUpdateAsync();
             }
@@ -110,6 +127,12 @@ namespace ArtHistoryFlashcards
             {
                 RootVisual = new MainPage();
                 _mainWindow.Closing += MainWindow_Closing;
+                LinkedImagesCheck.Check();
+
+                _macTest = new MacTest();
+                _macAddressManager = new MACAddressManager();
+                _macAddressManager.OnGetMACAddressCompleted += OnMacAddressReceived;
+                _macAddressManager.BeginGetMACAddress();
             }
             else
             {

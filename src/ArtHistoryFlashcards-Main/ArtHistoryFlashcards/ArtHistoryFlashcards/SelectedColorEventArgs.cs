@@ -5,5 +5,10 @@ namespace ArtHistoryFlashcards
   public class SelectedColorEventArgs : System.EventArgs
   {
     public readonly Color SelectedColor;
+
+    public SelectedColorEventArgs(Color selectedColor)
+    {
+      SelectedColor = selectedColor;
+    }
   }
 }

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ArtHistoryFlashcards
+{
+  public partial class SpacedCardStats : UserControl
+  {
+    public SpacedCardStats()
+    {
+      InitializeComponent();
+    }
+  }
+}

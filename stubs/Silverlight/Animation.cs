@@ -1,0 +1,202 @@
+// Stand-in for Silverlight 4's System.Windows.Media.Animation and VisualStateManager: nothing moves
+// over time; Begin sets each animation's end value on its target and raises Completed through the
+// dispatcher.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+namespace System.Windows.Media.Animation
+{
+    public struct KeyTime
+    {
+        public TimeSpan TimeSpan { get; private set; }
+        public static KeyTime FromTimeSpan(TimeSpan timeSpan) { return new KeyTime { TimeSpan = timeSpan }; }
+        public static implicit operator KeyTime(TimeSpan timeSpan) { return FromTimeSpan(timeSpan); }
+    }
+
+    public struct RepeatBehavior
+    {
+        public RepeatBehavior(double count) { Count = count; HasCount = true; }
+        public double Count { get; }
+        public bool HasCount { get; }
+        public static RepeatBehavior Forever { get { return new RepeatBehavior(); } }
+    }
+
+    public enum FillBehavior { HoldEnd, Stop }
+    public enum ClockState { Active, Filling, Stopped }
+    public enum EasingMode { EaseOut, EaseIn, EaseInOut }
+
+    public abstract class EasingFunctionBase : DependencyObject { public EasingMode EasingMode { get; set; } }
+    public class CubicEase : EasingFunctionBase { }
+    public class QuadraticEase : EasingFunctionBase { }
+    public class ExponentialEase : EasingFunctionBase { }
+    public class BackEase : EasingFunctionBase { }
+
+    public abstract class Timeline : DependencyObject
+    {
+        public Duration Duration { get; set; }
+        public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
+        public bool AutoReverse { get; set; }
+        public RepeatBehavior RepeatBehavior { get; set; }
+        public FillBehavior FillBehavior { get; set; }
+        public double SpeedRatio { get; set; } = 1;
+        internal string Name { get; set; }
+
+        public event EventHandler Completed;
+
+        internal void RaiseCompleted() { Completed?.Invoke(this, EventArgs.Empty); }
+
+        /// <summary>The value the animation ends on, or UnsetValue.</summary>
+        internal virtual object EndValue(object current) { return DependencyProperty.UnsetValue; }
+    }
+
+    [ContentProperty("Children")]
+    public sealed class Storyboard : Timeline
+    {
+        public static readonly DependencyProperty TargetNameProperty = Dp.A<Storyboard, string>("TargetName");
+        public static readonly DependencyProperty TargetPropertyProperty = Dp.A<Storyboard, PropertyPath>("TargetProperty");
+
+        private readonly Dictionary<Timeline, DependencyObject> targets = new Dictionary<Timeline, DependencyObject>();
+
+        public List<Timeline> Children { get; } = new List<Timeline>();
+        internal FrameworkElement NameScopeOwner { get; set; }
+        public ClockState GetCurrentState() { return ClockState.Stopped; }
+
+        public static void SetTargetName(Timeline element, string name) { element.SetValue(TargetNameProperty, name); }
+        public static string GetTargetName(Timeline element) { return (string)element.GetValue(TargetNameProperty); }
+        public static void SetTargetProperty(Timeline element, PropertyPath path) { element.SetValue(TargetPropertyProperty, path); }
+        public static PropertyPath GetTargetProperty(Timeline element) { return (PropertyPath)element.GetValue(TargetPropertyProperty); }
+        public static void SetTarget(Timeline timeline, DependencyObject target) { }
+
+        public void Begin()
+        {
+            foreach (Timeline child in Children)
+            {
+                string name = GetTargetName(child) ?? GetTargetName(this);
+                PropertyPath path = GetTargetProperty(child) ?? GetTargetProperty(this);
+                object target = name == null ? null : NameScopeOwner?.FindName(name);
+                if (target == null || path == null) continue;
+                Apply(target, path.Path, child);
+            }
+            Dispatcher.BeginInvoke(RaiseCompleted);
+        }
+
+        /// <summary>Follows a path such as "(UIElement.Projection).(PlaneProjection.RotationY)" and sets its end value.</summary>
+        private static void Apply(object target, string path, Timeline animation)
+        {
+            string[] steps = path.Split(new[] { ").(" , "." }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim('(', ')')).ToArray();
+            List<string> names = new List<string>();
+            foreach (string step in steps) names.Add(step.Contains('.') ? step.Substring(step.LastIndexOf('.') + 1) : step);
+            names = names.Where(n => !n.Contains("UIElement") && !n.Contains("PlaneProjection") && n != "FrameworkElement" && n != "Border" && n != "Grid").ToList();
+            object owner = target;
+            for (int i = 0; i < names.Count - 1 && owner != null; i++)
+            {
+                owner = Data.BindingExpression.GetMember(owner, names[i]);
+            }
+            if (!(owner is DependencyObject d) || names.Count == 0) return;
+            DependencyProperty dp = DependencyProperty.Find(owner.GetType(), names[names.Count - 1]);
+            if (dp == null) return;
+            object end = animation.EndValue(d.GetValue(dp));
+            if (end != DependencyProperty.UnsetValue) d.SetValue(dp, end);
+        }
+
+        public void Stop() { }
+        public void Pause() { }
+        public void Resume() { }
+        public void Seek(TimeSpan offset) { }
+        public void SkipToFill() { }
+    }
+
+    public sealed class DoubleAnimation : Timeline
+    {
+        public double? From { get; set; }
+        public double? To { get; set; }
+        public double? By { get; set; }
+        public EasingFunctionBase EasingFunction { get; set; }
+        internal override object EndValue(object current)
+        {
+            if (To.HasValue) return To.Value;
+            if (By.HasValue) return (From ?? (double)current) + By.Value;
+            return DependencyProperty.UnsetValue;
+        }
+    }
+
+    public sealed class ColorAnimation : Timeline
+    {
+        public Color? From { get; set; }
+        public Color? To { get; set; }
+        internal override object EndValue(object current) { return To.HasValue ? (object)To.Value : DependencyProperty.UnsetValue; }
+    }
+
+    public sealed class PointAnimation : Timeline
+    {
+        public Point? From { get; set; }
+        public Point? To { get; set; }
+        internal override object EndValue(object current) { return To.HasValue ? (object)To.Value : DependencyProperty.UnsetValue; }
+    }
+
+    public abstract class DoubleKeyFrame : DependencyObject
+    {
+        public double Value { get; set; }
+        public KeyTime KeyTime { get; set; }
+    }
+
+    public sealed class LinearDoubleKeyFrame : DoubleKeyFrame { }
+    public sealed class EasingDoubleKeyFrame : DoubleKeyFrame { public EasingFunctionBase EasingFunction { get; set; } }
+    public sealed class DiscreteDoubleKeyFrame : DoubleKeyFrame { }
+    public sealed class SplineDoubleKeyFrame : DoubleKeyFrame { }
+
+    [ContentProperty("KeyFrames")]
+    public sealed class DoubleAnimationUsingKeyFrames : Timeline
+    {
+        public List<DoubleKeyFrame> KeyFrames { get; } = new List<DoubleKeyFrame>();
+        internal override object EndValue(object current) { return KeyFrames.Count == 0 ? DependencyProperty.UnsetValue : (object)KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
+    }
+
+    public abstract class ObjectKeyFrame : DependencyObject
+    {
+        public object Value { get; set; }
+        public KeyTime KeyTime { get; set; }
+    }
+
+    public sealed class DiscreteObjectKeyFrame : ObjectKeyFrame { }
+
+    [ContentProperty("KeyFrames")]
+    public sealed class ObjectAnimationUsingKeyFrames : Timeline
+    {
+        public List<ObjectKeyFrame> KeyFrames { get; } = new List<ObjectKeyFrame>();
+        internal override object EndValue(object current) { return KeyFrames.Count == 0 ? DependencyProperty.UnsetValue : KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
+    }
+}
+
+namespace System.Windows
+{
+    public class VisualState : DependencyObject
+    {
+        public string Name { get; set; }
+        public Media.Animation.Storyboard Storyboard { get; set; }
+    }
+
+    public class VisualStateGroup : DependencyObject
+    {
+        public string Name { get; set; }
+        public List<VisualState> States { get; } = new List<VisualState>();
+    }
+
+    /// <summary>Visual states only draw; the last state each control went to is kept.</summary>
+    public class VisualStateManager : DependencyObject
+    {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Control, string> states = new System.Runtime.CompilerServices.ConditionalWeakTable<Control, string>();
+
+        public static bool GoToState(Control control, string stateName, bool useTransitions)
+        {
+            states.AddOrUpdate(control, stateName);
+            return true;
+        }
+
+        internal static string CurrentState(Control control) { return states.TryGetValue(control, out string s) ? s : null; }
+    }
+}

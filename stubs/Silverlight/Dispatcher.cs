@@ -1,0 +1,136 @@
+// Stand-in for Silverlight 4's UI thread (System.Windows.Threading): one thread with a queue that
+// BeginInvoke, DispatcherTimer and the SynchronizationContext post to. An exception thrown by work
+// on that thread goes to Application.UnhandledException, as in Silverlight.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace System.Windows.Threading
+{
+    public class Dispatcher
+    {
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private Thread thread;
+        private volatile bool stopped;
+
+        /// <summary>The one UI thread's dispatcher.</summary>
+        public static Dispatcher Main { get; private set; } = new Dispatcher();
+
+        /// <summary>Makes a fresh UI thread's dispatcher: the calling thread becomes the UI thread.</summary>
+        public static Dispatcher Reset()
+        {
+            Main = new Dispatcher();
+            Main.thread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Main));
+            return Main;
+        }
+
+        public bool IsStopped { get { return stopped; } }
+
+        public bool CheckAccess() { return thread == null || thread == Thread.CurrentThread; }
+
+        public DispatcherOperation BeginInvoke(Action a)
+        {
+            queue.Add(a);
+            return new DispatcherOperation();
+        }
+
+        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
+        {
+            queue.Add(() => d.DynamicInvoke(args));
+            return new DispatcherOperation();
+        }
+
+        internal void Stop()
+        {
+            stopped = true;
+            queue.Add(() => { });
+        }
+
+        /// <summary>Runs queued work until the queue is empty (or the timeout passes with nothing to do).</summary>
+        public bool RunPending(TimeSpan wait)
+        {
+            bool ran = false;
+            while (queue.TryTake(out Action action, ran ? TimeSpan.Zero : wait))
+            {
+                ran = true;
+                Run(action);
+            }
+            return ran;
+        }
+
+        /// <summary>Runs the queue until the main window closes.</summary>
+        public void RunUntilStopped()
+        {
+            while (!stopped)
+            {
+                Run(queue.Take());
+            }
+        }
+
+        internal static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                Exception inner = ex is System.Reflection.TargetInvocationException tie && tie.InnerException != null ? tie.InnerException : ex;
+                if (Application.Current == null || !Application.Current.RaiseUnhandledException(inner)) throw;
+            }
+        }
+    }
+
+    public class DispatcherOperation { }
+
+    public class DispatcherSynchronizationContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherSynchronizationContext(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
+
+        public override void Post(SendOrPostCallback d, object state) { dispatcher.BeginInvoke(() => d(state)); }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (dispatcher.CheckAccess()) d(state);
+            else
+            {
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    dispatcher.BeginInvoke(() => { try { d(state); } finally { done.Set(); } });
+                    done.Wait();
+                }
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() { return this; }
+    }
+
+    public class DispatcherTimer
+    {
+        private Timer timer;
+
+        public TimeSpan Interval { get; set; }
+        public bool IsEnabled { get { return timer != null; } }
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            if (timer != null) return;
+            Dispatcher dispatcher = Dispatcher.Main;
+            long period = Math.Max(1, (long)Interval.TotalMilliseconds);
+            timer = new Timer(_ => dispatcher.BeginInvoke(() => { if (timer != null) Tick?.Invoke(this, EventArgs.Empty); }), null, period, period);
+        }
+
+        public void Stop()
+        {
+            timer?.Dispose();
+            timer = null;
+        }
+
+        /// <summary>For a test: raises Tick now, on the calling (UI) thread.</summary>
+        internal void RaiseTick() { Tick?.Invoke(this, EventArgs.Empty); }
+    }
+}
