@@ -14,6 +14,12 @@ namespace ArtHistoryFlashcards
     {
         private System.Windows.Controls.Canvas canvas;
 
+        public CardThumbnail()
+        {
+            this.Loaded += this.OnControlLoaded;
+            this.Unloaded += this.OnControlUnloaded;
+        }
+
         public static readonly DependencyProperty CardFaceProperty = DependencyProperty.Register("CardFace", typeof(CardFace), typeof(CardThumbnail), new PropertyMetadata(null, OnCardFaceChanged));
         public CardFace CardFace
         {
@@ -64,7 +70,7 @@ namespace ArtHistoryFlashcards
         {
             Binding backgroundBinding = new Binding();
             backgroundBinding.Source = Settings.Instance;
-            backgroundBinding.Path = new PropertyPath(this.CardFace.IsFront ? "FrontBackground" : "BackBackground");
+            backgroundBinding.Path = new PropertyPath(this.CardFace.IsFront ? "CardFrontBackground" : "CardBackBackground");
 
             Border backgroundBorder = new Border();
             backgroundBorder.SetBinding(Border.BackgroundProperty, backgroundBinding);

@@ -32,6 +32,39 @@ namespace ArtHistoryFlashcards
         private LicenseCode licenseCode;
         private PlayMode playMode;
 
+        public MainContent()
+        {
+            InitializeComponent();
+
+            lastWidthStorageBrowser = ColumnDefinitionStorage.Width.Value;
+            fontColors = StockSolidBrushes.Brushes.ToList();
+            focusedCardFaceDesigner = DesignerFront;
+
+            DesignerFront.ThumbnailChanged += OnFrontThumbnailChanged;
+            DesignerBack.ThumbnailChanged += OnBackThumbnailChanged;
+            DesignerFront.SelectedElementChanged += OnFrontSelectedElementChanged;
+            DesignerBack.SelectedElementChanged += OnBackSelectedElementChanged;
+            StorageBrowser.SelectedCardSetChanged += StorageBrowser_SelectedCardSetChanged;
+            ColorPicker.SelectedBrushChanged += RBoxBrushPicker_SelectedBrushChanged;
+            ColorPicker.DropDownClosed += ColorPicker_DropDownClosed;
+
+            var cardThumbnails = ThumbnailList.ListBoxCardThumbnails;
+            RadDragAndDropManager.SetAllowDrop(cardThumbnails, true);
+            RadDragAndDropManager.AddDragQueryHandler(cardThumbnails, OnDragQuery);
+            RadDragAndDropManager.AddDragInfoHandler(cardThumbnails, OnDragInfo);
+            RadDragAndDropManager.AddDropQueryHandler(cardThumbnails, OnDropQuery);
+            RadDragAndDropManager.AddDropInfoHandler(cardThumbnails, OnDropInfo);
+
+            Loaded += (sender, e) =>
+            {
+                var storagePane = App.Instance.MainPage.ToolBar.BtnShowHideStoragePane;
+                storagePane.Checked -= OnShowStorageBrowser;
+                storagePane.Unchecked -= OnHideStorageBrowser;
+                storagePane.Checked += OnShowStorageBrowser;
+                storagePane.Unchecked += OnHideStorageBrowser;
+            };
+        }
+
         public CardFaceDesigner CardFaceDesigner
         {
             get

@@ -15,6 +15,18 @@ namespace ArtHistoryFlashcards
     {
         Popup aip = null;
 
+        public RibbonGroupInsert()
+        {
+            InitializeComponent();
+
+            SymbolsControl symbols = new SymbolsControl();
+            symbols.Command = (InsertSymbolCommand)Resources["_cmd"];
+            aip = new Popup();
+            aip.Child = symbols;
+            aip.SetBinding(Popup.IsOpenProperty, new System.Windows.Data.Binding("IsChecked") { Source = BtnInsertSymbol, Mode = System.Windows.Data.BindingMode.TwoWay });
+            BtnInsertSymbol.Visibility = Visibility.Collapsed;
+        }
+
         public void OnSelectedElementChanged(FrameworkElement element)
         {
             ((InsertSymbolCommand)Resources["_cmd"]).Element = element;

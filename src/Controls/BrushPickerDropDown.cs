@@ -14,6 +14,11 @@ namespace ArtHistoryFlashcards
         SelectedBrushChangedHandler( object sender,
         SelectedBrushEventArgs e );
 
+        public BrushPickerDropDown()
+        {
+            DefaultStyleKey = typeof( BrushPickerDropDown );
+        }
+
         private ComboBoxEx COMBO_BOX_EX = null;
         private Brush selected_brush = null;
         private ObservableCollection<Brush> items;

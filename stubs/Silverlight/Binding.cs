@@ -195,15 +195,16 @@ namespace System.Windows.Data
         public void UpdateTarget()
         {
             object value;
-            if (Walk(out object owner, out string member))
+            bool resolved = Walk(out object owner, out string member);
+            if (resolved)
             {
                 value = member == null ? owner : GetMember(owner, member);
             }
             else
             {
-                value = ParentBinding.FallbackValue ?? (ResolveSource() == null ? property.Metadata.DefaultValue : null);
+                value = ParentBinding.FallbackValue ?? property.Metadata.DefaultValue;
             }
-            if (ParentBinding.Converter != null)
+            if (ParentBinding.Converter != null && resolved)
             {
                 value = ParentBinding.Converter.Convert(value, property.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
             }

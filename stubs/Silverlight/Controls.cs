@@ -391,22 +391,45 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>Scales its child to its own size: its one visual child is a Border whose RenderTransform is the scale.</summary>
     [ContentProperty("Child")]
     public class Viewbox : FrameworkElement
     {
-        public static readonly DependencyProperty ChildProperty = Dp.R<Viewbox, UIElement>("Child", null, (d, e) =>
-        {
-            Orphan(d, e.OldValue);
-            Adopt(d, e.NewValue);
-        });
+        private readonly Border border = new Border { RenderTransform = new ScaleTransform() };
 
-        public UIElement Child { get { return (UIElement)GetValue(ChildProperty); } set { SetValue(ChildProperty, value); } }
+        public Viewbox()
+        {
+            Adopt(this, border);
+            SizeChanged += (s, e) => Rescale();
+        }
+
+        public UIElement Child
+        {
+            get { return border.Child; }
+            set { border.Child = value; Rescale(); }
+        }
+
         public Stretch Stretch { get; set; } = Stretch.Uniform;
         public StretchDirection StretchDirection { get; set; }
 
+        private void Rescale()
+        {
+            ScaleTransform scale = (ScaleTransform)border.RenderTransform;
+            FrameworkElement child = Child as FrameworkElement;
+            double sx = 1, sy = 1;
+            if (child != null && child.Width > 0 && child.Height > 0 && !double.IsNaN(Width) && !double.IsNaN(Height))
+            {
+                sx = Width / child.Width;
+                sy = Height / child.Height;
+                if (Stretch == Stretch.Uniform) sx = sy = Math.Min(sx, sy);
+            }
+            scale.ScaleX = sx;
+            scale.ScaleY = sy;
+        }
+
         internal override IEnumerable<DependencyObject> VisualChildren()
         {
-            if (Child != null) yield return Child;
+            yield return border;
         }
     }
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Telerik.Windows.Controls.DragDrop;
 
 namespace ArtHistoryFlashcards
 {
@@ -15,6 +16,13 @@ namespace ArtHistoryFlashcards
     {
       DefaultStyleKey = typeof(CardThumbnailListBox);
       SelectionMode = SelectionMode.Extended;
+    }
+
+    protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+    {
+      base.PrepareContainerForItemOverride(element, item);
+      RadDragAndDropManager.SetAllowDrag(element, true);
+      RadDragAndDropManager.SetAllowDrop(element, true);
     }
 
     public double ItemHeight

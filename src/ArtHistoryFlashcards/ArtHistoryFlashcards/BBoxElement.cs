@@ -34,6 +34,28 @@ namespace ArtHistoryFlashcards
             BBoxElement.ControlPointFillBrush = ((Brush)new SolidColorBrush(Colors.White));
         }
 
+        public BBoxElement()
+        {
+            Rectangle frame = new Rectangle();
+            frame.Stroke = BBoxElement.GridBrush;
+            frame.StrokeThickness = 1.0;
+            frame.Fill = new SolidColorBrush(Colors.Transparent);
+            frame.Cursor = Cursors.Hand;
+            frame.MouseLeftButtonDown += new MouseButtonEventHandler(this.BeginDragging);
+            frame.MouseLeftButtonUp += new MouseButtonEventHandler(this.EndDragging);
+            frame.MouseMove += new MouseEventHandler(this.OnRotatingControlPoint);
+            this.Children.Add((UIElement)frame);
+
+            foreach (VerticalAlignment verticalAlignment in new[] { VerticalAlignment.Top, VerticalAlignment.Center, VerticalAlignment.Bottom })
+            {
+                foreach (HorizontalAlignment horizontalAlignment in new[] { HorizontalAlignment.Left, HorizontalAlignment.Center, HorizontalAlignment.Right })
+                {
+                    if (verticalAlignment != VerticalAlignment.Center || horizontalAlignment != HorizontalAlignment.Center)
+                        this.CreateControlPoint(horizontalAlignment, verticalAlignment);
+                }
+            }
+        }
+
         private void OnDragControlPoint(object sender, MouseEventArgs args)
         {
             Rectangle rectangle = sender as Rectangle;

@@ -91,6 +91,15 @@ namespace ArtHistoryFlashcards
 		Viewbox viewbox; Canvas designerCanvas, selectedElementCanvas;
 		DesignerController controller;
 
+		public CardFaceDesigner()
+		{
+			DefaultStyleKey = typeof(CardFaceDesigner);
+			controller = new DesignerController();
+			controller.SelectedElementChanged += OnCardDesignerControllerElementSelected;
+			controller.SelectedObjectDragged += OnLayoutChanged;
+			SizeChanged += OnCanvasSizeAreaChanged;
+		}
+
 		public Size CanvasSize { get { return new Size(designerCanvas.Width, designerCanvas.Height); } }
 
 		public void UpdateSelectedElement() { controller.UpdateSelectedElement(); }
@@ -152,7 +161,7 @@ namespace ArtHistoryFlashcards
 			designerCanvas = GetTemplateChild("cardDesignerCanvas") as Canvas;
 			if (Canvas != null)
 				designerCanvas.Children.Add(Canvas);
-            designerCanvas.SetBinding(Canvas.BackgroundProperty, new Binding { Source = Settings.Instance, Path = new PropertyPath(IsCardFront ? "CardFrontColor" : "CardBackColor") });
+            designerCanvas.SetBinding(Canvas.BackgroundProperty, new Binding { Source = Settings.Instance, Path = new PropertyPath(IsCardFront ? "CardFrontBackground" : "CardBackBackground") });
 
 			selectedElementCanvas = GetTemplateChild("selectedElementCanvas") as Canvas;
 			controller.SetCanvas(selectedElementCanvas, viewbox);
