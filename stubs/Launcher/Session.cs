@@ -96,7 +96,7 @@ namespace Launcher
                     Act(() => RightClick(rightClicked));
                     return "";
                 case "type":
-                    FrameworkElement typedInto = Find(args[0]);
+                    FrameworkElement typedInto = TextElementIn(Find(args[0]));
                     Act(() => Type(typedInto, string.Join(" ", args.Skip(1))));
                     return "";
                 case "key":
@@ -106,6 +106,7 @@ namespace Launcher
                     return "";
                 case "select":
                     FrameworkElement selected = Find(args[0]);
+                    if (!(selected is Selector)) selected = TextElementIn(selected);
                     Act(() => Select(selected, args.Skip(1).ToList()));
                     return "";
                 case "check":
@@ -261,7 +262,7 @@ namespace Launcher
             if (element is SelectorItem item && item.IsSelected) parts.Add("(selected)");
             if (element is TreeViewItem treeItem && treeItem.IsSelected) parts.Add("(selected)");
             if (element is RangeBase range) parts.Add("value " + range.Value);
-            if (element is Image image && image.Source is BitmapImage bitmap) parts.Add("image " + (bitmap.UriSource?.OriginalString ?? "") + " " + bitmap.PixelWidth + "x" + bitmap.PixelHeight);
+            if (element is Image image && image.Source is BitmapSource bitmap) parts.Add("image " + ((bitmap as BitmapImage)?.UriSource?.OriginalString ?? "") + " " + bitmap.PixelWidth + "x" + bitmap.PixelHeight);
             if (element is DataGridRow row && VisualTreeHelper.GetParent(row) is DataGrid grid) parts.Add("\"" + grid.RowText(row.DataContext) + "\"");
             if (element is FrameworkElement fe && VisualTreeHelper.GetParent(fe) is Canvas)
             {
@@ -305,6 +306,21 @@ namespace Launcher
             Point point = PointOn(element);
             element.RaiseMouseRightButtonDown(new MouseButtonEventArgs(point));
             element.RaiseMouseRightButtonUp(new MouseButtonEventArgs(point));
+        }
+
+        private static bool TakesText(DependencyObject element)
+        {
+            return element is TextBox || element is AutoCompleteBox || element is RichTextBox || element is PasswordBox;
+        }
+
+        /// <summary>The element if it takes text, else the focused (or the first) element in it that does.</summary>
+        private static FrameworkElement TextElementIn(FrameworkElement element)
+        {
+            if (TakesText(element)) return element;
+            List<DependencyObject> inside = Shown(element).Where(TakesText).ToList();
+            FrameworkElement found = (FrameworkElement)(inside.FirstOrDefault(e => e == FocusManager.GetFocusedElement()) ?? inside.FirstOrDefault());
+            if (found == null) throw new ArgumentException(element.Name + " holds no text");
+            return found;
         }
 
         public void Type(FrameworkElement element, string text)

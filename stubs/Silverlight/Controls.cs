@@ -64,6 +64,7 @@ namespace System.Windows.Controls
 
         public bool Focus()
         {
+            if (!IsTabStop || !IsEnabled) return false;
             FocusManager.SetFocus(this);
             return true;
         }
