@@ -101,6 +101,7 @@ namespace Launcher
                     return "";
                 case "key":
                     FrameworkElement keyed = Find(args[0]);
+                    if (FocusManager.GetFocusedElement() is FrameworkElement focused && Shown(keyed).Contains(focused)) keyed = focused;
                     Key key = (Key)Enum.Parse(typeof(Key), args[1], true);
                     Act(() => Key(keyed, key, Modifiers(args.Skip(2))));
                     return "";
@@ -228,6 +229,10 @@ namespace Launcher
         public string Show()
         {
             StringBuilder sb = new StringBuilder();
+            if (App.IsRunningOutOfBrowser)
+            {
+                sb.AppendLine(string.Format("Window {0}x{1} {2}", App.MainWindow.Width, App.MainWindow.Height, App.MainWindow.WindowState));
+            }
             foreach (FrameworkElement screen in Screens())
             {
                 if (screen != App.RootVisual) sb.Append("== window ");

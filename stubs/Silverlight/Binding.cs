@@ -149,7 +149,7 @@ namespace System.Windows.Data
                 if (owner == null) return false;
                 string step = steps[i].Trim('(', ')');
                 if (step.Contains(".")) step = step.Substring(step.LastIndexOf('.') + 1);
-                Listen(owner);
+                Listen(owner, step);
                 if (i == steps.Length - 1)
                 {
                     member = step;
@@ -160,11 +160,14 @@ namespace System.Windows.Data
             return false;
         }
 
-        private void Listen(object owner)
+        private void Listen(object owner, string member)
         {
             if (owner is INotifyPropertyChanged notify)
             {
-                PropertyChangedEventHandler handler = (s, e) => UpdateTarget();
+                PropertyChangedEventHandler handler = (s, e) =>
+                {
+                    if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == member) UpdateTarget();
+                };
                 notify.PropertyChanged += handler;
                 listening.Add((notify, handler));
             }
