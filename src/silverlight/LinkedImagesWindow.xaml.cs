@@ -46,6 +46,20 @@ namespace ArtHistoryFlashcards
         private bool deletingImage;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public LinkedImagesWindow() {
+            InitializeComponent();
+            fs = Storage.MainStorage;
+            worker = new BackgroundWorker();
+            workerImport = new BackgroundWorker();
+            client = new WebClient();
+            xElements = new List<XElement>();
+            unloadElements = new List<XElement>();
+            setUpProgessHandlers();
+            setupUnloading();
+            Closing += new EventHandler<CancelEventArgs>(ImportWindow_Closing);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ImportWindow_Closing(object sender, CancelEventArgs e) {
             if(client.IsBusy) { client.CancelAsync(); }
             if(worker.IsBusy) { worker.CancelAsync(); }

@@ -14,7 +14,8 @@ namespace Launcher
             "Usage: Launcher [--no-elevation | --browser | --browser-installed] [--home DIR]\n" +
             "Commands: show, click NAME [ctrl|shift], dblclick NAME, rclick NAME, type NAME TEXT, key NAME KEY [ctrl|shift],\n" +
             "  select NAME ITEM|#INDEX [add] (text: select NAME START LENGTH), check NAME, drop NAME FILE..., drag NAME FROM TO,\n" +
-            "  close, wait SECONDS, quit. NAME is an element's name or the text it shows; quote words with spaces.";
+            "  close, wait SECONDS, quit. NAME is an element's name or the text it shows (OUTER/NAME: a name inside OUTER);\n" +
+            "  quote words with spaces.";
 
         public static int Main(string[] args)
         {

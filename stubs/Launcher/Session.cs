@@ -40,6 +40,7 @@ namespace Launcher
             Application.Host = Host;
             OpenWindows.Clear();
             IsolatedStorageSettings.Reset();
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create); // the user's My Documents exists
             Keyboard.Modifiers = ModifierKeys.None;
             App = new ArtHistoryFlashcards.App();
             Dispatcher.BeginInvoke(() => App.RaiseStartup());
@@ -199,12 +200,14 @@ namespace Launcher
             }
         }
 
-        /// <summary>The element shown under this name, or showing this text, the topmost window first.</summary>
+        /// <summary>The element shown under this name, or showing this text, the topmost window first; OUTER/NAME looks inside OUTER.</summary>
         public FrameworkElement Find(string name)
         {
             List<DependencyObject> all = Screens().SelectMany(Shown).ToList();
             FrameworkElement found = all.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name)
                 ?? all.OfType<FrameworkElement>().FirstOrDefault(e => Text(e) == name);
+            int slash = name.LastIndexOf('/');
+            if (found == null && slash > 0) found = Shown(Find(name.Substring(0, slash))).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name.Substring(slash + 1));
             if (found == null) throw new ArgumentException("Nothing on screen is named or shows \"" + name + "\"");
             return found;
         }

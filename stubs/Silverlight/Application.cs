@@ -54,11 +54,30 @@ namespace System.Windows
         void Eval(string script);
     }
 
+    internal sealed class BufferedWebRequestCreator : Net.IWebRequestCreate
+    {
+        public Net.WebRequest Create(Uri uri)
+        {
+#pragma warning disable SYSLIB0014
+            Net.HttpWebRequest request = Net.WebRequest.CreateHttp(uri);
+#pragma warning restore SYSLIB0014
+            request.AllowReadStreamBuffering = true;
+            return request;
+        }
+    }
+
     public class Application
     {
         private static Application current;
         private UIElement rootVisual;
         private ResourceDictionary resources;
+
+        static Application()
+        {
+            // Silverlight reads a web response whole before handing its stream over (AllowReadStreamBuffering), so the stream has a Length.
+            Net.WebRequest.RegisterPrefix("http://", new BufferedWebRequestCreator());
+            Net.WebRequest.RegisterPrefix("https://", new BufferedWebRequestCreator());
+        }
 
         public Application()
         {

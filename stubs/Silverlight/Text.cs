@@ -183,6 +183,13 @@ namespace System.Windows.Controls
             }
         }
 
+        /// <summary>The estimate of its text: a line a paragraph, at its largest font size.</summary>
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            string text = string.Join("\n", Blocks.OfType<Paragraph>().Select(p => string.Concat(p.Inlines.OfType<Run>().Select(r => r.Text))));
+            return TextMeasure.Estimate(text, Runs().Select(r => r.FontSize).DefaultIfEmpty(FontSize).Max(), availableSize.Width, TextWrapping == TextWrapping.Wrap);
+        }
+
         /// <summary>All runs in document order, with their paragraph.</summary>
         internal List<Run> Runs()
         {

@@ -24,6 +24,15 @@ namespace ArtHistoryFlashcards
         private double formatSize;
         private int intChunkSize;
 
+        public FormatCardsDialog()
+        {
+            InitializeComponent();
+            this.progressWindow = new FormatCardsProgress();
+            this.lstFormatted = new List<XElement>();
+            this.lstUnFormatted = new List<XElement>();
+            this.KeyDown += new KeyEventHandler(this.HandleKeyDown);
+        }
+
         private void HandleKeyDown (object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)

@@ -5,6 +5,11 @@ namespace ArtHistoryFlashcards
 {
     public partial class LinkedImagesCheck : ChildWindow
     {
+        public LinkedImagesCheck()
+        {
+            InitializeComponent();
+        }
+
         public static void Check ()
         {
             if (Settings.Instance.CheckLinkedImages && Storage.UnloadedLinkedImageAssets.Count > 0)

@@ -28,6 +28,11 @@ namespace ArtHistoryFlashcards
         internal System.Windows.Controls.Button CancelButton;
         private bool _contentLoaded;
 
+        public SettingsWindow() {
+            InitializeComponent();
+            Load();
+        }
+
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public void InitializeComponent() {
             if (_contentLoaded) {
@@ -89,22 +94,22 @@ namespace ArtHistoryFlashcards
         }
 
         private void FrontBkgndBrushStart_SelectedBrushChanged(object sender, SelectedBrushEventArgs args) {
-            var br = Settings.Instance.CardBackBackground as LinearGradientBrush;
+            var br = Settings.Instance.CardFrontBackground as LinearGradientBrush;
             br.GradientStops[0].Color = (args.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void FrontBkgndBrushStop_SelectedBrushChanged(object sender, SelectedBrushEventArgs args) {
-            var br = Settings.Instance.CardBackBackground as LinearGradientBrush;
+            var br = Settings.Instance.CardFrontBackground as LinearGradientBrush;
             br.GradientStops[1].Color = (args.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void BackBkgndBrushStart_SelectedBrushChanged(object sender, SelectedBrushEventArgs args) {
-            var br = Settings.Instance.CardFrontBackground as LinearGradientBrush;
+            var br = Settings.Instance.CardBackBackground as LinearGradientBrush;
             br.GradientStops[0].Color = (args.SelectedBrush as SolidColorBrush).Color;
         }
 
         private void BackBkgndBrushStop_SelectedBrushChanged(object sender, SelectedBrushEventArgs args) {
-            var br = Settings.Instance.CardFrontBackground as LinearGradientBrush;
+            var br = Settings.Instance.CardBackBackground as LinearGradientBrush;
             br.GradientStops[1].Color = (args.SelectedBrush as SolidColorBrush).Color;
         }
 
