@@ -74,7 +74,7 @@ namespace ArtHistoryFlashcards
 		{
 			get
 			{
-				string status = "Not Practiced";
+				string status = "";
 				try
 				{
 					XAttribute statusAttribute = storage.Attribute("status");

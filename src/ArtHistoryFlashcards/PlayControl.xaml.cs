@@ -26,6 +26,25 @@ namespace ArtHistoryFlashcards
         private int correctCount;
         private GotoCardDialog gotoCardForm;
 
+        public PlayControl()
+        {
+            InitializeComponent();
+
+            allCards = new List<Card>();
+            playList = new List<int>();
+            tTimerTimer = new DispatcherTimer();
+            tTimerTimer.Interval = new TimeSpan(0, 0, 1);
+            tTimerTimer.Tick += tTimer_Tick;
+            gotoCardForm = new GotoCardDialog();
+
+            cbPlaySelection.SelectedIndex = 0;
+            TxtAdvanceDelay.DataContext = Settings.Instance;
+            ProgressBarClock.DataContext = Settings.Instance;
+
+            KeyDown += UserControl_KeyDown;
+            Settings.Instance.PropertyChanged += Settings_PropertyChanged;
+        }
+
         public void StopTimers()
         {
             if (aTimerTimer != null)
