@@ -219,6 +219,10 @@ namespace System.Windows.Data
             {
                 try { value = XamlReader.ConvertValue(s, property.PropertyType, null); } catch (XamlParseException) { }
             }
+            if (value != null && property.PropertyType.IsPrimitive && value.GetType().IsPrimitive && value.GetType() != property.PropertyType)
+            {
+                value = System.Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture);
+            }
             if (value == null && property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null)
             {
                 value = property.Metadata.DefaultValue;
