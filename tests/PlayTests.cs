@@ -37,9 +37,13 @@ namespace ArtHistoryFlashcards.Tests
             }
             TestApp app = TestApp.Restart();
             Settings.Instance.PlayMode = normalMode;
-            app.Do("click S1");
-            app.Do("click BtnPlay");
+            Do(app, "click S1", "click BtnPlay");
             return app;
+        }
+
+        private static void Do(TestApp app, params string[] commands)
+        {
+            foreach (string command in commands) app.Do(command);
         }
 
         private static string Text(TestApp app, string name)
@@ -74,16 +78,13 @@ namespace ArtHistoryFlashcards.Tests
         {
             TestApp app = Play();
             Assert.Equal("3 0 0 0 | 1 of 3", Counts(app));
-            app.Do("click BtnCorrect");
-            app.Do("click BtnEndPlay");
+            Do(app, "click BtnCorrect", "click BtnEndPlay");
 
             Assert.DoesNotContain("PlayControl", app.Screen);
             Assert.Equal("Correct", (string)Saved()[0].Attribute("status"));
-            app.Do("click G1");
-            app.Do("click BtnPlaySelected");
+            Do(app, "click G1", "click BtnPlaySelected");
             Assert.Equal("4 0 0 1 | 1 of 4", Counts(app));
-            app.Do("click BtnEndPlay");
-            app.Do("click BtnPlayAll");
+            Do(app, "click BtnEndPlay", "click BtnPlayAll");
             Assert.Equal("5 0 0 1 | 1 of 5", Counts(app));
         }
 
@@ -111,8 +112,7 @@ namespace ArtHistoryFlashcards.Tests
         {
             TestApp app = Play(false);
             Assert.Equal("Off", Text(app, "txtCardStatus"));
-            app.Do("click BtnFail");
-            app.Do("click BtnOK");
+            Do(app, "click BtnFail", "click BtnOK");
             Assert.Equal("1 2 0 0 | 3 of 3", Counts(app));
 
             app.Do("check ReviewMissedCheckBox");
@@ -188,16 +188,12 @@ namespace ArtHistoryFlashcards.Tests
         public void GoesToACardNumberInRangeOnly()
         {
             TestApp app = Play();
-            app.Do("click GotoCardButton");
-            app.Do("type CardNumber 3");
-            app.Do("click OKButton");
+            Do(app, "click GotoCardButton", "type CardNumber 3", "click OKButton");
             Assert.Equal("A3 3", Face(app) + " " + Text(app, "TxtCardIndex"));
 
             foreach (string number in new[] { "4", "0", "x" })
             {
-                app.Do("click GotoCardButton");
-                app.Do("type CardNumber " + number);
-                app.Do("key CardNumber Enter");
+                Do(app, "click GotoCardButton", "type CardNumber " + number, "key CardNumber Enter");
                 Assert.Equal("A3", Face(app));
             }
             Assert.DoesNotContain("== window", app.Screen);
@@ -207,14 +203,11 @@ namespace ArtHistoryFlashcards.Tests
         public void ResetsCardsToNewInEitherMode()
         {
             TestApp app = Play();
-            app.Do("click BtnIncorrect");
-            app.Do("click BtnResetToNew");
+            Do(app, "click BtnIncorrect", "click BtnResetToNew");
             Assert.Equal("3 0 0 0 | 1 of 3", Counts(app));
 
             Settings.Instance.PlayMode = false;
-            app.Do("click BtnFail");
-            app.Do("click BtnGood");
-            app.Do("click BtnResetToNew");
+            Do(app, "click BtnFail", "click BtnGood", "click BtnResetToNew");
             Assert.Equal("3 0 0 0 | 1 of 3", Counts(app));
             app.Do("click BtnEndPlay");
             Assert.All(Saved().Take(3), c => Assert.Equal("status= ef=2.5 iv=2 iteration=1 last_viewed=",
@@ -227,24 +220,16 @@ namespace ArtHistoryFlashcards.Tests
             TestApp app = Play();
             app.Do("key FlipButton Ctrl");
             Assert.Equal("A1 back", Face(app));
-            app.Do("key FlipButton Right");
-            app.Do("key FlipButton Left");
+            Do(app, "key FlipButton Right", "key FlipButton Left");
             Assert.Equal("A1", Face(app));
-            app.Do("key FlipButton C");
-            app.Do("key FlipButton W");
+            Do(app, "key FlipButton C", "key FlipButton W");
             Assert.Equal("1 1 0 1 | 1 of 1", Counts(app));
-            app.Do("key FlipButton Up");
-            app.Do("key FlipButton Down");
-            app.Do("key FlipButton M");
+            Do(app, "key FlipButton Up", "key FlipButton Down", "key FlipButton M");
             Assert.Equal("0 1 0 2 | 1 of 1", Counts(app));
 
             app.Do("click BtnResetToNew");
             Settings.Instance.PlayMode = false;
-            app.Do("click BtnResetToNew");
-            foreach (string key in new[] { "F", "O", "G", "E" })
-            {
-                app.Do("key FlipButton " + key);
-            }
+            Do(app, "click BtnResetToNew", "key FlipButton F", "key FlipButton O", "key FlipButton G", "key FlipButton E");
             Assert.Equal("0 1 0 2 | 1 of 1", Counts(app));
         }
 
@@ -252,10 +237,7 @@ namespace ArtHistoryFlashcards.Tests
         public void TimedPlayFlipsAdvancesAndPromptsForTheAnswer()
         {
             TestApp app = Play();
-            app.Do("select TxtAdvanceDelay 0 2");
-            app.Do("type TxtAdvanceDelay 1");
-            app.Do("key TxtAdvanceDelay Enter");
-            app.Do("click btnPlay");
+            Do(app, "select TxtAdvanceDelay 0 2", "type TxtAdvanceDelay 1", "key TxtAdvanceDelay Enter", "click btnPlay");
             Assert.Contains("ProgressBar #ProgressBarClock value 0", app.Screen);
             app.Session.Wait(1.5);
             Assert.Equal("A1 back", Face(app));
