@@ -76,6 +76,21 @@ namespace ArtHistoryFlashcards.Tests
         }
 
         [Fact]
+        public void ClosingWhilePlayingAsksToStop()
+        {
+            TestApp app = StorageTests.StartWithCard();
+            app.Do("click BtnPlay");
+
+            app.Do("close");
+            Assert.Contains("window ExitConfirmation", app.Screen);
+            app.Do("click NoButton");
+            Assert.False(app.Session.IsClosed);
+            app.Do("close");
+            app.Do("click YesButton");
+            Assert.True(app.Session.IsClosed);
+        }
+
+        [Fact]
         public void WindowSizeComesBackAtTheNextStart()
         {
             TestApp app = TestApp.StartFresh();

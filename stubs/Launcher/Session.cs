@@ -56,9 +56,17 @@ namespace Launcher
             }
         }
 
-        /// <summary>Runs the UI thread for the given time, timers included.</summary>
+        /// <summary>
+        /// Lets the given time pass: each timer due ticks in turn, the work it starts settling in between; then the UI
+        /// thread runs that long for work from other threads.
+        /// </summary>
         public void Wait(double seconds)
         {
+            TimeSpan until = Dispatcher.Clock + TimeSpan.FromSeconds(seconds);
+            while (!Dispatcher.IsStopped && Dispatcher.TickNext(until))
+            {
+                Settle();
+            }
             Stopwatch watch = Stopwatch.StartNew();
             while (!Dispatcher.IsStopped && watch.Elapsed.TotalSeconds < seconds)
             {

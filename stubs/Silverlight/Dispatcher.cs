@@ -25,7 +25,31 @@ namespace System.Windows.Threading
             return Main;
         }
 
+        internal readonly System.Collections.Generic.List<DispatcherTimer> timers = new System.Collections.Generic.List<DispatcherTimer>();
+
+        /// <summary>The host's clock: how much time has passed for the timers.</summary>
+        public TimeSpan Clock { get; private set; }
+
         public bool IsStopped { get { return stopped; } }
+
+        /// <summary>Moves the clock on to the next timer due by until and runs its tick; false when none is due.</summary>
+        public bool TickNext(TimeSpan until)
+        {
+            DispatcherTimer next = null;
+            foreach (DispatcherTimer timer in timers)
+            {
+                if (timer.Due <= until && (next == null || timer.Due < next.Due)) next = timer;
+            }
+            if (next == null)
+            {
+                Clock = until;
+                return false;
+            }
+            Clock = next.Due;
+            next.Due += next.Step;
+            Run(next.RaiseTick);
+            return true;
+        }
 
         public bool CheckAccess() { return thread == null || thread == Thread.CurrentThread; }
 
@@ -108,29 +132,32 @@ namespace System.Windows.Threading
         public override SynchronizationContext CreateCopy() { return this; }
     }
 
+    /// <summary>Ticks on the UI thread as the host's clock passes (the launcher's wait), so timed play is repeatable.</summary>
     public class DispatcherTimer
     {
-        private Timer timer;
+        private Dispatcher dispatcher;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get { return timer != null; } }
+        public bool IsEnabled { get { return dispatcher != null; } }
+        internal TimeSpan Due { get; set; }
         public event EventHandler Tick;
 
         public void Start()
         {
-            if (timer != null) return;
-            Dispatcher dispatcher = Dispatcher.Main;
-            long period = Math.Max(1, (long)Interval.TotalMilliseconds);
-            timer = new Timer(_ => dispatcher.BeginInvoke(() => { if (timer != null) Tick?.Invoke(this, EventArgs.Empty); }), null, period, period);
+            if (dispatcher != null) return;
+            dispatcher = Dispatcher.Main;
+            Due = dispatcher.Clock + Step;
+            dispatcher.timers.Add(this);
         }
 
         public void Stop()
         {
-            timer?.Dispose();
-            timer = null;
+            dispatcher?.timers.Remove(this);
+            dispatcher = null;
         }
 
-        /// <summary>For a test: raises Tick now, on the calling (UI) thread.</summary>
+        internal TimeSpan Step { get { return Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1); } }
+
         internal void RaiseTick() { Tick?.Invoke(this, EventArgs.Empty); }
     }
 }
