@@ -342,6 +342,7 @@ namespace ArtHistoryFlashcards
 		}
 		public void Save()
 		{
+			dirty = false;
 			if (deleted)
 				return;
 			if (frontFace != null)

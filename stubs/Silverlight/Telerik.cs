@@ -184,10 +184,10 @@ namespace Telerik.Windows.Controls.DragDrop
             }
             options.Status = DragStatus.DropPossible;
             Raise("DropInfo", target, new DragDropEventArgs(options));
-            options.Status = DragStatus.DropComplete;
-            Raise("DropInfo", target, new DragDropEventArgs(options));
             options.Status = DragStatus.DragComplete;
             Raise("DragInfo", dragged, new DragDropEventArgs(options));
+            options.Status = DragStatus.DropComplete;
+            Raise("DropInfo", target, new DragDropEventArgs(options));
             return true;
         }
     }

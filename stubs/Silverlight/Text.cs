@@ -230,6 +230,9 @@ namespace System.Windows.Controls
         internal void OnSelectionChanged() { SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
 
         public TextPointer GetPositionFromPoint(Point point) { return ContentEnd; }
+
+        /// <summary>A click puts the caret in the text box: it takes the focus and keeps the click.</summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) { Focus(); e.Handled = true; }
     }
 }
 
@@ -518,8 +521,8 @@ namespace System.Windows.Documents
                     {
                         Run tail = CopyFormatting(run);
                         tail.Text = run.Text.Substring(cut - offset);
-                        run.Text = run.Text.Substring(0, cut - offset);
                         InsertAfter(run, tail);
+                        run.Text = run.Text.Substring(0, cut - offset);
                         break;
                     }
                 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Telerik.Windows.Controls.DragDrop;
 
 namespace ArtHistoryFlashcards
@@ -21,6 +22,7 @@ namespace ArtHistoryFlashcards
     protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
     {
       base.PrepareContainerForItemOverride(element, item);
+      ((FrameworkElement)element).SetBinding(HeightProperty, new Binding("ItemHeight") { Source = this });
       RadDragAndDropManager.SetAllowDrag(element, true);
       RadDragAndDropManager.SetAllowDrop(element, true);
     }
