@@ -216,37 +216,26 @@ namespace ArtHistoryFlashcards.Tests
         }
 
         [Fact]
-        public void InsertsImagesFromAFileAndFromAUrl()
+        public void InsertsImagesAndMediaFromAFileAndFromAUrl()
         {
             TestApp app = Open("<Run>x</Run>");
             MakeFiles();
             using HttpListener listener = new HttpListener();
-            string url = Serve(listener) + "pic.png";
+            string server = Serve(listener);
 
-            app.Do("click BtnInsertImage");
-            app.Do("click \"From your computer...\"", Png);
-            Do(app, "click BtnInsertImage", "click \"From a URL...\"", "type AnswerText " + url, "click OKButton");
+            foreach ((string button, string file, string url) in new[] { ("BtnInsertImage", Png, server + "pic.png"), ("BtnInsertMedia", Mp3, server + "song.mp3") })
+            {
+                app.Do("click " + button);
+                app.Do("click \"From your computer...\"", file);
+                Do(app, "click " + button, "click \"From a URL...\"", "type AnswerText " + url, "click OKButton");
+            }
             app.Session.Wait(1);
 
-            Assert.Contains("image " + url + " 40x30", app.Screen);
-            XElement[] images = Face(Save(app), 0).Elements("Image").ToArray();
-            Assert.NotNull(images[0].Attribute("File"));
-            Assert.Equal(url, (string)images[1].Attribute("URL"));
-        }
-
-        [Fact]
-        public void InsertsMediaFromAFileAndFromAUrl()
-        {
-            TestApp app = Open("<Run>x</Run>");
-            MakeFiles();
-
-            app.Do("click BtnInsertMedia");
-            app.Do("click \"From your computer...\"", Mp3);
-            Do(app, "click BtnInsertMedia", "click \"From a URL...\"", "type AnswerText http://127.0.0.1:9/song.mp3", "click OKButton");
-
-            XElement[] media = Face(Save(app), 0).Elements("Media").ToArray();
-            Assert.NotNull(media[0].Attribute("File"));
-            Assert.Equal("http://127.0.0.1:9/song.mp3", (string)media[1].Attribute("URL"));
+            Assert.Contains("image " + server + "pic.png 40x30", app.Screen);
+            XElement[] assets = Face(Save(app), 0).Elements().Skip(1).ToArray();
+            Assert.Equal(new[] { "Image", "Image", "Media", "Media" }, assets.Select(e => e.Name.LocalName));
+            Assert.Equal(new[] { true, false, true, false }, assets.Select(e => e.Attribute("File") != null));
+            Assert.Equal(new[] { null, server + "pic.png", null, server + "song.mp3" }, assets.Select(e => (string)e.Attribute("URL")));
         }
 
         [Fact]
