@@ -12,6 +12,18 @@ using System.Windows.Input;
 namespace ArtHistoryFlashcards {
   public partial class CardSearchWindow : ChildWindow {
 
+    public CardSearchWindow() {
+      InitializeComponent();
+      _mResultList=new List<SearchResult>();
+      SearchWorker=new BackgroundWorker();
+      SearchWorker.WorkerReportsProgress=true;
+      SearchWorker.WorkerSupportsCancellation=true;
+      SearchWorker.DoWork+=SearchWorker_DoWork;
+      SearchWorker.ProgressChanged+=SearchWorker_ProgressChanged;
+      SearchWorker.RunWorkerCompleted+=SearchWorker_RunWorkerCompleted;
+      KeyUp+=CardSearchWindow_KeyUp;
+    }
+
     #region Code
 
     void _mDoSearch() {
@@ -21,6 +33,7 @@ namespace ArtHistoryFlashcards {
       }
       SearchText.SelectAll();
       _mResultList.Clear();
+      Results.ItemsSource=null;
       Results.SelectedItem=null;
       ResultCount.Text=_mResultList.Count.ToString();
       string p=SearchText.Text;

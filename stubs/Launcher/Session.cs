@@ -233,6 +233,7 @@ namespace Launcher
                 case RichTextBox rich: return string.Join("\\n", rich.Blocks.OfType<Paragraph>().Select(p => string.Concat(p.Inlines.OfType<Run>().Select(r => r.Text))));
                 case ContentControl cc when cc.Content is string || cc.Content is ValueType: return cc.Content.ToString();
                 case ContentPresenter cp when cp.Content is string || cp.Content is ValueType: return cp.Content.ToString();
+                case DataGridRow row when VisualTreeHelper.GetParent(row) is DataGrid grid: return grid.RowText(row.DataContext);
                 default: return null;
             }
         }
@@ -279,7 +280,6 @@ namespace Launcher
             if (element is TreeViewItem treeItem && treeItem.IsSelected) parts.Add("(selected)");
             if (element is RangeBase range) parts.Add("value " + range.Value);
             if (element is Image image && image.Source is BitmapSource bitmap) parts.Add("image " + ((bitmap as BitmapImage)?.UriSource?.OriginalString ?? "") + " " + bitmap.PixelWidth + "x" + bitmap.PixelHeight);
-            if (element is DataGridRow row && VisualTreeHelper.GetParent(row) is DataGrid grid) parts.Add("\"" + grid.RowText(row.DataContext) + "\"");
             if (element is FrameworkElement fe && VisualTreeHelper.GetParent(fe) is Canvas)
             {
                 parts.Add(string.Format("at {0:0.#},{1:0.#} size {2:0.#}x{3:0.#}", Canvas.GetLeft(fe), Canvas.GetTop(fe), fe.Width, fe.Height));

@@ -12,6 +12,7 @@ namespace System.Windows.Threading
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private Thread thread;
         private volatile bool stopped;
+        internal int operations;
 
         /// <summary>The one UI thread's dispatcher.</summary>
         public static Dispatcher Main { get; private set; } = new Dispatcher();
@@ -71,7 +72,7 @@ namespace System.Windows.Threading
             queue.Add(() => { });
         }
 
-        /// <summary>Runs queued work until the queue is empty (or the timeout passes with nothing to do).</summary>
+        /// <summary>Runs queued work until the queue is empty (or the timeout passes with nothing to do); busy while a BackgroundWorker runs.</summary>
         public bool RunPending(TimeSpan wait)
         {
             bool ran = false;
@@ -80,7 +81,7 @@ namespace System.Windows.Threading
                 ran = true;
                 Run(action);
             }
-            return ran;
+            return ran || operations > 0;
         }
 
         /// <summary>Runs the queue until the main window closes.</summary>
@@ -130,6 +131,10 @@ namespace System.Windows.Threading
         }
 
         public override SynchronizationContext CreateCopy() { return this; }
+
+        public override void OperationStarted() { Interlocked.Increment(ref dispatcher.operations); }
+
+        public override void OperationCompleted() { Interlocked.Decrement(ref dispatcher.operations); }
     }
 
     /// <summary>Ticks on the UI thread as the host's clock passes (the launcher's wait), so timed play is repeatable.</summary>

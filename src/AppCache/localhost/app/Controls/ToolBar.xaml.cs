@@ -17,6 +17,9 @@ namespace ArtHistoryFlashcards
         public ToolBar()
         {
             InitializeComponent();
+            this._sw = new CardSearchWindow();
+            this._sw.SearchText.TextChanged += this.SearchText_TextChanged;
+            this.AutocompleteSearchBox.KeyDown += this.SearchText_KeyDown;
         }
 
 
