@@ -116,19 +116,15 @@ namespace ArtHistoryFlashcards.Tests
             Assert.DoesNotContain("CardSearchWindow", app.Screen);
             Assert.Contains("TxtBlockTitlebarLabel \"Baroque\"", app.Screen);
 
-            app.Do("click SearchButton");
-            app.Do("click Search");
-            app.Do("select Results \"monetary dancers\"");
-            app.Do("click OK");
-            Assert.DoesNotContain("CardSearchWindow", app.Screen);
+            foreach (string close in new[] { "click OK", "click Cancel", "key SearchText Escape" })
+            {
+                app.Do("click SearchButton");
+                app.Do("click Search");
+                app.Do("select Results \"monetary dancers\"");
+                app.Do(close);
+                Assert.DoesNotContain("CardSearchWindow", app.Screen);
+            }
             Assert.Contains("#ListBoxCardThumbnails selected #1", app.Screen);
-
-            app.Do("click SearchButton");
-            app.Do("click Cancel");
-            Assert.DoesNotContain("CardSearchWindow", app.Screen);
-            app.Do("click SearchButton");
-            app.Do("key SearchText Escape");
-            Assert.DoesNotContain("CardSearchWindow", app.Screen);
             Assert.Contains("TxtBlockTitlebarLabel \"Impressionists\"", app.Screen);
         }
     }
