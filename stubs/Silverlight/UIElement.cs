@@ -133,18 +133,6 @@ namespace System.Windows
 
         #region Raising events (the host and the controls call these)
 
-        internal static bool Raise(UIElement source, Func<UIElement, Delegate> pick, RoutedEventArgs e, bool bubble = true)
-        {
-            e.OriginalSource ??= source;
-            for (UIElement element = source; element != null; element = bubble ? VisualTreeHelper.GetParent(element) as UIElement : null)
-            {
-                Delegate handler = pick(element);
-                handler?.DynamicInvoke(element, e);
-                if (e is IHandled handled && handled.Handled) return true;
-            }
-            return false;
-        }
-
         internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) { OnMouseLeftButtonDown(e); if (!e.Handled) MouseLeftButtonDown?.Invoke(this, e); BubbleUp(x => x.RaiseMouseLeftButtonDown(e), e); }
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) { OnMouseLeftButtonUp(e); if (!e.Handled) MouseLeftButtonUp?.Invoke(this, e); BubbleUp(x => x.RaiseMouseLeftButtonUp(e), e); }
         internal void RaiseMouseRightButtonDown(MouseButtonEventArgs e) { MouseRightButtonDown?.Invoke(this, e); BubbleUp(x => x.RaiseMouseRightButtonDown(e), e); }
