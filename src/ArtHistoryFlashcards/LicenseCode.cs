@@ -23,6 +23,13 @@ namespace ArtHistoryFlashcards
 
         internal CardSet CardSet { get; set; }
 
+        public LicenseCode()
+        {
+            random = new Random();
+            myRequestState = new RequestState();
+            InitializeComponent();
+        }
+
         public bool isValidLicense()
         {
             bool returnValue;
@@ -203,7 +210,12 @@ namespace ArtHistoryFlashcards
             byte[] data1 = new byte[] { (byte)'<', (byte)'V', (byte)'9', (byte)'.', (byte)'9', (byte)'>' };
             byte[] data2 = encoding.GetBytes(request);
 
-            HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create("https://secure.devicesecure.com/Services/ActivationService.asmx");
+            string address;
+            if (!IsolatedStorageSettings.ApplicationSettings.TryGetValue("activationService", out address))
+            {
+                address = "https://secure.devicesecure.com/Services/ActivationService.asmx";
+            }
+            HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(address);
             webrequest.Method = "POST";
             webrequest.ContentLength = data1.Length + data2.Length + 4;
             webrequest.ContentType = "text/xml; charset=\"utf-8\"";

@@ -125,6 +125,14 @@ namespace ArtHistoryFlashcards
             if (totalCardcount >= 40)
             {
                 var trialMessage = new TrialMode();
+                trialMessage.Closed += (sender, e) =>
+                {
+                    if (trialMessage.DialogResult == true)
+                    {
+                        licenseCode = new LicenseCode();
+                        licenseCode.Show();
+                    }
+                };
                 trialMessage.Show();
                 return;
             }

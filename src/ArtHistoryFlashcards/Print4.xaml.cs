@@ -30,6 +30,10 @@ namespace ArtHistoryFlashcards {
         
         private bool contentLoaded;
         
+        public Print4() {
+            this.InitializeComponent();
+        }
+        
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnNavigatedTo(NavigationEventArgs e) {
         }

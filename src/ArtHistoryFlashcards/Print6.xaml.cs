@@ -36,6 +36,10 @@ namespace ArtHistoryFlashcards {
 
 		internal ContentControl card6back;
 
+		public Print6() {
+			InitializeComponent();
+		}
+
 		protected override void OnNavigatedTo(NavigationEventArgs e) {
 		}
 

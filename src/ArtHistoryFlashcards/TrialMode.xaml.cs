@@ -15,6 +15,11 @@ namespace ArtHistoryFlashcards
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
+            DialogResult = false;
+        }
+
+        private void CodeButton_Click(object sender, RoutedEventArgs e)
+        {
             DialogResult = true;
         }
     }

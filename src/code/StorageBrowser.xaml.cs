@@ -291,7 +291,7 @@ namespace ArtHistoryFlashcards
 			{
 				if (line != null && line.StartsWith("*Name*"))
 				{
-					line = line.Remove(0, 2).TrimStart(new char[] { ' ' });
+					line = line.Remove(0, 6).TrimStart(new char[] { ' ' });
 
 					XElement xElement = XElement.Parse(String.Format("<Card id=\"{0}\"></Card>", 1));
 
@@ -306,7 +306,7 @@ namespace ArtHistoryFlashcards
 						richTextBoxName.Blocks.Add(paragraph);
 					}
 					XElement RTBnameXml;
-					RTBnameXml = XElement.Parse(String.Format("<name>{0}sep{0}{1}sep{0}{1}</name>", "\0", "\\VSP;"));
+					RTBnameXml = XElement.Parse(String.Format("<name>{0}sep{0}{1}sep{0}{1}</name>", "0", "\\VSP;"));
 					Storage.SaveTextAsset(RTBnameXml, richTextBoxName);
 					xElement.Add(RTBnameXml);
 
@@ -336,7 +336,7 @@ namespace ArtHistoryFlashcards
 						}
 					}
 					XElement RTBimageXml;
-					RTBimageXml = XElement.Parse(String.Format("<name>{0}sep{0}{1}sep{0}{1}</name>", "\0", "\\VSP;"));
+					RTBimageXml = XElement.Parse(String.Format("<name>{0}sep{0}{1}sep{0}{1}</name>", "0", "\\VSP;"));
 					Storage.SaveTextAsset(RTBimageXml, richTextBoxImage);
 					xElement.Add(RTBimageXml);
 

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Threading;
 
 namespace Launcher
@@ -11,7 +12,8 @@ namespace Launcher
     public static class Program
     {
         private const string Usage =
-            "Usage: Launcher [--no-elevation | --browser | --browser-installed] [--home DIR]\n" +
+            "Usage: Launcher [--no-elevation | --browser | --browser-installed] [--home DIR] [--activation PORT]\n" +
+            "  --activation PORT starts the refusing activation stand-in at 127.0.0.1:PORT (0: any) and points the setting at it.\n" +
             "Commands: show, click NAME [ctrl|shift], dblclick NAME, rclick NAME, type NAME TEXT, key NAME KEY [ctrl|shift],\n" +
             "  select NAME ITEM|#INDEX [add] (text: select NAME START LENGTH), check NAME, drop NAME FILE..., drag NAME FROM TO,\n" +
             "  close, wait SECONDS, quit. NAME is an element's name or the text it shows; quote words with spaces.";
@@ -19,6 +21,7 @@ namespace Launcher
         public static int Main(string[] args)
         {
             Start start = Start.OutOfBrowser;
+            string activation = null;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -32,10 +35,19 @@ namespace Launcher
                         Environment.SetEnvironmentVariable("HOME", home);
                         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
                         break;
+                    case "--activation": activation = args[++i]; break;
                     default:
                         Console.WriteLine(Usage);
                         return 2;
                 }
+            }
+
+            if (activation != null)
+            {
+                string address = ActivationService.Address(ActivationService.Start(int.Parse(activation)));
+                IsolatedStorageSettings.ApplicationSettings["activationService"] = address;
+                IsolatedStorageSettings.ApplicationSettings.Save();
+                Console.WriteLine("Activation stand-in (refuses every code) at " + address);
             }
 
             BlockingCollection<string> lines = new BlockingCollection<string>();
