@@ -414,9 +414,9 @@ namespace ArtHistoryFlashcards
                                         {
                                             i.DeleteFile(Constants.DBFileName);
                                             i.DeleteDirectory(Constants.ImagesDir);
+                                            i.CreateDirectory(Constants.ImagesDir);
                                             if (a.DirectoryExists(Constants.ImagesDir))
                                             {
-                                                i.CreateDirectory(Constants.ImagesDir);
                                                 foreach (string f in a.GetFileNames(Constants.ImagesDir))
                                                 {
                                                     i.CopyFrom(a,

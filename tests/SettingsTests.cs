@@ -115,6 +115,10 @@ namespace ArtHistoryFlashcards.Tests
         public void ExportToMyDocumentsThenRestoreFromThere()
         {
             TestApp app = StartWith("<CardSet name=\"S\"><Card><Face><Image File=\"p.png\"/></Face><Face/></Card></CardSet>");
+            string exported = Path.Combine(TestApp.Home, "Documents", "ArtHistoryFlashcards");
+            app.Do("click BtnExport");
+            app.Session.Wait(0.5);
+            Assert.True(File.Exists(Path.Combine(exported, DataFile)));
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 store.CreateDirectory("Images");
@@ -122,8 +126,6 @@ namespace ArtHistoryFlashcards.Tests
             }
             app.Do("click BtnExport");
             app.Session.Wait(0.5);
-            string exported = Path.Combine(TestApp.Home, "Documents", "ArtHistoryFlashcards");
-            Assert.True(File.Exists(Path.Combine(exported, DataFile)));
             Assert.True(File.Exists(Path.Combine(exported, "Images", "p.png")));
 
             app.Do("click \"G\"");
