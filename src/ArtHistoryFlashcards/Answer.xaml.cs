@@ -10,7 +10,7 @@ namespace ArtHistoryFlashcards
     public partial class Answer : ChildWindow
     {
         /// <summary>What GetAnswer holds when the window is closed without an answer.</summary>
-        public const int NoAnswer = -2;
+        private const int NoAnswer = -2;
 
         /// <summary>
         /// Normal mode: -1 incorrect, 0 correct. Spaced review: 1 fail, 2 OK, 3 good, 4 excellent.
