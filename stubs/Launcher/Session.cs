@@ -308,8 +308,8 @@ namespace Launcher
                     return;
                 }
                 Point point = PointOn(element);
-                element.RaiseMouseLeftButtonDown(new MouseButtonEventArgs(point) { ClickCount = clickCount });
-                element.RaiseMouseLeftButtonUp(new MouseButtonEventArgs(point) { ClickCount = clickCount });
+                element.RaiseMouseLeftButtonDown(new MouseButtonEventArgs(point) { ClickCount = clickCount, OriginalSource = element });
+                element.RaiseMouseLeftButtonUp(new MouseButtonEventArgs(point) { ClickCount = clickCount, OriginalSource = element });
             }
             finally
             {
@@ -320,8 +320,8 @@ namespace Launcher
         public void RightClick(FrameworkElement element)
         {
             Point point = PointOn(element);
-            element.RaiseMouseRightButtonDown(new MouseButtonEventArgs(point));
-            element.RaiseMouseRightButtonUp(new MouseButtonEventArgs(point));
+            element.RaiseMouseRightButtonDown(new MouseButtonEventArgs(point) { OriginalSource = element });
+            element.RaiseMouseRightButtonUp(new MouseButtonEventArgs(point) { OriginalSource = element });
         }
 
         private static bool TakesText(DependencyObject element)
@@ -412,7 +412,7 @@ namespace Launcher
             RadDragAndDropManager.Drag(source, destination, PointOn(destination));
         }
 
-        /// <summary>Closes the topmost window or popup; with none open, the main window.</summary>
+        /// <summary>Closes the topmost window; a popup by a click beside what it shows; with none open, the main window.</summary>
         public void Close()
         {
             FrameworkElement top = OpenWindows.All.LastOrDefault();
@@ -420,7 +420,10 @@ namespace Launcher
             {
                 case ChildWindow child: child.Close(); break;
                 case RadWindow rad: rad.Close(); break;
-                case Popup popup: popup.IsOpen = false; break;
+                case Popup popup:
+                    if (popup.Child is FrameworkElement beside) Click(beside, ModifierKeys.None, 1);
+                    popup.IsOpen = false;
+                    break;
                 default: App.MainWindow.Close(); break;
             }
         }
