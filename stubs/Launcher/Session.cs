@@ -326,7 +326,7 @@ namespace Launcher
 
         private static bool TakesText(DependencyObject element)
         {
-            return element is TextBox || element is AutoCompleteBox || element is RichTextBox || element is PasswordBox;
+            return element is TextBox || element is AutoCompleteBox || element is RichTextBox;
         }
 
         /// <summary>The element if it takes text, else the focused (or the first) element in it that does.</summary>
@@ -347,7 +347,6 @@ namespace Launcher
                 case TextBox box: box.Type(text); break;
                 case AutoCompleteBox auto: auto.Text = text; break;
                 case RichTextBox rich: rich.Selection.Text = text; break;
-                case PasswordBox password: password.Password = text; break;
                 default: throw new ArgumentException(element.Name + " takes no text");
             }
         }

@@ -10,38 +10,11 @@ using System.Windows.Media;
 
 namespace System.Windows.Media.Animation
 {
-    public struct KeyTime
-    {
-        public TimeSpan TimeSpan { get; private set; }
-        public static KeyTime FromTimeSpan(TimeSpan timeSpan) { return new KeyTime { TimeSpan = timeSpan }; }
-        public static implicit operator KeyTime(TimeSpan timeSpan) { return FromTimeSpan(timeSpan); }
-    }
-
-    public struct RepeatBehavior
-    {
-        public RepeatBehavior(double count) { Count = count; HasCount = true; }
-        public double Count { get; }
-        public bool HasCount { get; }
-        public static RepeatBehavior Forever { get { return new RepeatBehavior(); } }
-    }
-
-    public enum FillBehavior { HoldEnd, Stop }
-    public enum ClockState { Active, Filling, Stopped }
-    public enum EasingMode { EaseOut, EaseIn, EaseInOut }
-
-    public abstract class EasingFunctionBase : DependencyObject { public EasingMode EasingMode { get; set; } }
-    public class CubicEase : EasingFunctionBase { }
-    public class QuadraticEase : EasingFunctionBase { }
-    public class ExponentialEase : EasingFunctionBase { }
-    public class BackEase : EasingFunctionBase { }
-
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
         public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
         public bool AutoReverse { get; set; }
-        public RepeatBehavior RepeatBehavior { get; set; }
-        public FillBehavior FillBehavior { get; set; }
         public double SpeedRatio { get; set; } = 1;
         internal string Name { get; set; }
 
@@ -63,7 +36,6 @@ namespace System.Windows.Media.Animation
 
         public List<Timeline> Children { get; } = new List<Timeline>();
         internal FrameworkElement NameScopeOwner { get; set; }
-        public ClockState GetCurrentState() { return ClockState.Stopped; }
 
         public static void SetTargetName(Timeline element, string name) { element.SetValue(TargetNameProperty, name); }
         public static string GetTargetName(Timeline element) { return (string)element.GetValue(TargetNameProperty); }
@@ -115,7 +87,6 @@ namespace System.Windows.Media.Animation
         public double? From { get; set; }
         public double? To { get; set; }
         public double? By { get; set; }
-        public EasingFunctionBase EasingFunction { get; set; }
         internal override object EndValue(object current)
         {
             if (To.HasValue) return To.Value;
@@ -124,68 +95,10 @@ namespace System.Windows.Media.Animation
         }
     }
 
-    public sealed class ColorAnimation : Timeline
-    {
-        public Color? From { get; set; }
-        public Color? To { get; set; }
-        internal override object EndValue(object current) { return To.HasValue ? (object)To.Value : DependencyProperty.UnsetValue; }
-    }
-
-    public sealed class PointAnimation : Timeline
-    {
-        public Point? From { get; set; }
-        public Point? To { get; set; }
-        internal override object EndValue(object current) { return To.HasValue ? (object)To.Value : DependencyProperty.UnsetValue; }
-    }
-
-    public abstract class DoubleKeyFrame : DependencyObject
-    {
-        public double Value { get; set; }
-        public KeyTime KeyTime { get; set; }
-    }
-
-    public sealed class LinearDoubleKeyFrame : DoubleKeyFrame { }
-    public sealed class EasingDoubleKeyFrame : DoubleKeyFrame { public EasingFunctionBase EasingFunction { get; set; } }
-    public sealed class DiscreteDoubleKeyFrame : DoubleKeyFrame { }
-    public sealed class SplineDoubleKeyFrame : DoubleKeyFrame { }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class DoubleAnimationUsingKeyFrames : Timeline
-    {
-        public List<DoubleKeyFrame> KeyFrames { get; } = new List<DoubleKeyFrame>();
-        internal override object EndValue(object current) { return KeyFrames.Count == 0 ? DependencyProperty.UnsetValue : (object)KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
-    }
-
-    public abstract class ObjectKeyFrame : DependencyObject
-    {
-        public object Value { get; set; }
-        public KeyTime KeyTime { get; set; }
-    }
-
-    public sealed class DiscreteObjectKeyFrame : ObjectKeyFrame { }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class ObjectAnimationUsingKeyFrames : Timeline
-    {
-        public List<ObjectKeyFrame> KeyFrames { get; } = new List<ObjectKeyFrame>();
-        internal override object EndValue(object current) { return KeyFrames.Count == 0 ? DependencyProperty.UnsetValue : KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
-    }
 }
 
 namespace System.Windows
 {
-    public class VisualState : DependencyObject
-    {
-        public string Name { get; set; }
-        public Media.Animation.Storyboard Storyboard { get; set; }
-    }
-
-    public class VisualStateGroup : DependencyObject
-    {
-        public string Name { get; set; }
-        public List<VisualState> States { get; } = new List<VisualState>();
-    }
-
     /// <summary>Visual states only draw; the last state each control went to is kept.</summary>
     public class VisualStateManager : DependencyObject
     {

@@ -12,8 +12,6 @@ namespace System.Windows.Data
 {
     public enum BindingMode { OneWay = 1, OneTime = 2, TwoWay = 3 }
     public enum RelativeSourceMode { TemplatedParent = 1, Self = 2 }
-    public enum UpdateSourceTrigger { Default, Explicit }
-
     public interface IValueConverter
     {
         object Convert(object value, Type targetType, object parameter, CultureInfo culture);
@@ -47,7 +45,6 @@ namespace System.Windows.Data
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
         public CultureInfo ConverterCulture { get; set; }
-        public UpdateSourceTrigger UpdateSourceTrigger { get; set; }
         public bool ValidatesOnExceptions { get; set; }
         public bool NotifyOnValidationError { get; set; }
     }

@@ -108,7 +108,6 @@ namespace System.Windows.Controls
         protected virtual void OnMouseEnter(MouseEventArgs e) { }
         protected virtual void OnMouseLeave(MouseEventArgs e) { }
         protected virtual void OnMouseMove(MouseEventArgs e) { }
-        protected virtual void OnTextInput(TextCompositionEventArgs e) { }
 
         protected virtual System.Windows.Automation.Peers.AutomationPeer OnCreateAutomationPeer() { return null; }
     }
@@ -319,9 +318,6 @@ namespace System.Windows.Controls
         public Orientation Orientation { get { return (Orientation)GetValue(OrientationProperty); } set { SetValue(OrientationProperty, value); } }
     }
 
-    public class VirtualizingStackPanel : StackPanel { }
-    public class WrapPanel : Panel { public Orientation Orientation { get; set; } }
-
     public class RowDefinition : DependencyObject
     {
         public GridLength Height { get; set; } = new GridLength(1, GridUnitType.Star);
@@ -411,7 +407,6 @@ namespace System.Windows.Controls
         }
 
         public Stretch Stretch { get; set; } = Stretch.Uniform;
-        public StretchDirection StretchDirection { get; set; }
 
         private void Rescale()
         {
@@ -433,8 +428,6 @@ namespace System.Windows.Controls
             yield return border;
         }
     }
-
-    public enum StretchDirection { UpOnly, DownOnly, Both }
 
     public class ScrollViewer : ContentControl
     {

@@ -43,7 +43,6 @@ namespace System.Windows.Input
         public MouseEventArgs(Point position) { this.position = position; }
 
         public bool Handled { get; set; }
-        public StylusDevice StylusDevice { get { return null; } }
 
         /// <summary>The point relative to element, from the point the host gave relative to the root.</summary>
         public Point GetPosition(UIElement relativeTo)
@@ -53,8 +52,6 @@ namespace System.Windows.Input
             return new Point(position.X - origin.X, position.Y - origin.Y);
         }
     }
-
-    public class StylusDevice { }
 
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
 
@@ -66,23 +63,6 @@ namespace System.Windows.Input
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
-    public class MouseWheelEventArgs : MouseEventArgs
-    {
-        public MouseWheelEventArgs(Point position, int delta) : base(position) { Delta = delta; }
-        public int Delta { get; }
-    }
-
-    public delegate void MouseWheelEventHandler(object sender, MouseWheelEventArgs e);
-
-    public class TextCompositionEventArgs : RoutedEventArgs, IHandled
-    {
-        public TextCompositionEventArgs(string text) { Text = text; }
-        public string Text { get; }
-        public bool Handled { get; set; }
-    }
-
-    public delegate void TextCompositionEventHandler(object sender, TextCompositionEventArgs e);
-
     public sealed class Cursor
     {
         internal Cursor(string name) { Name = name; }
@@ -92,20 +72,12 @@ namespace System.Windows.Input
 
     public static class Cursors
     {
-        public static Cursor Arrow { get; } = new Cursor("Arrow");
         public static Cursor Hand { get; } = new Cursor("Hand");
-        public static Cursor Wait { get; } = new Cursor("Wait");
-        public static Cursor IBeam { get; } = new Cursor("IBeam");
         public static Cursor SizeNS { get; } = new Cursor("SizeNS");
         public static Cursor SizeWE { get; } = new Cursor("SizeWE");
         public static Cursor SizeNESW { get; } = new Cursor("SizeNESW");
         public static Cursor SizeNWSE { get; } = new Cursor("SizeNWSE");
-        public static Cursor Stylus { get; } = new Cursor("Stylus");
-        public static Cursor Eraser { get; } = new Cursor("Eraser");
-        public static Cursor None { get; } = new Cursor("None");
     }
-
-    public sealed class InputScope { }
 
     public static class FocusManager
     {

@@ -70,8 +70,6 @@ namespace System.Windows.Controls.Primitives
         protected virtual void OnToggle() { IsChecked = IsChecked != true; }
     }
 
-    public class RepeatButton : ButtonBase { public int Interval { get; set; } public int Delay { get; set; } }
-
     public abstract class RangeBase : Control
     {
         public static readonly DependencyProperty ValueProperty = Dp.R<RangeBase, double>("Value", 0.0, (d, e) =>
@@ -87,9 +85,6 @@ namespace System.Windows.Controls.Primitives
 
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
     }
-
-    public class Thumb : Control { }
-    public class ScrollBar : RangeBase { }
 
     public class SelectorItem : ContentControl
     {
@@ -711,13 +706,6 @@ namespace System.Windows.Controls
     {
         public object Header { get; set; }
         public bool IsReadOnly { get; set; }
-        public DataGridLength Width { get; set; }
-    }
-
-    public struct DataGridLength
-    {
-        public DataGridLength(double value) { Value = value; }
-        public double Value { get; }
     }
 
     public class DataGridBoundColumn : DataGridColumn
@@ -747,10 +735,7 @@ namespace System.Windows.Controls
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
         public bool AutoGenerateColumns { get; set; } = true;
         public bool IsReadOnly { get; set; }
-        public DataGridSelectionMode SelectionMode { get; set; } = DataGridSelectionMode.Extended;
         public IList SelectedItems { get { return selectedItems; } }
-        public DataGridHeadersVisibility HeadersVisibility { get; set; }
-        public DataGridGridLinesVisibility GridLinesVisibility { get; set; }
 
         public event EventHandler<DataGridRowEventArgs> LoadingRow;
         public event EventHandler<DataGridRowEventArgs> UnloadingRow;
@@ -782,12 +767,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public enum DataGridSelectionMode { Extended, Single }
-    public enum DataGridHeadersVisibility { Column = 1, Row = 2, All = 3, None = 0 }
-    public enum DataGridGridLinesVisibility { None, Horizontal, Vertical, All }
-
-    public enum AutoCompleteFilterMode { None, StartsWith, StartsWithCaseSensitive, Contains, ContainsCaseSensitive, Custom }
-
     public class PopulatingEventArgs : RoutedEventArgs
     {
         public PopulatingEventArgs(string parameter) { Parameter = parameter; }
@@ -808,7 +787,6 @@ namespace System.Windows.Controls
         public object SelectedItem { get; set; }
         public int MinimumPrefixLength { get; set; } = 1;
         public int MinimumPopulateDelay { get; set; }
-        public AutoCompleteFilterMode FilterMode { get; set; } = AutoCompleteFilterMode.StartsWith;
         public bool IsDropDownOpen { get; set; }
         public bool IsTextCompletionEnabled { get; set; }
         public DataTemplate ItemTemplate { get; set; }

@@ -84,9 +84,6 @@ namespace System.Windows.Media
         public override string ToString() { return Color.ToString(); }
     }
 
-    public enum BrushMappingMode { Absolute, RelativeToBoundingBox }
-    public enum GradientSpreadMethod { Pad, Reflect, Repeat }
-
     public sealed class GradientStop : DependencyObject
     {
         public GradientStop() { }
@@ -100,8 +97,6 @@ namespace System.Windows.Media
     public abstract class GradientBrush : Brush
     {
         public GradientStopCollection GradientStops { get; set; } = new GradientStopCollection();
-        public BrushMappingMode MappingMode { get; set; } = BrushMappingMode.RelativeToBoundingBox;
-        public GradientSpreadMethod SpreadMethod { get; set; }
     }
 
     public sealed class LinearGradientBrush : GradientBrush
@@ -119,12 +114,6 @@ namespace System.Windows.Media
         public override string ToString() { return string.Join("-", GradientStops.Select(s => s.Color.ToString())); }
     }
 
-    public sealed class RadialGradientBrush : GradientBrush { }
-
-    public abstract class TileBrush : Brush { public Stretch Stretch { get; set; } = Stretch.Fill; }
-    public sealed class ImageBrush : TileBrush { public ImageSource ImageSource { get; set; } }
-    public sealed class VideoBrush : TileBrush { public void SetSource(MediaElement source) { } }
-
     public enum Stretch { None, Fill, Uniform, UniformToFill }
 
     public class FontFamily
@@ -137,9 +126,6 @@ namespace System.Windows.Media
     }
 
     public abstract class ImageSource : DependencyObject { }
-
-    public abstract class CacheMode : DependencyObject { }
-    public sealed class BitmapCache : CacheMode { }
 
     public abstract class GeneralTransform : DependencyObject
     {
@@ -237,40 +223,6 @@ namespace System.Windows.Media
         }
     }
 
-    public sealed class SkewTransform : Transform
-    {
-        public double AngleX { get; set; }
-        public double AngleY { get; set; }
-        internal override Matrix Value { get { return new Matrix(1, Math.Tan(AngleY * Math.PI / 180), Math.Tan(AngleX * Math.PI / 180), 1, 0, 0); } }
-    }
-
-    public sealed class CompositeTransform : Transform
-    {
-        public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
-        public double Rotation { get; set; }
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        internal override Matrix Value
-        {
-            get
-            {
-                Matrix m = new ScaleTransform { ScaleX = ScaleX, ScaleY = ScaleY, CenterX = CenterX, CenterY = CenterY }.Value;
-                m = Matrix.Multiply(m, new RotateTransform { Angle = Rotation, CenterX = CenterX, CenterY = CenterY }.Value);
-                return Matrix.Multiply(m, new Matrix(1, 0, 0, 1, TranslateX, TranslateY));
-            }
-        }
-    }
-
-    [ContentProperty("Children")]
-    public sealed class TransformGroup : Transform
-    {
-        public List<Transform> Children { get; set; } = new List<Transform>();
-        internal override Matrix Value { get { return Children.Aggregate(Matrix.Identity, (m, t) => Matrix.Multiply(m, t.Value)); } }
-    }
-
     public abstract class Projection : DependencyObject { }
 
     public sealed class PlaneProjection : Projection
@@ -299,19 +251,9 @@ namespace System.Windows.Media
         public double RadiusY { get; set; }
     }
 
-    public sealed class EllipseGeometry : Geometry
-    {
-        public Point Center { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
     public sealed class PathGeometry : Geometry { }
 
     public sealed class DoubleCollection : List<double> { }
-
-    public enum PenLineJoin { Miter, Bevel, Round }
-    public enum PenLineCap { Flat, Square, Round, Triangle }
 
     public static class VisualTreeHelper
     {
@@ -488,7 +430,6 @@ namespace System.Windows.Media.Imaging
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         public override void SetSource(Stream streamSource)
         {
@@ -535,8 +476,6 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public class DownloadProgressEventArgs : EventArgs { public int Progress { get; set; } }
-
     public sealed class WriteableBitmap : BitmapSource
     {
         public WriteableBitmap(int pixelWidth, int pixelHeight)
@@ -573,7 +512,6 @@ namespace System.Windows.Media.Effects
         public double ShadowDepth { get; set; } = 5;
     }
 
-    public sealed class BlurEffect : Effect { public double Radius { get; set; } }
 }
 
 namespace System.Windows.Shapes
@@ -587,7 +525,6 @@ namespace System.Windows.Shapes
         public double StrokeThickness { get; set; } = 1;
         public System.Windows.Media.DoubleCollection StrokeDashArray { get; set; }
         public System.Windows.Media.Stretch Stretch { get; set; }
-        public System.Windows.Media.PenLineJoin StrokeLineJoin { get; set; }
     }
 
     public sealed class Rectangle : Shape
@@ -596,16 +533,5 @@ namespace System.Windows.Shapes
         public double RadiusY { get; set; }
     }
 
-    public sealed class Ellipse : Shape { }
-
-    public sealed class Line : Shape
-    {
-        public double X1 { get; set; }
-        public double Y1 { get; set; }
-        public double X2 { get; set; }
-        public double Y2 { get; set; }
-    }
-
     public sealed class Path : Shape { public System.Windows.Media.Geometry Data { get; set; } }
-    public sealed class Polygon : Shape { }
 }

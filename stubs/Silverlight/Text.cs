@@ -12,8 +12,6 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-    public enum TextTrimming { None, WordEllipsis }
-
     [ContentProperty("Inlines")]
     public sealed class TextBlock : FrameworkElement
     {
@@ -34,7 +32,6 @@ namespace System.Windows.Controls
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
-        public TextTrimming TextTrimming { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public TextDecorationCollection TextDecorations { get; set; }
         public Thickness Padding { get; set; }
@@ -83,7 +80,6 @@ namespace System.Windows.Controls
         public TextAlignment TextAlignment { get; set; }
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
         public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-        public InputScope InputScope { get; set; }
         public Brush SelectionBackground { get; set; }
         public Brush SelectionForeground { get; set; }
         public Brush CaretBrush { get; set; }
@@ -131,12 +127,6 @@ namespace System.Windows.Controls
         {
             if (!IsReadOnly) SelectedText = text;
         }
-    }
-
-    public class PasswordBox : Control
-    {
-        public string Password { get; set; } = "";
-        public event RoutedEventHandler PasswordChanged;
     }
 
     public class ContentChangedEventArgs : RoutedEventArgs { }
@@ -295,10 +285,6 @@ namespace System.Windows.Documents
     public sealed class Bold : Span { public Bold() { FontWeight = FontWeights.Bold; } }
     public sealed class Italic : Span { public Italic() { FontStyle = FontStyles.Italic; } }
     public sealed class Underline : Span { public Underline() { TextDecorations = System.Windows.TextDecorations.Underline; } }
-    public sealed class Hyperlink : Span { public Uri NavigateUri { get; set; } }
-
-    public sealed class InlineUIContainer : Inline { public UIElement Child { get; set; } }
-
     public class InlineCollection : Collection<Inline>
     {
         internal RichTextBox owner;
@@ -342,11 +328,6 @@ namespace System.Windows.Documents
     {
         public Paragraph() { Inlines = new InlineCollection(); }
         public InlineCollection Inlines { get; }
-    }
-
-    public sealed class Section : Block
-    {
-        public BlockCollection Blocks { get; } = new BlockCollection(null);
     }
 
     public class BlockCollection : Collection<Block>

@@ -136,8 +136,6 @@ namespace System.Windows
         public Exception ErrorException { get; }
     }
 
-    public class BindingValidationErrorEventArgs : RoutedEventArgs { }
-
     [ContentProperty("Setters")]
     public class Style
     {

@@ -56,7 +56,6 @@ namespace System.Windows
         public bool AllowDrop { get { return (bool)GetValue(AllowDropProperty); } set { SetValue(AllowDropProperty, value); } }
         public System.Windows.Media.Effects.Effect Effect { get { return (System.Windows.Media.Effects.Effect)GetValue(EffectProperty); } set { SetValue(EffectProperty, value); } }
         public bool UseLayoutRounding { get { return (bool)GetValue(UseLayoutRoundingProperty); } set { SetValue(UseLayoutRoundingProperty, value); } }
-        public CacheMode CacheMode { get; set; }
         public Size DesiredSize { get { return desiredSize; } }
         public Size RenderSize { get { return this is FrameworkElement fe ? new Size(fe.ActualWidth, fe.ActualHeight) : new Size(); } }
 
@@ -67,7 +66,6 @@ namespace System.Windows
         public event MouseEventHandler MouseMove;
         public event MouseEventHandler MouseEnter;
         public event MouseEventHandler MouseLeave;
-        public event MouseWheelEventHandler MouseWheel;
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
         public event RoutedEventHandler GotFocus;
@@ -77,7 +75,6 @@ namespace System.Windows
         public event DragEventHandler DragEnter;
         public event DragEventHandler DragLeave;
         public event DragEventHandler DragOver;
-        public event TextCompositionEventHandler TextInput;
 
         internal readonly Dictionary<object, List<Delegate>> extraHandlers = new Dictionary<object, List<Delegate>>();
 
@@ -141,13 +138,11 @@ namespace System.Windows
         internal void RaiseMouseEnter(MouseEventArgs e) { MouseEnter?.Invoke(this, e); }
         internal void RaiseMouseLeave(MouseEventArgs e) { MouseLeave?.Invoke(this, e); }
         internal void RaiseLostMouseCapture(MouseEventArgs e) { LostMouseCapture?.Invoke(this, e); }
-        internal void RaiseMouseWheel(MouseWheelEventArgs e) { MouseWheel?.Invoke(this, e); BubbleUp(x => x.RaiseMouseWheel(e), e); }
         internal void RaiseKeyDown(KeyEventArgs e) { OnKeyDown(e); if (!e.Handled) KeyDown?.Invoke(this, e); BubbleUp(x => x.RaiseKeyDown(e), e); }
         internal void RaiseKeyUp(KeyEventArgs e) { OnKeyUp(e); if (!e.Handled) KeyUp?.Invoke(this, e); BubbleUp(x => x.RaiseKeyUp(e), e); }
         internal void RaiseGotFocus(RoutedEventArgs e) { OnGotFocus(e); GotFocus?.Invoke(this, e); }
         internal void RaiseLostFocus(RoutedEventArgs e) { OnLostFocus(e); LostFocus?.Invoke(this, e); }
         internal void RaiseDrop(DragEventArgs e) { (this as Control)?.RaiseOnDrop(e); Drop?.Invoke(this, e); BubbleUp(x => x.RaiseDrop(e), e); }
-        internal void RaiseTextInput(TextCompositionEventArgs e) { TextInput?.Invoke(this, e); }
 
         private void BubbleUp(Action<UIElement> raise, RoutedEventArgs e)
         {
@@ -223,7 +218,6 @@ namespace System.Windows
         public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
         public event EventHandler LayoutUpdated;
-        public event EventHandler<BindingValidationErrorEventArgs> BindingValidationError;
 
         internal event EventHandler DataContextChangedInternal;
 

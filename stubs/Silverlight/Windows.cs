@@ -322,11 +322,6 @@ namespace System.Windows.Automation.Peers
 {
     public abstract class AutomationPeer : DependencyObject { }
 
-    public class FrameworkElementAutomationPeer : AutomationPeer
-    {
-        public FrameworkElementAutomationPeer(FrameworkElement owner) { Owner = owner; }
-        public UIElement Owner { get; }
-    }
 }
 
 namespace System.Windows.Ink
