@@ -1,4 +1,7 @@
+using System;
 using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using Launcher;
@@ -15,9 +18,26 @@ namespace ArtHistoryFlashcards.Tests
         [InlineData(Start.InBrowserNotInstalled, "InstallPage")]
         public void EachStartShowsItsPage(Start start, string page)
         {
-            TestApp app = TestApp.StartFresh(start);
+            TestApp app = TestApp.StartFresh(start, false);
 
             Assert.Equal(page, app.Session.App.RootVisual.GetType().Name);
+            Assert.Equal(start == Start.OutOfBrowser, app.Screen.Contains("== window MacTest title \"MAC Addresses\""));
+        }
+
+        [Fact]
+        public void MacWindowListsThisMachinesAdaptersAndOkOrCancelClosesIt()
+        {
+            TestApp app = TestApp.StartFresh(Start.OutOfBrowser, false);
+            string[] adapters = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.GetIPProperties().UnicastAddresses.Any())
+                .Select(n => BitConverter.ToString(n.GetPhysicalAddress().GetAddressBytes()).Replace('-', ':')).ToArray();
+
+            Assert.Equal(adapters, ((ListBox)app.Session.Find("ListBox")).Items.Cast<string>());
+            app.Do("click OKButton");
+            Assert.DoesNotContain("MAC Addresses", app.Screen);
+            app = TestApp.StartFresh(Start.OutOfBrowser, false);
+            app.Do("click CancelButton");
+            Assert.DoesNotContain("MAC Addresses", app.Screen);
         }
 
         [Fact]

@@ -23,10 +23,11 @@ namespace ArtHistoryFlashcards.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
         }
 
-        private TestApp(Start start)
+        private TestApp(Start start, bool closeMacWindow = true)
         {
             Session = new Session(new Host(start, NextAnswer, Output.Add));
             Session.Start();
+            if (closeMacWindow && start == Start.OutOfBrowser) Do("click OKButton");
         }
 
         public Queue<string> Answers { get; } = new Queue<string>();
@@ -34,8 +35,8 @@ namespace ArtHistoryFlashcards.Tests
         public Session Session { get; }
         public Host Host { get { return Session.Host; } }
 
-        /// <summary>Starts the program on an empty store and an empty home folder.</summary>
-        public static TestApp StartFresh(Start start = Start.OutOfBrowser)
+        /// <summary>Starts the program on an empty store and an empty home folder; OK closes the MAC Addresses window unless kept.</summary>
+        public static TestApp StartFresh(Start start = Start.OutOfBrowser, bool closeMacWindow = true)
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -43,7 +44,7 @@ namespace ArtHistoryFlashcards.Tests
             }
             if (Directory.Exists(Home)) Directory.Delete(Home, true);
             Directory.CreateDirectory(Home);
-            return new TestApp(start);
+            return new TestApp(start, closeMacWindow);
         }
 
         /// <summary>Starts the program again on what the last run left.</summary>

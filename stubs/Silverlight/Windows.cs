@@ -1,6 +1,6 @@
 // Stand-in for Silverlight 4's windows and host services: ChildWindow (SDK), Page, the file dialogs,
 // System.Windows.Browser, System.Windows.Printing, IsolatedStorageSettings (kept in a file of the
-// real isolated store), COM automation (not available here) and the namespaces src/ only imports.
+// real isolated store), COM automation (only WMI's objects, in Wmi.cs) and the namespaces src/ only imports.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -299,11 +299,11 @@ namespace System.IO.IsolatedStorage
 
 namespace System.Runtime.InteropServices.Automation
 {
-    /// <summary>No COM here: automation is not available, as in a sandboxed Silverlight application.</summary>
+    /// <summary>COM automation, available out of the browser with elevated permissions; its only objects are WMI's (Wmi.cs).</summary>
     public static class AutomationFactory
     {
-        public static bool IsAvailable { get { return false; } }
-        public static object CreateObject(string progID) { throw new NotSupportedException("COM automation is not available."); }
+        public static bool IsAvailable { get { return Windows.Application.Current.IsRunningOutOfBrowser && Windows.Application.Current.HasElevatedPermissions; } }
+        public static object CreateObject(string progID) { return WbemScripting.WbemObjects.Create(progID); }
         public static object GetObject(string progID) { throw new NotSupportedException("COM automation is not available."); }
     }
 }

@@ -130,6 +130,7 @@ namespace ArtHistoryFlashcards
                 LinkedImagesCheck.Check();
 
                 _macTest = new MacTest();
+                _macTest.Show();
                 _macAddressManager = new MACAddressManager();
                 _macAddressManager.OnGetMACAddressCompleted += OnMacAddressReceived;
                 _macAddressManager.BeginGetMACAddress();
