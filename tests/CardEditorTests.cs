@@ -204,6 +204,22 @@ namespace ArtHistoryFlashcards.Tests
         }
 
         [Fact]
+        public void BoldAndItalicApplyToTheSelectionAndStayAfterARestart()
+        {
+            TestApp app = Open("<Run>Mona Lisa</Run>");
+            Do(app, "click \"Mona Lisa\"", "select \"Mona Lisa\" 0 4", "click btnBold", "click btnItalic", "click BtnSave");
+
+            app = TestApp.Restart();
+            Do(app, "click S", "click \"Mona Lisa\"", "select \"Mona Lisa\" 0 4");
+            Assert.Equal(new bool?[] { true, true }, new[] { IsChecked(app, "btnBold"), IsChecked(app, "btnItalic") });
+            app.Do("click btnBold");
+            Assert.False(IsChecked(app, "btnBold"));
+
+            XElement run = Face(Save(app), 0).Descendants("Run").First();
+            Assert.Equal(new[] { "Mona", null, "Italic" }, new[] { run.Value, (string)run.Attribute("FontWeight"), (string)run.Attribute("FontStyle") });
+        }
+
+        [Fact]
         public void FontSizeAndColourApplyToTheSelection()
         {
             TestApp app = Open("<Run>Mona Lisa</Run>");
@@ -274,6 +290,18 @@ namespace ArtHistoryFlashcards.Tests
             Do(app, "click BtnInsertSymbol", "select ListBox ©");
 
             Assert.Equal(new[] { "Mona Lisa©" }, Fronts(Save(app), "S"));
+        }
+
+        [Fact]
+        public void ALoadedTextBoxHasTheCutCopyAndPasteMenu()
+        {
+            TestApp app = Open("<Run>Mona Lisa</Run>");
+
+            Do(app, "click \"Mona Lisa\"", "select \"Mona Lisa\" 0 5", "rclick \"Mona Lisa\"", "click CopyButton");
+            Do(app, "select \"Mona Lisa\" 9 0", "rclick \"Mona Lisa\"", "click PasteButton");
+            Do(app, "select \"Mona LisaMona \" 0 5", "rclick \"Mona LisaMona \"", "click CutButton");
+
+            Assert.Equal(new[] { "LisaMona " }, Fronts(Save(app), "S"));
         }
 
         [Fact]

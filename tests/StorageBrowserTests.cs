@@ -48,6 +48,29 @@ namespace ArtHistoryFlashcards.Tests
         }
 
         [Fact]
+        public void ASetOrGroupRenamedAgainAfterASaveKeepsTheSecondName()
+        {
+            TestApp app = StorageTests.StartWithCard();
+            app.Do("click BtnSave");
+
+            foreach (string[] names in new[] { new[] { "Second", "Florence", "Siena" }, new[] { "New Card Group", "Italy", "Tuscany" } })
+            {
+                for (int i = 1; i < names.Length; i++)
+                {
+                    app.Do("click \"" + names[i - 1] + "\"");
+                    app.Do("click BtnRename");
+                    app.Do("select TreeViewStorage 0 " + names[i - 1].Length);
+                    app.Do("type TreeViewStorage " + names[i]);
+                    app.Do("key TreeViewStorage Enter");
+                    app.Do("click BtnSave");
+                }
+            }
+
+            Assert.Empty(app.Host.Scripts);
+            Assert.Equal(new[] { "Tuscany", "Tuscany/New Set", "Tuscany/Siena" }, Names(TestApp.Restart()));
+        }
+
+        [Fact]
         public void DeleteRemovesTheSelectedItemAfterTheConfirmation()
         {
             TestApp app = TestApp.StartFresh();

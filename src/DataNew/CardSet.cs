@@ -3,6 +3,7 @@ namespace ArtHistoryFlashcards
     using System.Collections.ObjectModel;
     using System.ComponentModel;
     using System.Linq;
+    using System.Runtime.CompilerServices;
     using System.Xml.Linq;
     public class CardSet : EditingBase, ISerialization
     {
@@ -10,6 +11,11 @@ namespace ArtHistoryFlashcards
 
         private ReadOnlyObservableCollection<Card> readOnlyCards;
 
+        private CardGroup cardGroup;
+
+        private bool isLoaded;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public CardSet(XElement storageElement, CardGroup cardGroup)
             : base(storageElement, (string)storageElement.Attribute(h.av.arg(0x10E8)))
         {
@@ -17,6 +23,7 @@ namespace ArtHistoryFlashcards
             PropertyChanged += CardSet_PropertyChanged;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CardSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == h.av.arg(0x10B2))
@@ -32,12 +39,37 @@ namespace ArtHistoryFlashcards
             }
         }
 
-        public CardGroup CardGroup { get; private set; }
+        public CardGroup CardGroup
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.cardGroup;
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set
+            {
+                this.cardGroup = value;
+            }
+        }
 
-        public bool IsLoaded { get; set; }
+        public bool IsLoaded
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return isLoaded;
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                isLoaded = value;
+            }
+        }
 
         public ReadOnlyObservableCollection<Card> Cards
         {
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 LoadCards();
@@ -45,6 +77,7 @@ namespace ArtHistoryFlashcards
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadCards()
         {
             if (readOnlyCards == null)
@@ -54,6 +87,7 @@ namespace ArtHistoryFlashcards
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Card AddCard()
         {
             Card card = new Card(new XElement(Storage.CardElementName), this);
@@ -61,6 +95,7 @@ namespace ArtHistoryFlashcards
             return card;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddCard(Card card, int index, bool add)
         {
             LoadCards();
@@ -69,6 +104,7 @@ namespace ArtHistoryFlashcards
             card.IsDirty = true;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveCard(Card card)
         {
             LoadCards();
@@ -78,15 +114,18 @@ namespace ArtHistoryFlashcards
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnRemove()
         {
             StorageElement.Remove();
             IsDirty = false;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Save()
         {
             StorageElement.SetAttributeValue(h.av.arg(0x10E8), Name);
+            IsDirty = false;
         }
     }
 }

@@ -301,6 +301,7 @@ namespace ArtHistoryFlashcards
             RichTextBox richTextBox = new RichTextBox();
             richTextBox.BorderThickness = new Thickness(0);
             richTextBox.Background = new SolidColorBrush(Colors.Transparent);
+            new RTBController(richTextBox);
             foreach (XElement paragraphElement in asset.Elements("Paragraph"))
             {
                 Paragraph paragraph = new Paragraph();

@@ -87,7 +87,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
 
-            foreach (ISerialization item in ModifiedItemsContainer.Items)
+            foreach (ISerialization item in ModifiedItemsContainer.Items.ToArray())
             {
                 item.Save();
             }
