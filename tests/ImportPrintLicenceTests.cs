@@ -48,6 +48,7 @@ namespace ArtHistoryFlashcards.Tests
             app.Do("click MenuItem1");
             app.Do("click \"New Set\"");
             app.Do("click BtnImport", file, "OK");
+            Assert.Contains("OpenFileDialog (Import Card Set|*.txt), empty cancels:", app.Output);
             Assert.True(app.Session.IsClosed);
 
             app = TestApp.Restart();

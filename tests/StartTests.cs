@@ -9,15 +9,21 @@ namespace ArtHistoryFlashcards.Tests
     public class StartTests
     {
         [Theory]
-        [InlineData(Start.OutOfBrowser, "MainPage")]
-        [InlineData(Start.OutOfBrowserWithoutElevation, "InstallPage")]
-        [InlineData(Start.InBrowserInstalled, "AlreadyInstalled")]
-        [InlineData(Start.InBrowserNotInstalled, "InstallPage")]
-        public void EachStartShowsItsPage(Start start, string page)
+        [InlineData(Start.OutOfBrowser, "MainPage", false)]
+        [InlineData(Start.OutOfBrowserWithoutElevation, "InstallPage", false)]
+        [InlineData(Start.InBrowserInstalled, "AlreadyInstalled", false)]
+        [InlineData(Start.InBrowserNotInstalled, "InstallPage", true)]
+        public void EachStartShowsItsPage(Start start, string page, bool offersInstall)
         {
             TestApp app = TestApp.StartFresh(start);
 
             Assert.Equal(page, app.Session.App.RootVisual.GetType().Name);
+            Assert.Equal(offersInstall, app.Screen.Contains("#InstallButton"));
+            if (offersInstall)
+            {
+                app.Do("click InstallButton", "Yes");
+                Assert.Equal(InstallState.Installed, app.Session.App.InstallState);
+            }
         }
 
         [Fact]

@@ -8,6 +8,10 @@ namespace ArtHistoryFlashcards
 		public InstallPage()
 		{
 			InitializeComponent();
+			if (Application.Current.IsRunningOutOfBrowser)
+			{
+				InstallButton.Visibility = Visibility.Collapsed;
+			}
 		}
 
 		private void InstallButton_Click(object sender, RoutedEventArgs e)

@@ -263,7 +263,7 @@ namespace ArtHistoryFlashcards
 
 			App.Instance.Save(false);
 
-			FileStream fileStream = MainContent.BrowseForFile("Import Card Set");
+			FileStream fileStream = MainContent.BrowseForFile("Import Card Set|*.txt");
 			if (null != fileStream)
 			{
 				using (fileStream)

@@ -13,6 +13,7 @@ namespace Launcher
     {
         private readonly Func<string> readAnswer;
         private readonly Action<string> write;
+        private bool installed;
 
         public Host(Start start, Func<string> readAnswer, Action<string> write)
         {
@@ -24,7 +25,7 @@ namespace Launcher
         public Start Start { get; }
         public bool IsRunningOutOfBrowser { get { return Start == Start.OutOfBrowser || Start == Start.OutOfBrowserWithoutElevation; } }
         public bool HasElevatedPermissions { get { return Start == Start.OutOfBrowser; } }
-        public InstallState InstallState { get { return Start == Start.InBrowserNotInstalled ? InstallState.NotInstalled : InstallState.Installed; } }
+        public InstallState InstallState { get { return Start == Start.InBrowserNotInstalled && !installed ? InstallState.NotInstalled : InstallState.Installed; } }
 
         /// <summary>Every message box shown: its caption and text.</summary>
         public List<string> Messages { get; } = new List<string>();
@@ -54,12 +55,6 @@ namespace Launcher
             return answer.Length == 0 ? null : answer.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         }
 
-        public string SaveFile(string filter, string defaultExt)
-        {
-            string answer = Ask("SaveFileDialog (" + filter + "), empty cancels:");
-            return answer.Length == 0 ? null : answer;
-        }
-
         public void Printed(string documentName, int pages)
         {
             PrintedPages.Add(pages);
@@ -70,6 +65,13 @@ namespace Launcher
         {
             Scripts.Add(script);
             Console.Error.WriteLine("HtmlPage.Window.Eval: " + script);
+        }
+
+        public bool Install()
+        {
+            installed = Ask("Install application: install this application on this computer? (Yes/No)").Equals("Yes", StringComparison.OrdinalIgnoreCase);
+            if (installed) write("Installed. Start the program with no options to run it out of the browser.");
+            return installed;
         }
     }
 }

@@ -13,9 +13,6 @@ namespace System.Windows.Media.Animation
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
-        public bool AutoReverse { get; set; }
-        public double SpeedRatio { get; set; } = 1;
         internal string Name { get; set; }
 
         public event EventHandler Completed;
@@ -37,11 +34,8 @@ namespace System.Windows.Media.Animation
         public List<Timeline> Children { get; } = new List<Timeline>();
         internal FrameworkElement NameScopeOwner { get; set; }
 
-        public static void SetTargetName(Timeline element, string name) { element.SetValue(TargetNameProperty, name); }
         public static string GetTargetName(Timeline element) { return (string)element.GetValue(TargetNameProperty); }
-        public static void SetTargetProperty(Timeline element, PropertyPath path) { element.SetValue(TargetPropertyProperty, path); }
         public static PropertyPath GetTargetProperty(Timeline element) { return (PropertyPath)element.GetValue(TargetPropertyProperty); }
-        public static void SetTarget(Timeline timeline, DependencyObject target) { }
 
         public void Begin()
         {
@@ -74,23 +68,14 @@ namespace System.Windows.Media.Animation
             object end = animation.EndValue(d.GetValue(dp));
             if (end != DependencyProperty.UnsetValue) d.SetValue(dp, end);
         }
-
-        public void Stop() { }
-        public void Pause() { }
-        public void Resume() { }
-        public void Seek(TimeSpan offset) { }
-        public void SkipToFill() { }
     }
 
     public sealed class DoubleAnimation : Timeline
     {
-        public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
         internal override object EndValue(object current)
         {
             if (To.HasValue) return To.Value;
-            if (By.HasValue) return (From ?? (double)current) + By.Value;
             return DependencyProperty.UnsetValue;
         }
     }

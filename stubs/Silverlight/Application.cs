@@ -19,10 +19,7 @@ namespace System.Windows
     public enum MessageBoxButton { OK = 0, OKCancel = 1 }
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
 
-    public class StartupEventArgs : EventArgs
-    {
-        public IDictionary<string, string> InitParams { get; } = new Dictionary<string, string>();
-    }
+    public class StartupEventArgs : EventArgs { }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
@@ -48,10 +45,11 @@ namespace System.Windows
         MessageBoxResult ShowMessage(string text, string caption, MessageBoxButton button);
         /// <summary>The chosen files' paths, or null when the dialog is cancelled.</summary>
         string[] OpenFile(string filter, bool multiselect);
-        string SaveFile(string filter, string defaultExt);
         /// <summary>Asked once a document is printed; says how many pages it was.</summary>
         void Printed(string documentName, int pages);
         void Eval(string script);
+        /// <summary>Asks the user whether to install the application; true (and installed) on yes.</summary>
+        bool Install();
     }
 
     internal sealed class BufferedWebRequestCreator : Net.IWebRequestCreate
@@ -117,7 +115,14 @@ namespace System.Windows
         public event CheckAndDownloadUpdateCompletedEventHandler CheckAndDownloadUpdateCompleted;
         public event EventHandler InstallStateChanged;
 
-        public bool Install() { return false; }
+        /// <summary>As in Silverlight: asks the user and, on yes, the application is installed; throws when it already is.</summary>
+        public bool Install()
+        {
+            if (InstallState == InstallState.Installed) throw new InvalidOperationException("The application is already installed.");
+            if (!Host.Install()) return false;
+            InstallStateChanged?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
 
         /// <summary>No update server here: the answer is always "no update".</summary>
         public void CheckAndDownloadUpdateAsync()
@@ -190,10 +195,6 @@ namespace System.Windows
 
         public double Width { get; set; } = 1024;
         public double Height { get; set; } = 768;
-        public double Top { get; set; }
-        public double Left { get; set; }
-        public bool TopMost { get; set; }
-        public bool IsActive { get { return !IsClosed; } }
         public bool IsClosed { get; private set; }
         public int DragMoves { get; private set; }
 
@@ -218,7 +219,6 @@ namespace System.Windows
         }
 
         public void DragMove() { DragMoves++; }
-        public void Activate() { }
     }
 
     public static class MessageBox
@@ -236,22 +236,17 @@ namespace System.Windows
         private static string text = "";
         public static void SetText(string value) { text = value ?? ""; }
         public static string GetText() { return text; }
-        public static bool ContainsText() { return text.Length > 0; }
     }
 
     public class Analytics
     {
         public System.Collections.ObjectModel.ReadOnlyCollection<GpuInformation> GpuCollection { get; } =
             new System.Collections.ObjectModel.ReadOnlyCollection<GpuInformation>(new List<GpuInformation>());
-        public float AverageProcessLoad { get { return 0; } }
-        public float AverageProcessorLoad { get { return 0; } }
     }
 
     public class GpuInformation
     {
-        public string DriverVersion { get; internal set; }
         public int DeviceId { get; internal set; }
-        public int VendorId { get; internal set; }
     }
 }
 
@@ -259,8 +254,7 @@ namespace System.ComponentModel
 {
     public class ClosingEventArgs : CancelEventArgs
     {
-        public ClosingEventArgs(bool isCancelable) { IsCancelable = isCancelable; }
-        public bool IsCancelable { get; }
+        public ClosingEventArgs(bool isCancelable) { }
     }
 }
 
@@ -268,8 +262,7 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; }
         public Stream Stream { get; }
-        public string ContentType { get; }
     }
 }

@@ -11,26 +11,13 @@ using System.Windows.Markup;
 namespace System.Windows.Data
 {
     public enum BindingMode { OneWay = 1, OneTime = 2, TwoWay = 3 }
-    public enum RelativeSourceMode { TemplatedParent = 1, Self = 2 }
     public interface IValueConverter
     {
         object Convert(object value, Type targetType, object parameter, CultureInfo culture);
         object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public class RelativeSource
-    {
-        public RelativeSource() { }
-        public RelativeSource(RelativeSourceMode mode) { Mode = mode; }
-        public RelativeSourceMode Mode { get; set; }
-    }
-
-    public abstract class BindingBase
-    {
-        public object FallbackValue { get; set; }
-        public string StringFormat { get; set; }
-        public object TargetNullValue { get; set; }
-    }
+    public abstract class BindingBase { }
 
     public class Binding : BindingBase
     {
@@ -41,12 +28,8 @@ namespace System.Windows.Data
         public object Source { get; set; }
         public string ElementName { get; set; }
         internal FrameworkElement ElementScope { get; set; }
-        public RelativeSource RelativeSource { get; set; }
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
-        public CultureInfo ConverterCulture { get; set; }
-        public bool ValidatesOnExceptions { get; set; }
-        public bool NotifyOnValidationError { get; set; }
     }
 
     public class BindingExpressionBase { }
@@ -129,7 +112,8 @@ namespace System.Windows.Data
         {
             foreach ((INotifyPropertyChanged source, PropertyChangedEventHandler handler) in listening) source.PropertyChanged -= handler;
             listening.Clear();
-            if (sourceElement != null) sourceElement = null;
+            if (sourceElement != null) DependencyObjectWatch.Unwatch(sourceElement, this);
+            sourceElement = null;
         }
 
         /// <summary>Walks the path from the source, listening to each step; returns the last object and member.</summary>
@@ -202,15 +186,11 @@ namespace System.Windows.Data
             }
             else
             {
-                value = ParentBinding.FallbackValue ?? property.Metadata.DefaultValue;
+                value = property.Metadata.DefaultValue;
             }
             if (ParentBinding.Converter != null && resolved)
             {
                 value = ParentBinding.Converter.Convert(value, property.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
-            }
-            else if (ParentBinding.StringFormat != null && value != null)
-            {
-                value = string.Format(ParentBinding.StringFormat.Contains("{") ? ParentBinding.StringFormat : "{0:" + ParentBinding.StringFormat + "}", value);
             }
             if (value is string s && property.PropertyType != typeof(string) && property.PropertyType != typeof(object))
             {
@@ -272,6 +252,11 @@ namespace System.Windows.Data
         {
             List<WeakReference<BindingExpression>> list = watchers.GetOrCreateValue(d);
             list.Add(new WeakReference<BindingExpression>(expression));
+        }
+
+        public static void Unwatch(DependencyObject d, BindingExpression expression)
+        {
+            if (watchers.TryGetValue(d, out List<WeakReference<BindingExpression>> list)) list.RemoveAll(weak => !weak.TryGetTarget(out BindingExpression e) || e == expression);
         }
 
         public static void Changed(DependencyObject d)

@@ -16,7 +16,6 @@ namespace System.Windows.Controls
 {
     public enum Orientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
-    public enum ClickMode { Release, Press, Hover }
     public enum SelectionMode { Single, Multiple, Extended }
 
     public class Control : FrameworkElement
@@ -26,17 +25,13 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ForegroundProperty = Dp.R<Control, Brush>("Foreground");
         public static readonly DependencyProperty BorderBrushProperty = Dp.R<Control, Brush>("BorderBrush");
         public static readonly DependencyProperty BorderThicknessProperty = Dp.R<Control, Thickness>("BorderThickness");
-        public static readonly DependencyProperty PaddingProperty = Dp.R<Control, Thickness>("Padding");
         public static readonly DependencyProperty FontFamilyProperty = Dp.R<Control, FontFamily>("FontFamily", new FontFamily("Portable User Interface"));
         public static readonly DependencyProperty FontSizeProperty = Dp.R<Control, double>("FontSize", 11.0);
         public static readonly DependencyProperty FontWeightProperty = Dp.R<Control, FontWeight>("FontWeight", FontWeights.Normal);
         public static readonly DependencyProperty FontStyleProperty = Dp.R<Control, FontStyle>("FontStyle", FontStyles.Normal);
-        public static readonly DependencyProperty FontStretchProperty = Dp.R<Control, FontStretch>("FontStretch");
-        public static readonly DependencyProperty IsEnabledProperty = Dp.R<Control, bool>("IsEnabled", true, (d, e) => ((Control)d).IsEnabledChanged?.Invoke(d, e));
+        public static readonly DependencyProperty IsEnabledProperty = Dp.R<Control, bool>("IsEnabled", true);
         public static readonly DependencyProperty IsTabStopProperty = Dp.R<Control, bool>("IsTabStop", true);
-        public static readonly DependencyProperty TabIndexProperty = Dp.R<Control, int>("TabIndex", int.MaxValue);
         public static readonly DependencyProperty HorizontalContentAlignmentProperty = Dp.R<Control, HorizontalAlignment>("HorizontalContentAlignment");
-        public static readonly DependencyProperty VerticalContentAlignmentProperty = Dp.R<Control, VerticalAlignment>("VerticalContentAlignment");
         public static readonly DependencyProperty DefaultStyleKeyProperty = Dp.R<Control, object>("DefaultStyleKey");
 
         private bool templateApplied;
@@ -47,20 +42,14 @@ namespace System.Windows.Controls
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
-        public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
         public FontFamily FontFamily { get { return (FontFamily)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public FontWeight FontWeight { get { return (FontWeight)GetValue(FontWeightProperty); } set { SetValue(FontWeightProperty, value); } }
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
-        public FontStretch FontStretch { get { return (FontStretch)GetValue(FontStretchProperty); } set { SetValue(FontStretchProperty, value); } }
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
         public bool IsTabStop { get { return (bool)GetValue(IsTabStopProperty); } set { SetValue(IsTabStopProperty, value); } }
-        public int TabIndex { get { return (int)GetValue(TabIndexProperty); } set { SetValue(TabIndexProperty, value); } }
         public HorizontalAlignment HorizontalContentAlignment { get { return (HorizontalAlignment)GetValue(HorizontalContentAlignmentProperty); } set { SetValue(HorizontalContentAlignmentProperty, value); } }
-        public VerticalAlignment VerticalContentAlignment { get { return (VerticalAlignment)GetValue(VerticalContentAlignmentProperty); } set { SetValue(VerticalContentAlignmentProperty, value); } }
         protected object DefaultStyleKey { get { return GetValue(DefaultStyleKeyProperty); } set { SetValue(DefaultStyleKeyProperty, value); } }
-
-        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
 
         public bool Focus()
         {
@@ -105,11 +94,7 @@ namespace System.Windows.Controls
 
         protected virtual void OnDrop(DragEventArgs e) { }
         internal void RaiseOnDrop(DragEventArgs e) { OnDrop(e); }
-        protected virtual void OnMouseEnter(MouseEventArgs e) { }
-        protected virtual void OnMouseLeave(MouseEventArgs e) { }
         protected virtual void OnMouseMove(MouseEventArgs e) { }
-
-        protected virtual System.Windows.Automation.Peers.AutomationPeer OnCreateAutomationPeer() { return null; }
     }
 
     /// <summary>Finds a control's default style in the Themes/Generic.xaml of its assembly.</summary>
@@ -197,7 +182,6 @@ namespace System.Windows.Controls
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         internal override void BeforeLoaded()
         {
@@ -302,14 +286,11 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = Dp.A<Canvas, double>("Left", 0.0);
         public static readonly DependencyProperty TopProperty = Dp.A<Canvas, double>("Top", 0.0);
-        public static readonly DependencyProperty ZIndexProperty = Dp.A<Canvas, int>("ZIndex", 0);
 
         public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
         public static void SetLeft(UIElement element, double length) { element.SetValue(LeftProperty, length); }
         public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
         public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
-        public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
-        public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
     }
 
     public class StackPanel : Panel
@@ -321,8 +302,6 @@ namespace System.Windows.Controls
     public class RowDefinition : DependencyObject
     {
         public GridLength Height { get; set; } = new GridLength(1, GridUnitType.Star);
-        public double MinHeight { get; set; }
-        public double MaxHeight { get; set; } = double.PositiveInfinity;
         public double ActualHeight { get { return Height.IsAbsolute ? Height.Value : 0; } }
     }
 
@@ -339,20 +318,12 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty RowProperty = Dp.A<Grid, int>("Row", 0);
         public static readonly DependencyProperty ColumnProperty = Dp.A<Grid, int>("Column", 0);
-        public static readonly DependencyProperty RowSpanProperty = Dp.A<Grid, int>("RowSpan", 1);
         public static readonly DependencyProperty ColumnSpanProperty = Dp.A<Grid, int>("ColumnSpan", 1);
 
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
-        public bool ShowGridLines { get; set; }
 
-        public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
         public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
-        public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static int GetRowSpan(FrameworkElement element) { return (int)element.GetValue(RowSpanProperty); }
-        public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
-        public static int GetColumnSpan(FrameworkElement element) { return (int)element.GetValue(ColumnSpanProperty); }
         public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
@@ -372,8 +343,6 @@ namespace System.Windows.Controls
         public Brush Background { get { return (Brush)GetValue(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
         public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
-        public CornerRadius CornerRadius { get; set; }
-        public Thickness Padding { get; set; }
 
         internal override IEnumerable<DependencyObject> VisualChildren()
         {
@@ -429,17 +398,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ScrollViewer : ContentControl
-    {
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public double HorizontalOffset { get; private set; }
-        public double VerticalOffset { get; private set; }
-        public void ScrollToVerticalOffset(double offset) { VerticalOffset = offset; }
-        public void ScrollToHorizontalOffset(double offset) { HorizontalOffset = offset; }
-        public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value) { }
-        public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value) { }
-    }
+    public class ScrollViewer : ContentControl { }
 
     public class Image : FrameworkElement
     {
@@ -473,21 +432,9 @@ namespace System.Windows.Controls
 
         public Uri Source { get { return (Uri)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
         public bool AutoPlay { get; set; } = true;
-        public Stretch Stretch { get; set; }
-        public double Volume { get; set; } = 0.5;
-        public bool IsMuted { get; set; }
-        public TimeSpan Position { get; set; }
-        public Duration NaturalDuration { get; private set; }
-        public int NaturalVideoWidth { get; private set; }
-        public int NaturalVideoHeight { get; private set; }
-        public MediaElementState CurrentState { get; private set; } = MediaElementState.Closed;
-        public double BufferingProgress { get { return 1; } }
-        public double DownloadProgress { get { return 1; } }
 
         public event RoutedEventHandler MediaOpened;
         public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
-        public event RoutedEventHandler MediaEnded;
-        public event RoutedEventHandler CurrentStateChanged;
 
         public void SetSource(System.IO.Stream stream)
         {
@@ -496,33 +443,17 @@ namespace System.Windows.Controls
 
         private void Open()
         {
-            CurrentState = MediaElementState.Opening;
-            Dispatcher.BeginInvoke(() =>
-            {
-                CurrentState = AutoPlay ? MediaElementState.Playing : MediaElementState.Stopped;
-                MediaOpened?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-            });
+            Dispatcher.BeginInvoke(() => MediaOpened?.Invoke(this, new RoutedEventArgs { OriginalSource = this }));
         }
 
-        public void Play() { SetState(MediaElementState.Playing); }
-        public void Pause() { SetState(MediaElementState.Paused); }
-        public void Stop() { SetState(MediaElementState.Stopped); Position = TimeSpan.Zero; }
-
-        private void SetState(MediaElementState state)
-        {
-            CurrentState = state;
-            CurrentStateChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-        }
+        public void Play() { }
     }
-
-    public enum MediaElementState { Closed, Opening, Individualizing, AcquiringLicense, Buffering, Playing, Paused, Stopped }
 
     public class ToolTip : ContentControl { }
 
     public static class ToolTipService
     {
         public static readonly DependencyProperty ToolTipProperty = Dp.A<ToolTip, object>("ToolTip");
-        public static object GetToolTip(DependencyObject element) { return element.GetValue(ToolTipProperty); }
         public static void SetToolTip(DependencyObject element, object value) { element.SetValue(ToolTipProperty, value); }
     }
 
@@ -537,10 +468,7 @@ namespace System.Windows.Controls
     }
 
     [ContentProperty("Child")]
-    public class GridSplitter : Control
-    {
-        public bool ShowsPreview { get; set; }
-    }
+    public class GridSplitter : Control { }
 
     public class ItemsPresenter : FrameworkElement
     {

@@ -47,8 +47,6 @@ namespace System.Windows
         internal PropertyMetadata Metadata { get; }
         internal bool IsAttached { get; }
 
-        public PropertyMetadata GetMetadata(Type forType) { return Metadata; }
-
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
             return new DependencyProperty(name, propertyType, ownerType, typeMetadata, false);
@@ -98,8 +96,6 @@ namespace System.Windows
 
         public Dispatcher Dispatcher { get { return Dispatcher.Main; } }
 
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
-
         public object GetValue(DependencyProperty dp)
         {
             if (values.TryGetValue(dp, out object value)) return value;
@@ -139,14 +135,6 @@ namespace System.Windows
             object old = GetValue(dp);
             values[dp] = value;
             if (!Equals(old, value)) OnPropertyChangedCore(dp, old, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            object old = GetValue(dp);
-            values.Remove(dp);
-            object now = GetValue(dp);
-            if (!Equals(old, now)) OnPropertyChangedCore(dp, old, now);
         }
 
         internal virtual void OnPropertyChangedCore(DependencyProperty dp, object oldValue, object newValue)

@@ -84,15 +84,6 @@ namespace System.Windows.Threading
             return ran || operations > 0;
         }
 
-        /// <summary>Runs the queue until the main window closes.</summary>
-        public void RunUntilStopped()
-        {
-            while (!stopped)
-            {
-                Run(queue.Take());
-            }
-        }
-
         internal static void Run(Action action)
         {
             try

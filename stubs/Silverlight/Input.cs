@@ -30,7 +30,6 @@ namespace System.Windows.Input
     {
         public KeyEventArgs(Key key) { Key = key; }
         public Key Key { get; }
-        public int PlatformKeyCode { get; set; }
         public bool Handled { get; set; }
     }
 
@@ -101,8 +100,6 @@ namespace System.Windows
     public interface IDataObject
     {
         object GetData(string format);
-        bool GetDataPresent(string format);
-        string[] GetFormats();
         void SetData(string format, object data);
     }
 
@@ -115,8 +112,6 @@ namespace System.Windows
     {
         private readonly System.Collections.Generic.Dictionary<string, object> data = new System.Collections.Generic.Dictionary<string, object>();
         public object GetData(string format) { return data.TryGetValue(format, out object value) ? value : null; }
-        public bool GetDataPresent(string format) { return data.ContainsKey(format); }
-        public string[] GetFormats() { return new System.Collections.Generic.List<string>(data.Keys).ToArray(); }
         public void SetData(string format, object value) { data[format] = value; }
     }
 

@@ -22,8 +22,6 @@ namespace System.Windows.Controls.Primitives
 
         public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
         public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
-        public ClickMode ClickMode { get; set; }
-        public bool IsPressed { get; private set; }
 
         public event RoutedEventHandler Click;
 
@@ -47,18 +45,15 @@ namespace System.Windows.Controls.Primitives
         public static readonly DependencyProperty IsCheckedProperty = Dp.R<ToggleButton, bool?>("IsChecked", false, (d, e) => ((ToggleButton)d).OnIsCheckedChanged((bool?)e.NewValue));
 
         public bool? IsChecked { get { return (bool?)GetValue(IsCheckedProperty); } set { SetValue(IsCheckedProperty, value); } }
-        public bool IsThreeState { get; set; }
 
         public event RoutedEventHandler Checked;
         public event RoutedEventHandler Unchecked;
-        public event RoutedEventHandler Indeterminate;
 
         internal virtual void OnIsCheckedChanged(bool? value)
         {
             RoutedEventArgs e = new RoutedEventArgs { OriginalSource = this };
             if (value == true) Checked?.Invoke(this, e);
             else if (value == false) Unchecked?.Invoke(this, e);
-            else Indeterminate?.Invoke(this, e);
         }
 
         protected override void OnClick()
@@ -80,8 +75,6 @@ namespace System.Windows.Controls.Primitives
         public double Value { get { return (double)GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
         public double Maximum { get { return (double)GetValue(MaximumProperty); } set { SetValue(MaximumProperty, value); } }
         public double Minimum { get { return (double)GetValue(MinimumProperty); } set { SetValue(MinimumProperty, value); } }
-        public double SmallChange { get; set; } = 0.1;
-        public double LargeChange { get; set; } = 1;
 
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
     }
@@ -109,7 +102,6 @@ namespace System.Windows.Controls.Primitives
         public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SetValue(SelectedItemProperty, value); } }
         public object SelectedValue { get { return SelectedItem; } set { SelectedItem = value; } }
-        public string SelectedValuePath { get; set; }
 
         public event SelectionChangedEventHandler SelectionChanged;
 
@@ -237,7 +229,6 @@ namespace System.Windows.Controls.Primitives
         public double HorizontalOffset { get; set; }
         public double VerticalOffset { get; set; }
 
-        public event EventHandler Opened;
         public event EventHandler Closed;
 
         private void OnIsOpenChanged(bool open)
@@ -246,7 +237,6 @@ namespace System.Windows.Controls.Primitives
             {
                 OpenWindows.Add(this);
                 RaiseLoaded();
-                Opened?.Invoke(this, EventArgs.Empty);
             }
             else
             {
@@ -278,11 +268,7 @@ namespace System.Windows.Controls
     }
 
     public class Button : ButtonBase { }
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
-    }
+    public class HyperlinkButton : ButtonBase { }
     public class CheckBox : ToggleButton { }
 
     public class RadioButton : ToggleButton
@@ -308,9 +294,8 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
+        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { AddedItems = addedItems; }
         public IList AddedItems { get; }
-        public IList RemovedItems { get; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -323,7 +308,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty ItemsSourceProperty = Dp.R<ItemsControl, IEnumerable>("ItemsSource", null, (d, e) => ((ItemsControl)d).OnItemsSourceChanged((IEnumerable)e.OldValue, (IEnumerable)e.NewValue));
         public static readonly DependencyProperty ItemTemplateProperty = Dp.R<ItemsControl, DataTemplate>("ItemTemplate", null, (d, e) => ((ItemsControl)d).Regenerate());
-        public static readonly DependencyProperty DisplayMemberPathProperty = Dp.R<ItemsControl, string>("DisplayMemberPath");
 
         private readonly Dictionary<object, DependencyObject> containers = new Dictionary<object, DependencyObject>(ReferenceEqualityComparer.Instance);
         private readonly List<DependencyObject> containerList = new List<DependencyObject>();
@@ -338,8 +322,6 @@ namespace System.Windows.Controls
         public ItemCollection Items { get; }
         public IEnumerable ItemsSource { get { return (IEnumerable)GetValue(ItemsSourceProperty); } set { SetValue(ItemsSourceProperty, value); } }
         public DataTemplate ItemTemplate { get { return (DataTemplate)GetValue(ItemTemplateProperty); } set { SetValue(ItemTemplateProperty, value); } }
-        public string DisplayMemberPath { get { return (string)GetValue(DisplayMemberPathProperty); } set { SetValue(DisplayMemberPathProperty, value); } }
-        public ItemsPanelTemplate ItemsPanel { get; set; }
         public Style ItemContainerStyle { get; set; }
         public ItemContainerGenerator ItemContainerGenerator { get; }
 
@@ -395,7 +377,6 @@ namespace System.Windows.Controls
                 DependencyObject container = containers[gone];
                 containers.Remove(gone);
                 containerList.Remove(container);
-                if (container != gone) ClearContainerForItemOverride(container, gone);
                 Orphan(this, container);
             }
             containerList.Clear();
@@ -426,7 +407,7 @@ namespace System.Windows.Controls
             if (element is ContentControl cc)
             {
                 cc.ContentTemplate = ItemTemplate;
-                cc.Content = DisplayMemberPath != null ? Data.BindingExpression.GetMember(item, DisplayMemberPath) : item;
+                cc.Content = item;
                 if (!(item is UIElement)) cc.DataContext = item;
             }
             else if (element is ContentPresenter cp)
@@ -437,8 +418,6 @@ namespace System.Windows.Controls
             }
         }
 
-        protected virtual void ClearContainerForItemOverride(DependencyObject element, object item) { }
-
         internal override IEnumerable<DependencyObject> VisualChildren()
         {
             if (templateRoot != null) return new[] { templateRoot };
@@ -448,11 +427,6 @@ namespace System.Windows.Controls
         public static ItemsControl ItemsControlFromItemContainer(DependencyObject container)
         {
             return VisualTreeHelper.GetParent(container) as ItemsControl;
-        }
-
-        public static ItemsControl GetItemsOwner(DependencyObject element)
-        {
-            return (element as FrameworkElement)?.templatedParent as ItemsControl;
         }
     }
 
@@ -467,12 +441,6 @@ namespace System.Windows.Controls
         {
             List<object> items = owner.ItemsList;
             return index >= 0 && index < items.Count ? owner.ContainerForItem(items[index]) : null;
-        }
-        public object ItemFromContainer(DependencyObject container) { return owner.ItemForContainer(container) ?? DependencyProperty.UnsetValue; }
-        public int IndexFromContainer(DependencyObject container)
-        {
-            object item = owner.ItemForContainer(container);
-            return item == null ? -1 : owner.IndexOfItem(item);
         }
     }
 
@@ -534,8 +502,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty IsDropDownOpenProperty = Dp.R<ComboBox, bool>("IsDropDownOpen", false, (d, e) => ((ComboBox)d).OnIsDropDownOpenChanged((bool)e.NewValue));
 
         public bool IsDropDownOpen { get { return (bool)GetValue(IsDropDownOpenProperty); } set { SetValue(IsDropDownOpenProperty, value); } }
-        public double MaxDropDownHeight { get; set; }
-        public bool IsEditable { get { return false; } }
 
         public event EventHandler DropDownOpened;
         public event EventHandler DropDownClosed;
@@ -568,15 +534,13 @@ namespace System.Windows.Controls
         public bool IsSelected { get { return (bool)GetValue(IsSelectedProperty); } set { SetValue(IsSelectedProperty, value); } }
         public bool IsExpanded { get { return (bool)GetValue(IsExpandedProperty); } set { SetValue(IsExpandedProperty, value); } }
         public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
-        public DataTemplate HeaderTemplate { get; set; }
 
         public event RoutedEventHandler Selected;
-        public event RoutedEventHandler Unselected;
 
         private void OnIsSelectedChanged(bool value)
         {
             if (value) { tree?.OnItemSelected(this); Selected?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
-            else { tree?.OnItemUnselected(this); Unselected?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+            else tree?.OnItemUnselected(this);
         }
 
         protected override DependencyObject GetContainerForItemOverride() { return new TreeViewItem(); }
@@ -585,6 +549,15 @@ namespace System.Windows.Controls
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
             TreeView.Prepare(tree, (TreeViewItem)element, item, ItemTemplate);
+        }
+
+        /// <summary>As in the Toolkit, removing the selected item selects the item it was removed from.</summary>
+        internal override void OnItemsChanged()
+        {
+            TreeViewItem selected = tree?.selectedContainer;
+            bool held = selected != null && ContainersList.Contains(selected);
+            base.OnItemsChanged();
+            if (held && !ContainersList.Contains(selected)) IsSelected = true;
         }
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
@@ -607,7 +580,7 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty SelectedItemProperty = Dp.R<TreeView, object>("SelectedItem");
 
-        private TreeViewItem selectedContainer;
+        internal TreeViewItem selectedContainer;
 
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } private set { SetValueCore(SelectedItemProperty, value); } }
         public object SelectedValue { get { return SelectedItem; } }
@@ -715,11 +688,7 @@ namespace System.Windows.Controls
 
     public class DataGridTextColumn : DataGridBoundColumn { }
 
-    public class DataGridRow : Control
-    {
-        public object Item { get { return DataContext; } }
-        public int GetIndex() { return (VisualTreeHelper.GetParent(this) as DataGrid)?.IndexOfItem(DataContext) ?? -1; }
-    }
+    public class DataGridRow : Control { }
 
     public class DataGridRowEventArgs : EventArgs
     {
@@ -738,7 +707,6 @@ namespace System.Windows.Controls
         public IList SelectedItems { get { return selectedItems; } }
 
         public event EventHandler<DataGridRowEventArgs> LoadingRow;
-        public event EventHandler<DataGridRowEventArgs> UnloadingRow;
 
         internal override void OnSelectedItemsChanged(List<object> removed, List<object> added)
         {
@@ -785,29 +753,17 @@ namespace System.Windows.Controls
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public IEnumerable ItemsSource { get { return (IEnumerable)GetValue(ItemsSourceProperty); } set { SetValue(ItemsSourceProperty, value); } }
         public object SelectedItem { get; set; }
-        public int MinimumPrefixLength { get; set; } = 1;
-        public int MinimumPopulateDelay { get; set; }
         public bool IsDropDownOpen { get; set; }
-        public bool IsTextCompletionEnabled { get; set; }
         public DataTemplate ItemTemplate { get; set; }
-        public string Watermark { get; set; }
 
         public event RoutedEventHandler TextChanged;
         public event PopulatingEventHandler Populating;
-        public event RoutedEventHandler Populated;
         public event SelectionChangedEventHandler SelectionChanged;
 
         private void OnTextChanged()
         {
             TextChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-            if ((Text ?? "").Length >= MinimumPrefixLength)
-            {
-                PopulatingEventArgs e = new PopulatingEventArgs(Text) { OriginalSource = this };
-                Populating?.Invoke(this, e);
-                if (!e.Cancel) PopulateComplete();
-            }
+            if (!string.IsNullOrEmpty(Text)) Populating?.Invoke(this, new PopulatingEventArgs(Text) { OriginalSource = this });
         }
-
-        public void PopulateComplete() { Populated?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
     }
 }

@@ -65,12 +65,7 @@ namespace System.Windows.Media
         public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
     }
 
-    public abstract class Brush : DependencyObject
-    {
-        public double Opacity { get; set; } = 1;
-        public Transform Transform { get; set; }
-        public Transform RelativeTransform { get; set; }
-    }
+    public abstract class Brush : DependencyObject { }
 
     public sealed class SolidColorBrush : Brush
     {
@@ -101,16 +96,6 @@ namespace System.Windows.Media
 
     public sealed class LinearGradientBrush : GradientBrush
     {
-        public LinearGradientBrush() { EndPoint = new Point(1, 1); }
-        public LinearGradientBrush(GradientStopCollection gradientStopCollection, double angle) : this() { GradientStops = gradientStopCollection; }
-        public LinearGradientBrush(Color startColor, Color endColor, double angle) : this()
-        {
-            GradientStops.Add(new GradientStop { Color = startColor, Offset = 0 });
-            GradientStops.Add(new GradientStop { Color = endColor, Offset = 1 });
-        }
-        public Point StartPoint { get; set; }
-        public Point EndPoint { get; set; }
-
         public override string ToString() { return string.Join("-", GradientStops.Select(s => s.Color.ToString())); }
     }
 
@@ -131,11 +116,6 @@ namespace System.Windows.Media
     {
         public Point Transform(Point point) { return TryTransform(point, out Point result) ? result : point; }
         public abstract bool TryTransform(Point inPoint, out Point outPoint);
-        public Rect TransformBounds(Rect rect)
-        {
-            Point a = Transform(new Point(rect.Left, rect.Top)), b = Transform(new Point(rect.Right, rect.Bottom));
-            return new Rect(a, b);
-        }
         public virtual GeneralTransform Inverse { get { return null; } }
     }
 
@@ -207,53 +187,20 @@ namespace System.Windows.Media
         internal override Matrix Value { get { return new Matrix(ScaleX, 0, 0, ScaleY, CenterX - ScaleX * CenterX, CenterY - ScaleY * CenterY); } }
     }
 
-    public sealed class RotateTransform : Transform
-    {
-        public static readonly DependencyProperty AngleProperty = Dp.R<RotateTransform, double>("Angle", 0.0);
-        public double Angle { get { return (double)GetValue(AngleProperty); } set { SetValue(AngleProperty, value); } }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        internal override Matrix Value
-        {
-            get
-            {
-                double r = Angle * Math.PI / 180, c = Math.Cos(r), s = Math.Sin(r);
-                return new Matrix(c, s, -s, c, CenterX - c * CenterX + s * CenterY, CenterY - s * CenterX - c * CenterY);
-            }
-        }
-    }
-
     public abstract class Projection : DependencyObject { }
 
     public sealed class PlaneProjection : Projection
     {
-        public static readonly DependencyProperty RotationXProperty = Dp.R<PlaneProjection, double>("RotationX", 0.0);
         public static readonly DependencyProperty RotationYProperty = Dp.R<PlaneProjection, double>("RotationY", 0.0);
-        public static readonly DependencyProperty RotationZProperty = Dp.R<PlaneProjection, double>("RotationZ", 0.0);
-        public double RotationX { get { return (double)GetValue(RotationXProperty); } set { SetValue(RotationXProperty, value); } }
         public double RotationY { get { return (double)GetValue(RotationYProperty); } set { SetValue(RotationYProperty, value); } }
-        public double RotationZ { get { return (double)GetValue(RotationZProperty); } set { SetValue(RotationZProperty, value); } }
-        public double CenterOfRotationX { get; set; } = 0.5;
-        public double CenterOfRotationY { get; set; } = 0.5;
-        public double GlobalOffsetZ { get; set; }
     }
 
-    public abstract class Geometry : DependencyObject
-    {
-        public Rect Bounds { get { return this is RectangleGeometry r ? r.Rect : new Rect(); } }
-        public Transform Transform { get; set; }
-    }
+    public abstract class Geometry : DependencyObject { }
 
     public sealed class RectangleGeometry : Geometry
     {
         public Rect Rect { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
     }
-
-    public sealed class PathGeometry : Geometry { }
-
-    public sealed class DoubleCollection : List<double> { }
 
     public static class VisualTreeHelper
     {
@@ -316,14 +263,8 @@ namespace System.Windows
 
     public static class FontWeights
     {
-        public static FontWeight Thin { get { return new FontWeight { Weight = 100 }; } }
-        public static FontWeight Light { get { return new FontWeight { Weight = 300 }; } }
         public static FontWeight Normal { get { return new FontWeight { Weight = 400 }; } }
-        public static FontWeight Medium { get { return new FontWeight { Weight = 500 }; } }
-        public static FontWeight SemiBold { get { return new FontWeight { Weight = 600 }; } }
         public static FontWeight Bold { get { return new FontWeight { Weight = 700 }; } }
-        public static FontWeight ExtraBold { get { return new FontWeight { Weight = 800 }; } }
-        public static FontWeight Black { get { return new FontWeight { Weight = 900 }; } }
     }
 
     public struct FontStyle
@@ -342,8 +283,6 @@ namespace System.Windows
         public static FontStyle Italic { get { return new FontStyle { Style = 2 }; } }
     }
 
-    public struct FontStretch { }
-
     public sealed class TextDecorationCollection
     {
         internal TextDecorationCollection() { }
@@ -358,8 +297,6 @@ namespace System.Windows
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8 }
-
     public abstract class BitmapSource : ImageSource
     {
         public int PixelWidth { get; protected set; }
@@ -415,8 +352,6 @@ namespace System.Windows.Media.Imaging
 
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-
-        public BitmapCreateOptions CreateOptions { get; set; }
 
         public Uri UriSource
         {
@@ -507,9 +442,6 @@ namespace System.Windows.Media.Effects
     {
         public double BlurRadius { get; set; } = 5;
         public Color Color { get; set; }
-        public double Direction { get; set; } = 315;
-        public double Opacity { get; set; } = 1;
-        public double ShadowDepth { get; set; } = 5;
     }
 
 }
@@ -523,15 +455,7 @@ namespace System.Windows.Shapes
         public System.Windows.Media.Brush Fill { get { return (System.Windows.Media.Brush)GetValue(FillProperty); } set { SetValue(FillProperty, value); } }
         public System.Windows.Media.Brush Stroke { get { return (System.Windows.Media.Brush)GetValue(StrokeProperty); } set { SetValue(StrokeProperty, value); } }
         public double StrokeThickness { get; set; } = 1;
-        public System.Windows.Media.DoubleCollection StrokeDashArray { get; set; }
-        public System.Windows.Media.Stretch Stretch { get; set; }
     }
 
-    public sealed class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
-    public sealed class Path : Shape { public System.Windows.Media.Geometry Data { get; set; } }
+    public sealed class Rectangle : Shape { }
 }

@@ -10,27 +10,20 @@ using System.Windows.Media;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadButton : Button
-    {
-        public CornerRadius CornerRadius { get; set; }
-    }
+    public class RadButton : Button { }
 
     public enum WindowStartupLocation { Manual, CenterOwner, CenterScreen }
-    public enum ResizeMode { NoResize, CanMinimize, CanResize }
 
     public class WindowClosedEventArgs : EventArgs
     {
         public bool? DialogResult { get; internal set; }
-        public string PromptResult { get; internal set; }
     }
 
     public class RadWindow : ContentControl
     {
         public object Header { get; set; }
         public WindowStartupLocation WindowStartupLocation { get; set; }
-        public ResizeMode ResizeMode { get; set; } = ResizeMode.CanResize;
         public bool? DialogResult { get; set; }
-        public bool IsModal { get; private set; }
         public bool IsOpen { get; private set; }
 
         public event EventHandler<WindowClosedEventArgs> Closed;
@@ -45,7 +38,6 @@ namespace Telerik.Windows.Controls
 
         public void ShowDialog()
         {
-            IsModal = true;
             Show();
         }
 
@@ -87,9 +79,7 @@ namespace Telerik.Windows.Controls.DragDrop
         public DragStatus Status { get; internal set; }
         public object Payload { get; set; }
         public object DragCue { get; set; }
-        public object ArrowCue { get; set; }
         public Point CurrentDragPoint { get; internal set; }
-        public Point RelativeDragPoint { get; internal set; }
     }
 
     public class DragDropQueryEventArgs : RoutedEventArgs
@@ -133,7 +123,6 @@ namespace Telerik.Windows.Controls.DragDrop
         }
 
         public static DragVisualCue GenerateVisualCue(FrameworkElement source) { return new DragVisualCue(); }
-        public static DragVisualCue GenerateVisualCue() { return new DragVisualCue(); }
 
         /// <summary>Raises one kind of event on the handlers registered on element or above it; true when handled.</summary>
         private static bool Raise(string kind, FrameworkElement element, RoutedEventArgs e)

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Text;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -32,10 +31,7 @@ namespace System.Windows.Controls
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
-        public TextAlignment TextAlignment { get; set; }
         public TextDecorationCollection TextDecorations { get; set; }
-        public Thickness Padding { get; set; }
-        public double LineHeight { get; set; }
         public InlineCollection Inlines { get; }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -74,15 +70,8 @@ namespace System.Windows.Controls
 
         public string Text { get { return (string)GetValue(TextProperty) ?? ""; } set { SetValue(TextProperty, value); } }
         public bool IsReadOnly { get { return (bool)GetValue(IsReadOnlyProperty); } set { SetValue(IsReadOnlyProperty, value); } }
-        public bool AcceptsReturn { get; set; }
-        public int MaxLength { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-        public Brush SelectionBackground { get; set; }
-        public Brush SelectionForeground { get; set; }
-        public Brush CaretBrush { get; set; }
 
         public int SelectionStart { get { return Math.Min(selectionStart, Text.Length); } set { selectionStart = value; SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); } }
         public int SelectionLength { get { return Math.Min(selectionLength, Text.Length - SelectionStart); } set { selectionLength = value; SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); } }
@@ -145,33 +134,12 @@ namespace System.Windows.Controls
         public BlockCollection Blocks { get; }
         public TextSelection Selection { get; }
         public bool IsReadOnly { get; set; }
-        public bool AcceptsReturn { get; set; } = true;
         public TextWrapping TextWrapping { get; set; } = TextWrapping.Wrap;
-        public TextAlignment TextAlignment { get; set; }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-        public Brush CaretBrush { get; set; }
         public TextPointer ContentStart { get { return new TextPointer(this, 0); } }
-        public TextPointer ContentEnd { get { return new TextPointer(this, TextLength); } }
 
         public event RoutedEventHandler SelectionChanged;
         public event ContentChangedEventHandler ContentChanged;
         public event TextChangedEventHandler TextChanged;
-
-        public string Xaml
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder("<Section xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">");
-                foreach (Paragraph p in Blocks.OfType<Paragraph>())
-                {
-                    sb.Append("<Paragraph>");
-                    foreach (Run r in p.Inlines.OfType<Run>()) sb.Append("<Run Text=\"").Append(System.Security.SecurityElement.Escape(r.Text)).Append("\" />");
-                    sb.Append("</Paragraph>");
-                }
-                return sb.Append("</Section>").ToString();
-            }
-        }
 
         /// <summary>The estimate of its text: a line a paragraph, at its largest font size.</summary>
         protected override Size MeasureOverride(Size availableSize)
@@ -193,7 +161,6 @@ namespace System.Windows.Controls
             foreach (Inline inline in inlines)
             {
                 if (inline is Run run) runs.Add(run);
-                else if (inline is Span span) CollectRuns(span.Inlines, runs);
             }
         }
 
@@ -205,7 +172,7 @@ namespace System.Windows.Controls
 
         private static string ParagraphText(IEnumerable<Inline> inlines)
         {
-            return string.Concat(inlines.Select(i => i is Run r ? r.Text ?? "" : i is Span s ? ParagraphText(s.Inlines) : i is LineBreak ? "\n" : ""));
+            return string.Concat(inlines.Select(i => i is Run r ? r.Text ?? "" : ""));
         }
 
         internal int TextLength { get { return PlainText.Length; } }
@@ -218,8 +185,6 @@ namespace System.Windows.Controls
         }
 
         internal void OnSelectionChanged() { SelectionChanged?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
-
-        public TextPointer GetPositionFromPoint(Point point) { return ContentEnd; }
 
         /// <summary>A click puts the caret in the text box: it takes the focus and keeps the click.</summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) { Focus(); e.Handled = true; }
@@ -238,7 +203,6 @@ namespace System.Windows.Documents
         public static readonly DependencyProperty FontFamilyProperty = Dp.R<TextElement, FontFamily>("FontFamily", new FontFamily("Portable User Interface"), Changed);
         public static readonly DependencyProperty FontWeightProperty = Dp.R<TextElement, FontWeight>("FontWeight", FontWeights.Normal, Changed);
         public static readonly DependencyProperty FontStyleProperty = Dp.R<TextElement, FontStyle>("FontStyle", FontStyles.Normal, Changed);
-        public static readonly DependencyProperty FontStretchProperty = Dp.R<TextElement, FontStretch>("FontStretch", null, Changed);
         public static readonly DependencyProperty ForegroundProperty = Dp.R<TextElement, Brush>("Foreground", null, Changed);
         public static readonly DependencyProperty TextDecorationsProperty = Dp.R<TextElement, TextDecorationCollection>("TextDecorations", null, Changed);
 
@@ -248,11 +212,10 @@ namespace System.Windows.Documents
         public FontFamily FontFamily { get { return (FontFamily)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public FontWeight FontWeight { get { return (FontWeight)GetValue(FontWeightProperty); } set { SetValue(FontWeightProperty, value); } }
         public FontStyle FontStyle { get { return (FontStyle)GetValue(FontStyleProperty); } set { SetValue(FontStyleProperty, value); } }
-        public FontStretch FontStretch { get { return (FontStretch)GetValue(FontStretchProperty); } set { SetValue(FontStretchProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public string Name { get; set; }
 
-        internal static readonly DependencyProperty[] Formatting = { FontSizeProperty, FontFamilyProperty, FontWeightProperty, FontStyleProperty, FontStretchProperty, ForegroundProperty, TextDecorationsProperty };
+        internal static readonly DependencyProperty[] Formatting = { FontSizeProperty, FontFamilyProperty, FontWeightProperty, FontStyleProperty, ForegroundProperty, TextDecorationsProperty };
 
         private static void Changed(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((TextElement)d).owner?.OnContentChanged(); }
     }
@@ -273,18 +236,6 @@ namespace System.Windows.Documents
         }
     }
 
-    public sealed class LineBreak : Inline { }
-
-    [ContentProperty("Inlines")]
-    public class Span : Inline
-    {
-        public Span() { Inlines = new InlineCollection(); }
-        public InlineCollection Inlines { get; }
-    }
-
-    public sealed class Bold : Span { public Bold() { FontWeight = FontWeights.Bold; } }
-    public sealed class Italic : Span { public Italic() { FontStyle = FontStyles.Italic; } }
-    public sealed class Underline : Span { public Underline() { TextDecorations = System.Windows.TextDecorations.Underline; } }
     public class InlineCollection : Collection<Inline>
     {
         internal RichTextBox owner;
@@ -305,11 +256,6 @@ namespace System.Windows.Documents
         internal static void Own(TextElement element, RichTextBox owner)
         {
             element.owner = owner;
-            if (element is Span span)
-            {
-                span.Inlines.owner = owner;
-                foreach (Inline inline in span.Inlines) Own(inline, owner);
-            }
             if (element is Paragraph p)
             {
                 p.Inlines.owner = owner;
@@ -318,10 +264,7 @@ namespace System.Windows.Documents
         }
     }
 
-    public abstract class Block : TextElement
-    {
-        public TextAlignment TextAlignment { get; set; }
-    }
+    public abstract class Block : TextElement { }
 
     [ContentProperty("Inlines")]
     public sealed class Paragraph : Block
@@ -367,25 +310,12 @@ namespace System.Windows.Documents
         }
 
         internal int Offset { get; }
-        public bool IsAtInsertionPosition { get { return true; } }
-        public LogicalDirection LogicalDirection { get { return LogicalDirection.Forward; } }
-        public DependencyObject Parent { get { return owner; } }
-        public RichTextBox VisualParent { get { return owner; } }
-
-        public int CompareTo(TextPointer position) { return Offset.CompareTo(position.Offset); }
 
         public TextPointer GetPositionAtOffset(int offset, LogicalDirection direction)
         {
             int target = Offset + offset;
             return target < 0 || target > owner.TextLength ? null : new TextPointer(owner, target);
         }
-
-        public TextPointer GetNextInsertionPosition(LogicalDirection direction)
-        {
-            return GetPositionAtOffset(direction == LogicalDirection.Forward ? 1 : -1, direction);
-        }
-
-        public Rect GetCharacterRect(LogicalDirection direction) { return new Rect(); }
     }
 
     /// <summary>The selection of a RichTextBox, as offsets into its plain text.</summary>
@@ -396,9 +326,6 @@ namespace System.Windows.Documents
 
         internal TextSelection(RichTextBox owner) { this.owner = owner; }
 
-        public TextPointer Start { get { return new TextPointer(owner, start); } }
-        public TextPointer End { get { return new TextPointer(owner, end); } }
-
         public string Text
         {
             get { return owner.PlainText.Substring(start, end - start); }
@@ -408,8 +335,6 @@ namespace System.Windows.Documents
                 Insert(value ?? "");
             }
         }
-
-        public string Xaml { get { return owner.Xaml; } set { } }
 
         public void Select(TextPointer anchorPosition, TextPointer movingPosition)
         {
@@ -443,11 +368,6 @@ namespace System.Windows.Documents
             return runs.All(r => Equals(r.GetValue(formattingProperty), first)) ? first : DependencyProperty.UnsetValue;
         }
 
-        public void Insert(TextElement element)
-        {
-            if (element is Run run) Insert(run.Text);
-        }
-
         /// <summary>Each run with the offset where it starts in the plain text.</summary>
         private List<(Run run, int offset)> Layout()
         {
@@ -472,7 +392,6 @@ namespace System.Windows.Documents
             foreach (Inline inline in inlines)
             {
                 if (inline is Run run) yield return run;
-                else if (inline is Span span) foreach (Run r in RunsOf(span.Inlines)) yield return r;
             }
         }
 
@@ -537,13 +456,7 @@ namespace System.Windows.Documents
 
         private static InlineCollection FindList(InlineCollection inlines, Run run)
         {
-            if (inlines.Contains(run)) return inlines;
-            foreach (Span span in inlines.OfType<Span>())
-            {
-                InlineCollection found = FindList(span.Inlines, run);
-                if (found != null) return found;
-            }
-            return null;
+            return inlines.Contains(run) ? inlines : null;
         }
 
         private void Delete()

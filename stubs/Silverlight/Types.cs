@@ -22,14 +22,11 @@ namespace System.Windows
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public static Size Empty { get { return new Size(double.NegativeInfinity, double.NegativeInfinity); } }
     }
 
     public struct Rect
     {
         public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public Rect(Point location, Size size) : this(location.X, location.Y, size.Width, size.Height) { }
-        public Rect(Point a, Point b) : this(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y)) { }
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
@@ -38,22 +35,7 @@ namespace System.Windows
         public double Top { get { return Y; } }
         public double Right { get { return X + Width; } }
         public double Bottom { get { return Y + Height; } }
-        public bool IsEmpty { get { return Width < 0; } }
-        public static Rect Empty { get { return new Rect { X = double.PositiveInfinity, Y = double.PositiveInfinity, Width = double.NegativeInfinity, Height = double.NegativeInfinity }; } }
         public bool Contains(Point p) { return p.X >= X && p.X <= Right && p.Y >= Y && p.Y <= Bottom; }
-        public void Intersect(Rect r)
-        {
-            double x = Math.Max(X, r.X), y = Math.Max(Y, r.Y);
-            double right = Math.Min(Right, r.Right), bottom = Math.Min(Bottom, r.Bottom);
-            if (right < x || bottom < y) { this = Empty; return; }
-            X = x; Y = y; Width = right - x; Height = bottom - y;
-        }
-        public void Union(Rect r)
-        {
-            if (IsEmpty) { this = r; return; }
-            double x = Math.Min(X, r.X), y = Math.Min(Y, r.Y);
-            Width = Math.Max(Right, r.Right) - x; Height = Math.Max(Bottom, r.Bottom) - y; X = x; Y = y;
-        }
     }
 
     public struct Thickness
@@ -66,16 +48,6 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) : this(uniform, uniform, uniform, uniform) { }
-        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) { TopLeft = topLeft; TopRight = topRight; BottomRight = bottomRight; BottomLeft = bottomLeft; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
     public enum GridUnitType { Auto, Pixel, Star }
 
     public struct GridLength
@@ -84,25 +56,16 @@ namespace System.Windows
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAuto { get { return GridUnitType == GridUnitType.Auto; } }
-        public bool IsStar { get { return GridUnitType == GridUnitType.Star; } }
         public bool IsAbsolute { get { return GridUnitType == GridUnitType.Pixel; } }
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
     }
 
     public struct Duration
     {
-        public Duration(TimeSpan timeSpan) { TimeSpan = timeSpan; HasTimeSpan = true; }
+        public Duration(TimeSpan timeSpan) { TimeSpan = timeSpan; }
         public TimeSpan TimeSpan { get; }
-        public bool HasTimeSpan { get; }
         public static Duration Automatic { get { return new Duration(); } }
         public static implicit operator Duration(TimeSpan timeSpan) { return new Duration(timeSpan); }
-    }
-
-    public class RoutedEvent
-    {
-        internal RoutedEvent(string name) { Name = name; }
-        internal string Name { get; }
     }
 
     public class RoutedEventArgs : EventArgs
@@ -125,7 +88,6 @@ namespace System.Windows
     {
         internal SizeChangedEventArgs(Size newSize) { NewSize = newSize; }
         public Size NewSize { get; }
-        public Size PreviousSize { get; internal set; }
     }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
@@ -142,12 +104,10 @@ namespace System.Windows
         public Style() { }
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get; } = new SetterBaseCollection();
 
         internal void Apply(FrameworkElement element)
         {
-            BasedOn?.Apply(element);
             foreach (Setter setter in Setters)
             {
                 DependencyProperty dp = setter.Property ?? DependencyProperty.Find(element.GetType(), setter.PropertyName);
@@ -177,11 +137,8 @@ namespace System.Windows
         public object Value { get; set; }
     }
 
-    [ContentProperty("MergedDictionaries")]
     public class ResourceDictionary : Dictionary<object, object>
     {
-        public List<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
-        public Uri Source { get; set; }
 
         public new object this[object key]
         {
@@ -189,16 +146,9 @@ namespace System.Windows
             set { base[key] = value; }
         }
 
-        public new bool Contains(object key) { return Find(key, out _); }
-
         internal bool Find(object key, out object value)
         {
-            if (TryGetValue(key, out value)) return true;
-            foreach (ResourceDictionary merged in MergedDictionaries)
-            {
-                if (merged.Find(key, out value)) return true;
-            }
-            return false;
+            return TryGetValue(key, out value);
         }
     }
 
@@ -223,8 +173,6 @@ namespace System.Windows
 
     public class DataTemplate : FrameworkTemplate
     {
-        public Type DataType { get; set; }
-
         public DependencyObject LoadContent() { return Build(null, null, false); }
     }
 
@@ -242,8 +190,6 @@ namespace System.Windows.Controls
     {
         public Type TargetType { get; set; }
     }
-
-    public class ItemsPanelTemplate : FrameworkTemplate { }
 }
 
 namespace System.Windows.Markup

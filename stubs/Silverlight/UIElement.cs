@@ -27,21 +27,17 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextWrapping { Wrap = 1, NoWrap = 2 }
-    public enum TextAlignment { Center, Left, Right, Justify }
-    public enum FlowDirection { LeftToRight, RightToLeft }
 
     public class UIElement : DependencyObject
     {
         public static readonly DependencyProperty VisibilityProperty = Dp.R<UIElement, Visibility>("Visibility");
         public static readonly DependencyProperty OpacityProperty = Dp.R<UIElement, double>("Opacity", 1.0);
         public static readonly DependencyProperty RenderTransformProperty = Dp.R<UIElement, Transform>("RenderTransform");
-        public static readonly DependencyProperty RenderTransformOriginProperty = Dp.R<UIElement, Point>("RenderTransformOrigin");
         public static readonly DependencyProperty ProjectionProperty = Dp.R<UIElement, Projection>("Projection");
         public static readonly DependencyProperty ClipProperty = Dp.R<UIElement, Geometry>("Clip");
         public static readonly DependencyProperty IsHitTestVisibleProperty = Dp.R<UIElement, bool>("IsHitTestVisible", true);
         public static readonly DependencyProperty AllowDropProperty = Dp.R<UIElement, bool>("AllowDrop");
         public static readonly DependencyProperty EffectProperty = Dp.R<UIElement, System.Windows.Media.Effects.Effect>("Effect");
-        public static readonly DependencyProperty UseLayoutRoundingProperty = Dp.R<UIElement, bool>("UseLayoutRounding", true);
 
         internal DependencyObject parent;
         internal Size desiredSize;
@@ -49,52 +45,27 @@ namespace System.Windows
         public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
         public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
         public Transform RenderTransform { get { return (Transform)GetValue(RenderTransformProperty); } set { SetValue(RenderTransformProperty, value); } }
-        public Point RenderTransformOrigin { get { return (Point)GetValue(RenderTransformOriginProperty); } set { SetValue(RenderTransformOriginProperty, value); } }
         public Projection Projection { get { return (Projection)GetValue(ProjectionProperty); } set { SetValue(ProjectionProperty, value); } }
         public Geometry Clip { get { return (Geometry)GetValue(ClipProperty); } set { SetValue(ClipProperty, value); } }
         public bool IsHitTestVisible { get { return (bool)GetValue(IsHitTestVisibleProperty); } set { SetValue(IsHitTestVisibleProperty, value); } }
         public bool AllowDrop { get { return (bool)GetValue(AllowDropProperty); } set { SetValue(AllowDropProperty, value); } }
         public System.Windows.Media.Effects.Effect Effect { get { return (System.Windows.Media.Effects.Effect)GetValue(EffectProperty); } set { SetValue(EffectProperty, value); } }
-        public bool UseLayoutRounding { get { return (bool)GetValue(UseLayoutRoundingProperty); } set { SetValue(UseLayoutRoundingProperty, value); } }
         public Size DesiredSize { get { return desiredSize; } }
-        public Size RenderSize { get { return this is FrameworkElement fe ? new Size(fe.ActualWidth, fe.ActualHeight) : new Size(); } }
 
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
         public event MouseButtonEventHandler MouseRightButtonDown;
         public event MouseButtonEventHandler MouseRightButtonUp;
         public event MouseEventHandler MouseMove;
-        public event MouseEventHandler MouseEnter;
-        public event MouseEventHandler MouseLeave;
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
-        public event MouseEventHandler LostMouseCapture;
         public event DragEventHandler Drop;
-        public event DragEventHandler DragEnter;
-        public event DragEventHandler DragLeave;
-        public event DragEventHandler DragOver;
-
-        internal readonly Dictionary<object, List<Delegate>> extraHandlers = new Dictionary<object, List<Delegate>>();
-
-        public void AddHandler(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo)
-        {
-            if (!extraHandlers.TryGetValue(routedEvent, out List<Delegate> list)) extraHandlers[routedEvent] = list = new List<Delegate>();
-            list.Add(handler);
-        }
-
-        public void RemoveHandler(RoutedEvent routedEvent, Delegate handler)
-        {
-            if (extraHandlers.TryGetValue(routedEvent, out List<Delegate> list)) list.Remove(handler);
-        }
 
         public bool CaptureMouse() { return true; }
         public void ReleaseMouseCapture() { }
-        public void InvalidateMeasure() { }
-        public void InvalidateArrange() { }
         public void UpdateLayout() { }
-        public void Arrange(Rect finalRect) { }
 
         public void Measure(Size availableSize)
         {
@@ -135,10 +106,7 @@ namespace System.Windows
         internal void RaiseMouseRightButtonDown(MouseButtonEventArgs e) { MouseRightButtonDown?.Invoke(this, e); BubbleUp(x => x.RaiseMouseRightButtonDown(e), e); }
         internal void RaiseMouseRightButtonUp(MouseButtonEventArgs e) { MouseRightButtonUp?.Invoke(this, e); BubbleUp(x => x.RaiseMouseRightButtonUp(e), e); }
         internal void RaiseMouseMove(MouseEventArgs e) { MouseMove?.Invoke(this, e); if (VisualTreeHelper.GetParent(this) is UIElement p) p.RaiseMouseMove(e); }
-        internal void RaiseMouseEnter(MouseEventArgs e) { MouseEnter?.Invoke(this, e); }
-        internal void RaiseMouseLeave(MouseEventArgs e) { MouseLeave?.Invoke(this, e); }
-        internal void RaiseLostMouseCapture(MouseEventArgs e) { LostMouseCapture?.Invoke(this, e); }
-        internal void RaiseKeyDown(KeyEventArgs e) { OnKeyDown(e); if (!e.Handled) KeyDown?.Invoke(this, e); BubbleUp(x => x.RaiseKeyDown(e), e); }
+        internal void RaiseKeyDown(KeyEventArgs e) { if (!e.Handled) KeyDown?.Invoke(this, e); BubbleUp(x => x.RaiseKeyDown(e), e); }
         internal void RaiseKeyUp(KeyEventArgs e) { OnKeyUp(e); if (!e.Handled) KeyUp?.Invoke(this, e); BubbleUp(x => x.RaiseKeyUp(e), e); }
         internal void RaiseGotFocus(RoutedEventArgs e) { OnGotFocus(e); GotFocus?.Invoke(this, e); }
         internal void RaiseLostFocus(RoutedEventArgs e) { OnLostFocus(e); LostFocus?.Invoke(this, e); }
@@ -152,7 +120,6 @@ namespace System.Windows
 
         protected virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) { }
         protected virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { }
-        protected virtual void OnKeyDown(KeyEventArgs e) { }
         protected virtual void OnKeyUp(KeyEventArgs e) { }
         protected virtual void OnGotFocus(RoutedEventArgs e) { }
         protected virtual void OnLostFocus(RoutedEventArgs e) { }
@@ -167,9 +134,7 @@ namespace System.Windows
         public static readonly DependencyProperty WidthProperty = Dp.R<FrameworkElement, double>("Width", double.NaN);
         public static readonly DependencyProperty HeightProperty = Dp.R<FrameworkElement, double>("Height", double.NaN);
         public static readonly DependencyProperty MinWidthProperty = Dp.R<FrameworkElement, double>("MinWidth", 0.0);
-        public static readonly DependencyProperty MinHeightProperty = Dp.R<FrameworkElement, double>("MinHeight", 0.0);
         public static readonly DependencyProperty MaxWidthProperty = Dp.R<FrameworkElement, double>("MaxWidth", double.PositiveInfinity);
-        public static readonly DependencyProperty MaxHeightProperty = Dp.R<FrameworkElement, double>("MaxHeight", double.PositiveInfinity);
         public static readonly DependencyProperty MarginProperty = Dp.R<FrameworkElement, Thickness>("Margin");
         public static readonly DependencyProperty HorizontalAlignmentProperty = Dp.R<FrameworkElement, HorizontalAlignment>("HorizontalAlignment", HorizontalAlignment.Stretch);
         public static readonly DependencyProperty VerticalAlignmentProperty = Dp.R<FrameworkElement, VerticalAlignment>("VerticalAlignment", VerticalAlignment.Stretch);
@@ -178,7 +143,6 @@ namespace System.Windows
         public static readonly DependencyProperty StyleProperty = Dp.R<FrameworkElement, Style>("Style", null, (d, e) => ((Style)e.NewValue)?.Apply((FrameworkElement)d));
         public static readonly DependencyProperty CursorProperty = Dp.R<FrameworkElement, Cursor>("Cursor");
         public static readonly DependencyProperty NameProperty = Dp.R<FrameworkElement, string>("Name", "");
-        public static readonly DependencyProperty FlowDirectionProperty = Dp.R<FrameworkElement, FlowDirection>("FlowDirection");
         public static readonly DependencyProperty ActualWidthProperty = Dp.R<FrameworkElement, double>("ActualWidth", 0.0);
         public static readonly DependencyProperty ActualHeightProperty = Dp.R<FrameworkElement, double>("ActualHeight", 0.0);
 
@@ -190,9 +154,7 @@ namespace System.Windows
         public double Width { get { return (double)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
         public double Height { get { return (double)GetValue(HeightProperty); } set { SetValue(HeightProperty, value); } }
         public double MinWidth { get { return (double)GetValue(MinWidthProperty); } set { SetValue(MinWidthProperty, value); } }
-        public double MinHeight { get { return (double)GetValue(MinHeightProperty); } set { SetValue(MinHeightProperty, value); } }
         public double MaxWidth { get { return (double)GetValue(MaxWidthProperty); } set { SetValue(MaxWidthProperty, value); } }
-        public double MaxHeight { get { return (double)GetValue(MaxHeightProperty); } set { SetValue(MaxHeightProperty, value); } }
         public Thickness Margin { get { return (Thickness)GetValue(MarginProperty); } set { SetValue(MarginProperty, value); } }
         public HorizontalAlignment HorizontalAlignment { get { return (HorizontalAlignment)GetValue(HorizontalAlignmentProperty); } set { SetValue(HorizontalAlignmentProperty, value); } }
         public VerticalAlignment VerticalAlignment { get { return (VerticalAlignment)GetValue(VerticalAlignmentProperty); } set { SetValue(VerticalAlignmentProperty, value); } }
@@ -201,8 +163,6 @@ namespace System.Windows
         public Style Style { get { return (Style)GetValue(StyleProperty); } set { SetValue(StyleProperty, value); } }
         public Cursor Cursor { get { return (Cursor)GetValue(CursorProperty); } set { SetValue(CursorProperty, value); } }
         public string Name { get { return (string)GetValue(NameProperty); } set { SetValue(NameProperty, value); } }
-        public FlowDirection FlowDirection { get { return (FlowDirection)GetValue(FlowDirectionProperty); } set { SetValue(FlowDirectionProperty, value); } }
-        public string Language { get; set; }
         public double ActualWidth { get { double w = Width; return double.IsNaN(w) ? (double)GetValue(ActualWidthProperty) : w; } }
         public double ActualHeight { get { double h = Height; return double.IsNaN(h) ? (double)GetValue(ActualHeightProperty) : h; } }
         public DependencyObject Parent { get { return parent; } }
@@ -217,7 +177,6 @@ namespace System.Windows
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
-        public event EventHandler LayoutUpdated;
 
         internal event EventHandler DataContextChangedInternal;
 
@@ -284,7 +243,6 @@ namespace System.Windows
         public virtual void OnApplyTemplate() { }
 
         protected virtual Size MeasureOverride(Size availableSize) { return new Size(); }
-        protected virtual Size ArrangeOverride(Size finalSize) { return finalSize; }
 
         internal override Size MeasureCore(Size availableSize)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight 4's windows and host services: ChildWindow (SDK), Page, the file dialogs,
+// Stand-in for Silverlight 4's windows and host services: ChildWindow (SDK), Page, OpenFileDialog,
 // System.Windows.Browser, System.Windows.Printing, IsolatedStorageSettings (kept in a file of the
 // real isolated store), COM automation (not available here) and the namespaces src/ only imports.
 using System;
@@ -23,8 +23,6 @@ namespace System.Windows.Controls
 
         public object Title { get { return GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
         public bool HasCloseButton { get; set; } = true;
-        public Media.Brush OverlayBrush { get; set; }
-        public double OverlayOpacity { get; set; }
         public bool IsOpen { get; private set; }
 
         public bool? DialogResult
@@ -46,70 +44,52 @@ namespace System.Windows.Controls
             IsOpen = true;
             OpenWindows.Add(this);
             RaiseLoaded();
-            OnOpened();
         }
-
-        protected virtual void OnOpened() { }
 
         public void Close()
         {
             if (!IsOpen) return;
             CancelEventArgs e = new CancelEventArgs();
-            OnClosing(e);
             Closing?.Invoke(this, e);
             if (e.Cancel) return;
             IsOpen = false;
             OpenWindows.Remove(this);
             RaiseUnloaded();
-            OnClosed(EventArgs.Empty);
             Closed?.Invoke(this, EventArgs.Empty);
         }
-
-        protected virtual void OnClosing(CancelEventArgs e) { }
-        protected virtual void OnClosed(EventArgs e) { }
     }
 
     public class Page : UserControl
     {
         public string Title { get; set; }
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
     }
 
     public sealed class OpenFileDialog
     {
-        public string Filter { get; set; }
-        public int FilterIndex { get; set; }
+        private string filter;
+
+        /// <summary>As in Silverlight 4, "description|pattern" pairs; a filter without "|", or a pattern without "*", is refused.</summary>
+        public string Filter
+        {
+            get { return filter; }
+            set
+            {
+                string[] parts = (value ?? "").Split('|');
+                if (!string.IsNullOrEmpty(value) && (parts.Length < 2 || parts.Where((p, i) => i % 2 == 1).Any(p => !p.Contains('*')))) throw new ArgumentException("The filter string is not valid.", nameof(value));
+                filter = value;
+            }
+        }
         public bool Multiselect { get; set; }
         public FileInfo File { get; private set; }
-        public IEnumerable<FileInfo> Files { get; private set; }
 
         public bool? ShowDialog()
         {
             string[] chosen = Application.Host.OpenFile(Filter, Multiselect);
             if (chosen == null || chosen.Length == 0) return false;
-            Files = chosen.Select(p => new FileInfo(p)).ToList();
-            File = Files.First();
+            File = new FileInfo(chosen[0]);
             return true;
         }
-    }
-
-    public sealed class SaveFileDialog
-    {
-        private string path;
-
-        public string Filter { get; set; }
-        public int FilterIndex { get; set; }
-        public string DefaultExt { get; set; }
-        public string SafeFileName { get { return path == null ? null : Path.GetFileName(path); } }
-
-        public bool? ShowDialog()
-        {
-            path = Application.Host.SaveFile(Filter, DefaultExt);
-            return path != null;
-        }
-
-        public Stream OpenFile() { return new FileStream(path, FileMode.Create, FileAccess.ReadWrite); }
     }
 }
 
@@ -128,13 +108,9 @@ namespace System.Windows.Browser
     public static class HtmlPage
     {
         public static HtmlWindow Window { get; } = new HtmlWindow();
-        public static HtmlDocument Document { get; } = new HtmlDocument();
-        public static bool IsEnabled { get { return !Application.Current.IsRunningOutOfBrowser; } }
     }
 
-    public class ScriptObject { }
-
-    public sealed class HtmlWindow : ScriptObject
+    public sealed class HtmlWindow
     {
         /// <summary>No browser here: the host is told the script.</summary>
         public object Eval(string code)
@@ -142,22 +118,11 @@ namespace System.Windows.Browser
             Application.Host.Eval(code);
             return null;
         }
-
-        public void Navigate(Uri navigateToUri) { Application.Host.Eval("navigate " + navigateToUri); }
-        public void Navigate(Uri navigateToUri, string target) { Navigate(navigateToUri); }
-    }
-
-    public sealed class HtmlDocument : ScriptObject
-    {
-        public Uri DocumentUri { get { return new Uri("http://localhost/"); } }
     }
 
     public static class HttpUtility
     {
         public static string HtmlDecode(string html) { return System.Net.WebUtility.HtmlDecode(html); }
-        public static string HtmlEncode(string html) { return System.Net.WebUtility.HtmlEncode(html); }
-        public static string UrlEncode(string url) { return System.Net.WebUtility.UrlEncode(url); }
-        public static string UrlDecode(string url) { return System.Net.WebUtility.UrlDecode(url); }
     }
 }
 
@@ -165,14 +130,9 @@ namespace System.Windows.Printing
 {
     public sealed class PrintPageEventArgs : EventArgs
     {
-        internal PrintPageEventArgs(Size printableArea) { PrintableArea = printableArea; }
         public UIElement PageVisual { get; set; }
         public bool HasMorePages { get; set; }
-        public Size PrintableArea { get; }
-        public Thickness PageMargins { get { return new Thickness(); } }
     }
-
-    public sealed class BeginPrintEventArgs : EventArgs { }
 
     public sealed class EndPrintEventArgs : EventArgs
     {
@@ -184,21 +144,19 @@ namespace System.Windows.Printing
     {
         public int PrintedPageCount { get; private set; }
 
-        public event EventHandler<BeginPrintEventArgs> BeginPrint;
         public event EventHandler<PrintPageEventArgs> PrintPage;
         public event EventHandler<EndPrintEventArgs> EndPrint;
 
         public void Print(string documentName)
         {
             PrintedPageCount = 0;
-            BeginPrint?.Invoke(this, new BeginPrintEventArgs());
             EndPrintEventArgs end = new EndPrintEventArgs();
             try
             {
                 PrintPageEventArgs page;
                 do
                 {
-                    page = new PrintPageEventArgs(new Size(816, 1056));
+                    page = new PrintPageEventArgs();
                     PrintPage?.Invoke(this, page);
                     if (page.PageVisual != null) PrintedPageCount++;
                 } while (page.HasMorePages);
@@ -304,24 +262,19 @@ namespace System.Runtime.InteropServices.Automation
     {
         public static bool IsAvailable { get { return false; } }
         public static object CreateObject(string progID) { throw new NotSupportedException("COM automation is not available."); }
-        public static object GetObject(string progID) { throw new NotSupportedException("COM automation is not available."); }
     }
 }
 
 namespace System.Windows.Automation
 {
-    public static class AutomationProperties
-    {
-        public static readonly DependencyProperty NameProperty = Dp.A<DependencyObject, string>("AutomationName");
-        public static string GetName(DependencyObject element) { return (string)element.GetValue(NameProperty); }
-        public static void SetName(DependencyObject element, string value) { element.SetValue(NameProperty, value); }
-    }
+    /// <summary>src/ imports this namespace but takes nothing from it.</summary>
+    public static class AutomationProperties { }
 }
 
 namespace System.Windows.Automation.Peers
 {
+    /// <summary>src/ imports this namespace but takes nothing from it.</summary>
     public abstract class AutomationPeer : DependencyObject { }
-
 }
 
 namespace System.Windows.Ink
