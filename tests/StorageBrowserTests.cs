@@ -83,6 +83,7 @@ namespace ArtHistoryFlashcards.Tests
             Assert.Equal(3, Names(app).Length);
             app.Do("key TreeViewStorage Delete", "OK");
             Assert.Equal(new[] { "New Card Group", "New Card Group/New Set" }, Names(app));
+            Assert.Contains("#CardSetPlaceholder", app.Screen);
             app.Do("click \"New Card Group\"");
             app.Do("click BtnDelete", "OK");
             Assert.Empty(Names(app));
