@@ -84,7 +84,7 @@ namespace System.Windows.Data
             }
             if (ParentBinding.ElementName != null && Mentor != null)
             {
-                Mentor.Loaded += (s, e) => UpdateTarget();
+                Mentor.Loaded += OnMentorLoaded;
             }
             UpdateTarget();
         }
@@ -92,10 +92,12 @@ namespace System.Windows.Data
         internal void Detach()
         {
             if (Mentor != null) Mentor.DataContextChangedInternal -= OnContextChanged;
+            if (Mentor != null) Mentor.Loaded -= OnMentorLoaded;
             StopListening();
         }
 
         private void OnContextChanged(object sender, EventArgs e) { UpdateTarget(); }
+        private void OnMentorLoaded(object sender, RoutedEventArgs e) { UpdateTarget(); }
 
         private object ResolveSource()
         {

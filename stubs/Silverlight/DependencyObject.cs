@@ -125,7 +125,11 @@ namespace System.Windows
                     // As in Silverlight, a text box's text reaches its source when it loses focus.
                     if (!(this is System.Windows.Controls.TextBox && dp == System.Windows.Controls.TextBox.TextProperty)) expression.UpdateSourceFrom(value);
                 }
-                else if (!expression.IsUpdatingTarget) bindings.Remove(dp);
+                else
+                {
+                    bindings.Remove(dp);
+                    expression.Detach();
+                }
             }
             SetValueCore(dp, value);
         }
