@@ -211,6 +211,7 @@ namespace ArtHistoryFlashcards
                                     else
                                     {
                                         MessageBox.Show(((Exception)args.Result).Message);
+                                        OnDone(new BackupRestoreArgs(2, false));
                                     }
                                 });
                             bw.RunWorkerAsync(point);
@@ -371,16 +372,22 @@ namespace ArtHistoryFlashcards
                                 else
                                 {
                                     MessageBox.Show(((Exception)args.Result).Message);
+                                    OnDone(new BackupRestoreArgs(4, false));
                                 }
                             });
                         bw.RunWorkerAsync();
                         Show();
                     }
                 }
+                else
+                {
+                    OnDone(new BackupRestoreArgs(4, false));
+                }
             }
             catch (Exception e)
             {
                 ShowException(e);
+                OnDone(new BackupRestoreArgs(4, false));
             }
         }
 

@@ -124,6 +124,10 @@ namespace ArtHistoryFlashcards.Tests
             Assert.Contains("ReviewMissedCheckBox \"Review missed\" (unchecked) (disabled)", app.Screen);
             Assert.Equal("1 0 0 2 | 1 of 1", Counts(app));
             Assert.Equal("A3", Face(app));
+
+            // A card missed on an earlier day is missed, not also due.
+            app = Play(false, Card("A1", "last_viewed='" + Day(-2) + "' next_view='" + Day(-2) + "'"));
+            Assert.Equal("0 1 0 0 | 1 of 1", Counts(app));
         }
 
         [Fact]
@@ -142,7 +146,7 @@ namespace ArtHistoryFlashcards.Tests
             app.Do("click BtnEndPlay");
 
             // ef, iv, iteration, days from last to next view; last view is today.
-            string[] expected = { "1.7 1 1 0", "2.5 2 2 2", "1.3 1 1 0", "1.7 1 2 1", "2.5 4 3 4", "2.5 13 4 13" };
+            string[] expected = { "1.7 1 1 0", "2.5 2 2 2", "1.3 1 1 0", "1.7 1 2 1", "2.5 4 3 4", "2.5 10 4 10" };
             XElement[] cards = Saved();
             for (int i = 0; i < 6; i++)
             {

@@ -349,7 +349,8 @@ namespace ArtHistoryFlashcards
                                           card.LastViewed.HasValue
                                           && card.LastViewed.Value.Date < today
                                           && card.NextView.HasValue
-                                          && card.NextView.Value.Date <= today);
+                                          && card.NextView.Value.Date <= today
+                                          && card.NextView.Value.Date != card.LastViewed.Value.Date);
             intPlayListTemp = new int[dueCards.Count()];
             index = 0;
             foreach (Card card in dueCards)
@@ -393,7 +394,8 @@ namespace ArtHistoryFlashcards
                                              card.LastViewed.HasValue
                                              && card.LastViewed.Value.Date < today
                                              && card.NextView.HasValue
-                                             && card.NextView.Value.Date <= today).Count();
+                                             && card.NextView.Value.Date <= today
+                                             && card.NextView.Value.Date != card.LastViewed.Value.Date).Count();
             int correctCards = allCards.Where(card =>
                                               card.LastViewed.HasValue
                                               && card.LastViewed.Value.Date <= today
@@ -984,7 +986,7 @@ namespace ArtHistoryFlashcards
                             }
                             break;
                         default:
-                            card.IV = imod(card.EF, quality);
+                            card.IV = imod(card.EF, card.IV);
                             break;
                     }
                     card.Iteration += 1;

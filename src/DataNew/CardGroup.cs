@@ -43,7 +43,7 @@ namespace ArtHistoryFlashcards
                     {
                         ModifiedItemsContainer.Items.Remove(this);
                     }
-                    foreach (CardSet item in readOnlyCardSets)
+                    foreach (CardSet item in cardSets)
                     {
                         item.IsDirty = false;
                     }
@@ -75,6 +75,7 @@ namespace ArtHistoryFlashcards
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CardSet AddCardSet()
         {
+            _ = CardSets; // the stored card sets are loaded before the new one joins them
             XElement item = new XElement(h.av.arg(0x10D6));
             StorageElement.Add(item);
             CardSet cardSet = new CardSet(item, this);

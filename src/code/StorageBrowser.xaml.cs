@@ -332,7 +332,7 @@ namespace ArtHistoryFlashcards
 						}
 						catch
 						{
-							line = string.Empty;
+							line = null;
 						}
 					}
 					XElement RTBimageXml;
@@ -347,7 +347,7 @@ namespace ArtHistoryFlashcards
 					line = streamReader.ReadLine();
 				}
 			}
-			while (!streamReader.EndOfStream);
+			while (line != null);
 			Storage.Save();
 		}
 
@@ -381,10 +381,7 @@ namespace ArtHistoryFlashcards
 			BackupRestore backupRestore = (BackupRestore)sender;
 			backupRestore.Done -= new EventHandler
 			<BackupRestoreArgs>(backupRestore_Done);
-			if (e.Success)
-			{
-				Load();
-			}
+			Load();
 		}
 
 		private void

@@ -139,7 +139,7 @@ namespace ArtHistoryFlashcards
             case targetProgressPercentage_e.progressPercentage:
                 LoaderProgressBar2.Value = Convert.ToDouble(e.ProgressPercentage);
                 LoaderProgressBar2.IsIndeterminate = false;
-                break;
+                return; // reported without setProgress: nothing waits for it
             case targetProgressPercentage_e.errorMessage:
                 failedCount++;
                 break;
@@ -230,7 +230,7 @@ namespace ArtHistoryFlashcards
                 // Copy the response stream into a file
                 using(Stream readStream = e.Result) {
                     string guid = Guid.NewGuid().ToString();
-                    string storageFile = System.IO.Path.Combine(wcover2.Resource.CoverResourcePath, guid);
+                    string storageFile = System.IO.Path.Combine(wcover2.Resource.CoverStoragePath, guid);
                     fs.CreateDirectory(wcover2.Resource.CoverStoragePath);
                     try {
                         // Copy the file

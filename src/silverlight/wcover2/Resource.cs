@@ -19,7 +19,6 @@ namespace ArtHistoryFlashcards.wcover2
         public const string deletedimagesdone = " Done.";
         public const string URL = "URL";
         public const string Image = "Image";
-        public const string CoverResourcePath = Constants.ImagesDir;
         public const string CoverStoragePath = Constants.ImagesDir;
     }
 }
