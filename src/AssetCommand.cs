@@ -69,6 +69,11 @@ namespace ArtHistoryFlashcards
             set
             {
                 this.designer = value;
+
+                if (this.canExecuteChanged != null)
+                {
+                    this.canExecuteChanged.Invoke(this, new EventArgs());
+                }
             }
         }
 

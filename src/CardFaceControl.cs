@@ -32,7 +32,7 @@ namespace ArtHistoryFlashcards
 
                 if (IsSupported(fileName.Extension))
                 {
-                    fileName.OpenRead();
+                    App.Instance.MainContent.ImportImage(fileName.OpenRead());
                 }
             }
         }
@@ -41,6 +41,7 @@ namespace ArtHistoryFlashcards
         private bool IsSupported(string extension)
         {
             return extension.Equals(".gif", StringComparison.InvariantCultureIgnoreCase) ||
+                   extension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase) ||
                    extension.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase) ||
                    extension.Equals(".png", StringComparison.InvariantCultureIgnoreCase);
         }

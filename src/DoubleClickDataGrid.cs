@@ -19,7 +19,11 @@ namespace ArtHistoryFlashcards
 
         public DoubleClickDataGrid()
         {
-            this.LoadingRow += (sender, e) => e.Row.MouseLeftButtonUp += this.Row_MouseLeftButtonUp;
+            this.LoadingRow += (sender, e) =>
+            {
+                e.Row.MouseLeftButtonUp -= this.Row_MouseLeftButtonUp;
+                e.Row.MouseLeftButtonUp += this.Row_MouseLeftButtonUp;
+            };
         }
 
         private void Row_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -232,6 +232,17 @@ namespace ArtHistoryFlashcards.Tests
         }
 
         [Fact]
+        public void TextInAFontTheListLacksCanBeSelectedAndFormatted()
+        {
+            TestApp app = Open("<Run FontFamily=\"Georgia\">Mona </Run><Run FontFamily=\"Segoe UI\">Lisa</Run>");
+            Do(app, "click \"Mona Lisa\"", "select \"Mona Lisa\" 0 4", "select \"Mona Lisa\" 5 4", "click btnBold");
+
+            Assert.Empty(app.Host.Scripts);
+            XElement run = Face(Save(app), 0).Descendants("Run").Last();
+            Assert.Equal(new[] { "Lisa", "Segoe UI", "Bold" }, new[] { run.Value, (string)run.Attribute("FontFamily"), (string)run.Attribute("FontWeight") });
+        }
+
+        [Fact]
         public void InsertsImagesAndMediaFromAFileAndFromAUrl()
         {
             TestApp app = Open("<Run>x</Run>");

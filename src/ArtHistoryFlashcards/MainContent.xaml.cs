@@ -414,7 +414,7 @@ namespace ArtHistoryFlashcards
             var font = selection.GetPropertyValue(Inline.FontFamilyProperty) as FontFamily;
             if (font != null)
             {
-                CBoxFonts.SelectedItem = CBoxFonts.Items.Cast<ComboBoxItem>().Where(item => (string)item.Tag == font.Source).First();
+                CBoxFonts.SelectedItem = CBoxFonts.Items.Cast<ComboBoxItem>().Where(item => (string)item.Tag == font.Source).FirstOrDefault();
             }
 
             var fontSize = selection.GetPropertyValue(Inline.FontSizeProperty) as double?;
@@ -584,7 +584,10 @@ namespace ArtHistoryFlashcards
         }
 
         private void cmbFonts_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            ApplyFontFamily(new FontFamily((string)(e.AddedItems[0] as ComboBoxItem).Tag));
+            if (e.AddedItems.Count > 0)
+            {
+                ApplyFontFamily(new FontFamily((string)(e.AddedItems[0] as ComboBoxItem).Tag));
+            }
         }
 
         private void cmbFontSizes_SelectionChanged(object sender, SelectionChangedEventArgs e) {
@@ -620,7 +623,9 @@ namespace ArtHistoryFlashcards
         private void MediaElement_Ended(object sender, RoutedEventArgs e) {}
 
         private void BtnBrowse_Click(object sender, RoutedEventArgs e) {
-            var stream = BrowseForFile("Unreadable filter|*.*");
+            using (var stream = BrowseForFile("Unreadable filter|*.*"))
+            {
+            }
         }
 
         public void UpdateCardSelection()

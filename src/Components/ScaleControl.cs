@@ -21,6 +21,7 @@ namespace ArtHistoryFlashcards
             while (!(element is PaneView));
 
             PaneView pane = element as PaneView;
+            ((FrameworkElement)pane).SizeChanged -= new SizeChangedEventHandler(OnPaneSizeChanged);
             ((FrameworkElement)pane).SizeChanged += new SizeChangedEventHandler(OnPaneSizeChanged);
             Resize(((FrameworkElement)pane).ActualWidth, ((FrameworkElement)pane).ActualHeight - 32d);
         }
@@ -32,7 +33,7 @@ namespace ArtHistoryFlashcards
         private void Resize(double availableWidth, double availableHeight)
         {
             double widthScale = availableWidth / 400d;
-            double heightScale = availableHeight / 307.87d;
+            double heightScale = System.Math.Max(availableHeight, 0d) / 307.87d;
             double scale;
             if (heightScale < widthScale)
             {

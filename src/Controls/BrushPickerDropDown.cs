@@ -195,8 +195,9 @@ namespace ArtHistoryFlashcards
             BrushPickerDropDown brushPickerDropDown = d as
             BrushPickerDropDown;
             bool newIsDropDownOpened = (bool)e.NewValue;
-            brushPickerDropDown.COMBO_BOX_EX.
-                IsDropDownOpen = newIsDropDownOpened;
+            if( null != brushPickerDropDown.COMBO_BOX_EX )
+                brushPickerDropDown.COMBO_BOX_EX.
+                    IsDropDownOpen = newIsDropDownOpened;
         }
 
         public override void OnApplyTemplate()
@@ -230,6 +231,8 @@ namespace ArtHistoryFlashcards
 
             COMBO_BOX_EX.DropDownClosed +=
                 new EventHandler( COMBO_BOX_EX_DropDownClosed );
+
+            COMBO_BOX_EX.IsDropDownOpen = IsDropDownOpen;
         }
 
         private

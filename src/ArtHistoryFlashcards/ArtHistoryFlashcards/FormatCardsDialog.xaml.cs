@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Threading;
 using System.Xml.Linq;
+using System.Globalization;
 
 namespace ArtHistoryFlashcards
 {
@@ -70,7 +71,7 @@ namespace ArtHistoryFlashcards
                             parax.FontFamily = this.formatFont;
                             parax.FontSize = this.formatSize;
                             
-                            foreach (Run run in parax.Inlines)
+                            foreach (Inline run in parax.Inlines)
                             {
                                 run.FontFamily = this.formatFont;
                                 run.FontSize = this.formatSize;
@@ -78,10 +79,10 @@ namespace ArtHistoryFlashcards
                         }
                     }
             
-                    double j = double.Parse(assetData.Attribute("X").Value) * 400.0;
-                    double k = double.Parse(assetData.Attribute("Y").Value) * 307.87;
-                    double width = double.Parse(assetData.Attribute("Z").Value) * 400.0;
-                    double height = double.Parse(assetData.Attribute("ZZ").Value) * 307.87;
+                    double j = double.Parse(assetData.Attribute("X").Value, CultureInfo.InvariantCulture) * 400.0;
+                    double k = double.Parse(assetData.Attribute("Y").Value, CultureInfo.InvariantCulture) * 307.87;
+                    double width = double.Parse(assetData.Attribute("Z").Value, CultureInfo.InvariantCulture) * 400.0;
+                    double height = double.Parse(assetData.Attribute("ZZ").Value, CultureInfo.InvariantCulture) * 307.87;
                     
                     App.Instance.MainContent.ThumbnailStagingArea.Children.Add (rtb);
 

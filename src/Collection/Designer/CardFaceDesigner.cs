@@ -160,7 +160,11 @@ namespace ArtHistoryFlashcards
 			viewbox = GetTemplateChild("cardDesignerViewbox") as Viewbox;
 			designerCanvas = GetTemplateChild("cardDesignerCanvas") as Canvas;
 			if (Canvas != null)
+			{
 				designerCanvas.Children.Add(Canvas);
+				foreach (FrameworkElement elem in Canvas.Children)
+					controller.Add(elem);
+			}
             designerCanvas.SetBinding(Canvas.BackgroundProperty, new Binding { Source = Settings.Instance, Path = new PropertyPath(IsCardFront ? "CardFrontBackground" : "CardBackBackground") });
 
 			selectedElementCanvas = GetTemplateChild("selectedElementCanvas") as Canvas;

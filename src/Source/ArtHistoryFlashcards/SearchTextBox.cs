@@ -37,6 +37,7 @@ namespace ArtHistoryFlashcards
             base.OnApplyTemplate();
 
             PlaceHolderText = (TextBlock)this.GetTemplateChild("PlaceHolderText");
+            this.TextChanged += OnTextChanged;
         }
 
         protected override void OnGotFocus(RoutedEventArgs e) {

@@ -77,6 +77,7 @@ namespace ArtHistoryFlashcards
             if (e.AddedItems.Count > 0)
             {
                 this.Command.Execute(e.AddedItems[0]);
+                this.ListBox.SelectedIndex = -1;
             }
         }
         #endregion
