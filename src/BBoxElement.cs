@@ -29,9 +29,9 @@ namespace ArtHistoryFlashcards
 
         static BBoxElement()
         {
-            BBoxElement.GridBrush = (Brush)new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)100, (byte)149, (byte)237));
-            BBoxElement.ControlPointStrokeBrush = ((Brush)new SolidColorBrush(Color.FromArgb(byte.MaxValue, (byte)100, (byte)149, (byte)237)));
-            BBoxElement.ControlPointFillBrush = ((Brush)new SolidColorBrush(Colors.White));
+            BBoxElement.GridBrush = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 100, 149, 237));
+            BBoxElement.ControlPointStrokeBrush = new SolidColorBrush(Color.FromArgb(byte.MaxValue, 100, 149, 237));
+            BBoxElement.ControlPointFillBrush = new SolidColorBrush(Colors.White);
         }
 
         public BBoxElement()
@@ -44,7 +44,7 @@ namespace ArtHistoryFlashcards
             frame.MouseLeftButtonDown += new MouseButtonEventHandler(this.BeginDragging);
             frame.MouseLeftButtonUp += new MouseButtonEventHandler(this.EndDragging);
             frame.MouseMove += new MouseEventHandler(this.OnRotatingControlPoint);
-            this.Children.Add((UIElement)frame);
+            this.Children.Add(frame);
 
             foreach (VerticalAlignment verticalAlignment in new[] { VerticalAlignment.Top, VerticalAlignment.Center, VerticalAlignment.Bottom })
             {
@@ -59,20 +59,20 @@ namespace ArtHistoryFlashcards
         private void OnDragControlPoint(object sender, MouseEventArgs args)
         {
             Rectangle rectangle = sender as Rectangle;
-            Point position = args.GetPosition((UIElement)null);
+            Point position = args.GetPosition(null);
             if (!this.dragOffset.HasValue)
                 return;
             double offsetX = 0.0;
             double offsetY = 0.0;
             if (rectangle.HorizontalAlignment == HorizontalAlignment.Center || rectangle.VerticalAlignment != VerticalAlignment.Center)
             {
-                offsetY = (position.Y - this.dragOffset.Value.Y) * (double)(rectangle.VerticalAlignment == VerticalAlignment.Top ? -1 : 1);
+                offsetY = (position.Y - this.dragOffset.Value.Y) * (rectangle.VerticalAlignment == VerticalAlignment.Top ? -1 : 1);
                 double num2 = this.Height + offsetY;
                 if (num2 > 0.0) this.Height = num2;
             }
             if (rectangle.VerticalAlignment == VerticalAlignment.Center || rectangle.HorizontalAlignment != HorizontalAlignment.Center)
             {
-                offsetX = (position.X - this.dragOffset.Value.X) * (double)(rectangle.HorizontalAlignment == HorizontalAlignment.Left ? -1 : 1);
+                offsetX = (position.X - this.dragOffset.Value.X) * (rectangle.HorizontalAlignment == HorizontalAlignment.Left ? -1 : 1);
                 double num1 = this.Width + offsetX;
                 if (num1 > 0.0) this.Width = num1;
             }
@@ -86,7 +86,7 @@ namespace ArtHistoryFlashcards
             else if (rectangle.HorizontalAlignment == HorizontalAlignment.Right)
                 draggingBits |= 4;
             if (this.ControlPointDragged != null)
-                this.ControlPointDragged((object)this, offsetX, offsetY, draggingBits);
+                this.ControlPointDragged(this, offsetX, offsetY, draggingBits);
             this.dragOffset = new Point?(position);
         }
 
@@ -98,7 +98,7 @@ namespace ArtHistoryFlashcards
 
         private void OnClickControlPoint(object sender, MouseButtonEventArgs args)
         {
-            this.dragOffset = new Point?(args.GetPosition((UIElement)null));
+            this.dragOffset = new Point?(args.GetPosition(null));
             (sender as Rectangle).CaptureMouse();
             args.Handled = true;
         }
@@ -106,7 +106,7 @@ namespace ArtHistoryFlashcards
         private void CreateControlPoint(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
         {
             Rectangle control_point = new Rectangle();
-            control_point.Margin = new Thickness((double)(-controlPointSize / 2));
+            control_point.Margin = new Thickness(-controlPointSize / 2);
             control_point.Stroke = BBoxElement.ControlPointStrokeBrush;
             control_point.StrokeThickness = 1.0;
             control_point.Fill = BBoxElement.ControlPointFillBrush;
@@ -118,7 +118,7 @@ namespace ArtHistoryFlashcards
             control_point.MouseMove += new MouseEventHandler(this.OnDragControlPoint);
             control_point.VerticalAlignment = verticalAlignment;
             control_point.HorizontalAlignment = horizontalAlignment;
-            this.Children.Add((UIElement)control_point);
+            this.Children.Add(control_point);
         }
 
         private Cursor GrabCursorForAlignment(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
@@ -147,7 +147,7 @@ namespace ArtHistoryFlashcards
         private void BeginDragging(object sender, MouseButtonEventArgs args)
         {
             Rectangle rectangle = sender as Rectangle;
-            this.rotateOffset = new Point?(args.GetPosition((UIElement)null));
+            this.rotateOffset = new Point?(args.GetPosition(null));
             rectangle.CaptureMouse();
             args.Handled = true;
         }
@@ -155,16 +155,16 @@ namespace ArtHistoryFlashcards
         private void EndDragging(object sender, MouseButtonEventArgs args)
         {
             this.rotateOffset = new Point?();
-            ((UIElement)(sender as Rectangle)).ReleaseMouseCapture();
+            (sender as Rectangle).ReleaseMouseCapture();
         }
 
         private void OnRotatingControlPoint(object sender, MouseEventArgs args)
         {
             if (!this.rotateOffset.HasValue)
                 return;
-            Point position = args.GetPosition((UIElement)null);
+            Point position = args.GetPosition(null);
             if (this.Dragged != null)
-                this.Dragged((object)this, position.X - this.rotateOffset.Value.X, position.Y - this.rotateOffset.Value.Y);
+                this.Dragged(this, position.X - this.rotateOffset.Value.X, position.Y - this.rotateOffset.Value.Y);
             this.rotateOffset = new Point?(position);
         }
     }

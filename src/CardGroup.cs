@@ -61,8 +61,7 @@ namespace ArtHistoryFlashcards
                     readOnlyCardSets = new ReadOnlyObservableCollection<CardSet>(cardSets);
                     foreach (XElement item in StorageElement.XPathSelectElements(h.av.arg(0x10C4)))
                     {
-                        CardSet value = new CardSet(item, this);
-                        cardSets.Add(value);
+                        cardSets.Add(new CardSet(item, this));
                     }
 
                     cardSetsLoaded = true;

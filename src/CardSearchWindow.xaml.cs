@@ -39,8 +39,7 @@ namespace ArtHistoryFlashcards {
       string p=SearchText.Text;
       if(string.IsNullOrEmpty(p)) return;
       try {
-        bool? ws=WholeWord.IsChecked;
-        if(ws??false) p=@"\b"+p+@"\b";
+        if(WholeWord.IsChecked??false) p=@"\b"+p+@"\b";
         Regex exp=new Regex(p,RegexOptions.IgnoreCase);
         if(CaseSensitive.IsChecked??false) exp=new Regex(p);
         _SearchData data=new _SearchData {

@@ -45,7 +45,6 @@ namespace ArtHistoryFlashcards
 
         private static void OnCardFaceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            object value = e.NewValue;
             (d as CardThumbnail).OnCardFaceChanged();
         }
 

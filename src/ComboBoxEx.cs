@@ -27,7 +27,6 @@ namespace ArtHistoryFlashcards {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPopupContentChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-            System.Object newValue = e.NewValue;
         }
 
         public DataTemplate PopupContentTemplate {
@@ -43,13 +42,12 @@ namespace ArtHistoryFlashcards {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnPopupContentTemplateChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-            System.Object newValue = e.NewValue;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         static ComboBoxEx() {
-            ComboBoxEx.PopupContentProperty = DependencyProperty.Register("PopupContent", typeof(System.Object), typeof(ComboBoxEx), new PropertyMetadata(((System.Object)(null)), new PropertyChangedCallback(ComboBoxEx.OnPopupContentChanged)));
-            ComboBoxEx.PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(ComboBoxEx), new PropertyMetadata(((System.Object)(null)), new PropertyChangedCallback(ComboBoxEx.OnPopupContentTemplateChanged)));
+            ComboBoxEx.PopupContentProperty = DependencyProperty.Register("PopupContent", typeof(System.Object), typeof(ComboBoxEx), new PropertyMetadata(null, new PropertyChangedCallback(ComboBoxEx.OnPopupContentChanged)));
+            ComboBoxEx.PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(ComboBoxEx), new PropertyMetadata(null, new PropertyChangedCallback(ComboBoxEx.OnPopupContentTemplateChanged)));
         }
     }
 }

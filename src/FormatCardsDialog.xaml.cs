@@ -131,7 +131,7 @@ namespace ArtHistoryFlashcards
                 Storage.SaveTextAsset (assetData, rtb);
             }
 
-            this.progressWindow.ProgressBar.Value = (double)e.ProgressPercentage;
+            this.progressWindow.ProgressBar.Value = e.ProgressPercentage;
 
             this.blnFormatting = false;
         }
@@ -200,7 +200,7 @@ namespace ArtHistoryFlashcards
             this.intChunkSize = (this.lstUnFormatted.Count / 250) + 1;
 
             this.progressWindow.ProgressBar.Minimum = 0;
-            this.progressWindow.ProgressBar.Maximum = (double)this.lstUnFormatted.Count;
+            this.progressWindow.ProgressBar.Maximum = this.lstUnFormatted.Count;
             this.progressWindow.ProgressBar.Value = 0;
 
             this.progressWindow.Show ();

@@ -30,7 +30,6 @@ namespace ArtHistoryFlashcards
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void _onElementChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var val = e.NewValue;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -184,8 +184,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
 
-            Card[] newArray = selectedCards;
-            foreach (var card in newArray)
+            foreach (var card in selectedCards)
             {
                 var index = cardCollection.IndexOf(card);
                 cardCollection.Remove(card);
@@ -245,8 +244,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
             
-            Card[] newArray = selectedCards;
-            foreach (var card in newArray)
+            foreach (var card in selectedCards)
             {
                 index = cardCollection.IndexOf(card);
                 cardCollection.Remove(card);
@@ -476,7 +474,7 @@ namespace ArtHistoryFlashcards
 
         private void ImportMediaPlayer(Stream s, CardFaceDesigner designer = null) {
             string fileName = Guid.NewGuid().ToString();
-            var mediaPlayer = new MediaPlayer((object)fileName);
+            var mediaPlayer = new MediaPlayer(fileName);
             mediaPlayer.Width = 256;
             mediaPlayer.Height = 192;
             if (!Storage.ImportFile(s, fileName))
@@ -528,7 +526,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
 
-            AddElement(new MediaPlayer((object)new Uri(url, UriKind.RelativeOrAbsolute)) { Width = 256, Height = 192 }, null);
+            AddElement(new MediaPlayer(new Uri(url, UriKind.RelativeOrAbsolute)) { Width = 256, Height = 192 }, null);
         }
 
         private void ImageUrlPrompt_Closed(object sender, EventArgs e) {
@@ -647,7 +645,7 @@ namespace ArtHistoryFlashcards
             DesignerFront.Canvas = null;
             DesignerBack.Canvas = null;
 
-            var cards = loadedCardSet == null ? (ReadOnlyObservableCollection<Card>)null : loadedCardSet.Cards;
+            var cards = loadedCardSet == null ? null : loadedCardSet.Cards;
             if (!suppressCardSelection && cards != null && cards.Count > 0)
             {
                 ThumbnailList.ListBoxCardThumbnails.SelectedItem = (selectedCardIndex.HasValue ? cards.ElementAtOrDefault(selectedCardIndex.Value) : null)

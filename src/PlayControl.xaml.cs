@@ -212,8 +212,7 @@ namespace ArtHistoryFlashcards
                 case "New Cards":
                     {
                         var readOnlyList = allCards.Where(card => card.Status == "");
-                        int readOnlyListCount = readOnlyList.Count();
-                        intPlayListTemp = new int[readOnlyListCount];
+                        intPlayListTemp = new int[readOnlyList.Count()];
                         int index = 0;
                         foreach (Card card in readOnlyList)
                         {
@@ -231,8 +230,7 @@ namespace ArtHistoryFlashcards
                 case "Missed Cards":
                     {
                         var readOnlyList = allCards.Where(card => card.Status == Status.INCORRECT);
-                        int readOnlyListCount = readOnlyList.Count();
-                        intPlayListTemp = new int[readOnlyListCount];
+                        intPlayListTemp = new int[readOnlyList.Count()];
                         int index = 0;
                         foreach (Card card in readOnlyList)
                         {
@@ -250,8 +248,7 @@ namespace ArtHistoryFlashcards
                 case "Correct Cards":
                     {
                         var readOnlyList = allCards.Where(card => card.Status == Status.CORRECT);
-                        int readOnlyListCount = readOnlyList.Count();
-                        intPlayListTemp = new int[readOnlyListCount];
+                        intPlayListTemp = new int[readOnlyList.Count()];
                         int index = 0;
                         foreach (Card card in readOnlyList)
                         {
@@ -280,8 +277,7 @@ namespace ArtHistoryFlashcards
                                               && card.NextView.HasValue
                                               && card.LastViewed.Value.Date == card.NextView.Value.Date);
 
-            int readOnlyListCount = readOnlyList.Count();
-            intPlayListTemp = new int[readOnlyListCount];
+            intPlayListTemp = new int[readOnlyList.Count()];
             int index = 0;
             foreach (Card card in readOnlyList)
             {

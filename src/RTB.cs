@@ -18,11 +18,11 @@ namespace ArtHistoryFlashcards
             base.OnMouseLeftButtonDown(e);
 
             Point mouesLocation = e.GetPosition(this);
-            GeneralTransform gt = this.TransformToVisual(Application.Current.RootVisual as UIElement);
+            GeneralTransform gt = this.TransformToVisual(Application.Current.RootVisual);
 
             mouesLocation = gt.Transform(mouesLocation);
 
-            var elements = VisualTreeHelper.FindElementsInHostCoordinates(mouesLocation, Application.Current.RootVisual as UIElement);
+            var elements = VisualTreeHelper.FindElementsInHostCoordinates(mouesLocation, Application.Current.RootVisual);
 
             var element = elements.Where(b => (b is RichTextBox) && b != this).FirstOrDefault();
 

@@ -194,7 +194,7 @@ namespace ArtHistoryFlashcards
             if (asset.Name == MediaElementName)
             {
                 string url = (string)asset.Attribute(wcover2.Resource.URL);
-                return url != null ? new MediaPlayer(new Uri(url, UriKind.RelativeOrAbsolute)) : new MediaPlayer((object)(string)asset.Attribute(FileAttributeName));
+                return url != null ? new MediaPlayer(new Uri(url, UriKind.RelativeOrAbsolute)) : new MediaPlayer((string)asset.Attribute(FileAttributeName));
             }
             return IsTextAsset(asset) ? CreateTextAsset(asset) : null;
         }

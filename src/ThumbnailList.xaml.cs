@@ -24,7 +24,7 @@ namespace ArtHistoryFlashcards
       get { return ListBoxCardThumbnails.SelectedItem as Card; }
       set
       {
-        if ((Card)ListBoxCardThumbnails.SelectedItem != value)
+        if (ListBoxCardThumbnails.SelectedItem != value)
           ListBoxCardThumbnails.SelectedItem = value;
       }
     }

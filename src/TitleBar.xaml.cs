@@ -55,7 +55,7 @@ namespace ArtHistoryFlashcards {
 		    }
 		    this.lastClick = null;
 		  } else {
-		    this.lastClick = new DateTime?(DateTime.Now);
+		    this.lastClick = DateTime.Now;
 		  }
 		  if( Application.Current.IsRunningOutOfBrowser && Application.Current.HasElevatedPermissions ) {
 		    Application.Current.MainWindow.DragMove();

@@ -21,13 +21,13 @@ namespace ArtHistoryFlashcards
             while (!(element is PaneView));
 
             PaneView pane = element as PaneView;
-            ((FrameworkElement)pane).SizeChanged -= new SizeChangedEventHandler(OnPaneSizeChanged);
-            ((FrameworkElement)pane).SizeChanged += new SizeChangedEventHandler(OnPaneSizeChanged);
-            Resize(((FrameworkElement)pane).ActualWidth, ((FrameworkElement)pane).ActualHeight - 32d);
+            pane.SizeChanged -= new SizeChangedEventHandler(OnPaneSizeChanged);
+            pane.SizeChanged += new SizeChangedEventHandler(OnPaneSizeChanged);
+            Resize(pane.ActualWidth, pane.ActualHeight - 32d);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnPaneSizeChanged(object sender, SizeChangedEventArgs args) {PaneView pane = sender as PaneView;Resize(((FrameworkElement)pane).ActualWidth, ((FrameworkElement)pane).ActualHeight - 32);}
+        private void OnPaneSizeChanged(object sender, SizeChangedEventArgs args) {PaneView pane = sender as PaneView;Resize(pane.ActualWidth, pane.ActualHeight - 32);}
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Resize(double availableWidth, double availableHeight)

@@ -333,7 +333,6 @@ namespace ArtHistoryFlashcards
                 if( null != check_scb )
                     found_brush =
                         items
-                            .Cast<Brush>()
                             .Where
                             (
                                 ( b ) =>

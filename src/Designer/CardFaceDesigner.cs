@@ -24,7 +24,6 @@ namespace ArtHistoryFlashcards
 		}
 		static void IsCardFrontPropertyChanged(DependencyObject dO, DependencyPropertyChangedEventArgs e)
 		{
-			var value = (bool)e.NewValue;
 		}
 
 		public static readonly DependencyProperty SelectedElementProperty = DependencyProperty.Register("SelectedElement", typeof(FrameworkElement), typeof(CardFaceDesigner), new PropertyMetadata(null, new PropertyChangedCallback(SelectedElementPropertyChanged)));

@@ -122,8 +122,7 @@ namespace ArtHistoryFlashcards
         #region Button Handlers
         private void OKButton_Click(object sender, RoutedEventArgs e) {
             Settings.Instance.AutoPrompt = (bool)chkPrompt.IsChecked;
-            var x = optPlayNormal.IsChecked;
-            if (x.Value == true) {
+            if (optPlayNormal.IsChecked.Value == true) {
                 Settings.Instance.PlayMode = true;
             } else {
                 Settings.Instance.PlayMode = false;
