@@ -78,13 +78,13 @@ namespace ArtHistoryFlashcards
             }
             int draggingBits = 0;
             if (rectangle.VerticalAlignment == VerticalAlignment.Top)
-                draggingBits |= 1;
+                draggingBits |= (int)DragDirection.Top;
             else if (rectangle.VerticalAlignment == VerticalAlignment.Bottom)
-                draggingBits |= 8;
+                draggingBits |= (int)DragDirection.Bottom;
             if (rectangle.HorizontalAlignment == HorizontalAlignment.Left)
-                draggingBits |= 2;
+                draggingBits |= (int)DragDirection.Left;
             else if (rectangle.HorizontalAlignment == HorizontalAlignment.Right)
-                draggingBits |= 4;
+                draggingBits |= (int)DragDirection.Right;
             if (this.ControlPointDragged != null)
                 this.ControlPointDragged(this, offsetX, offsetY, draggingBits);
             this.dragOffset = new Point?(position);
@@ -111,8 +111,8 @@ namespace ArtHistoryFlashcards
             control_point.StrokeThickness = 1.0;
             control_point.Fill = BBoxElement.ControlPointFillBrush;
             control_point.Cursor = this.GrabCursorForAlignment(horizontalAlignment, verticalAlignment);
-            control_point.Width = 9.0;
-            control_point.Height = 9.0;
+            control_point.Width = controlPointSize;
+            control_point.Height = controlPointSize;
             control_point.MouseLeftButtonDown += new MouseButtonEventHandler(this.OnClickControlPoint);
             control_point.MouseLeftButtonUp += new MouseButtonEventHandler(this.OnReleaseControlPoint);
             control_point.MouseMove += new MouseEventHandler(this.OnDragControlPoint);

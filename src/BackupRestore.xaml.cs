@@ -119,7 +119,7 @@ namespace ArtHistoryFlashcards
                                 if (args.Result == null)
                                 {
                                     DialogResult = true;
-                                    OnDone(new BackupRestoreArgs(1, true));
+                                    OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Backup, true));
                                 }
                                 else
                                 {
@@ -206,12 +206,12 @@ namespace ArtHistoryFlashcards
                                     if (args.Result == null)
                                     {
                                         DialogResult = true;
-                                        OnDone(new BackupRestoreArgs(2, true));
+                                        OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Restore, true));
                                     }
                                     else
                                     {
                                         MessageBox.Show(((Exception)args.Result).Message);
-                                        OnDone(new BackupRestoreArgs(2, false));
+                                        OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Restore, false));
                                     }
                                 });
                             bw.RunWorkerAsync(point);
@@ -284,7 +284,7 @@ namespace ArtHistoryFlashcards
                                     if (args.Result == null)
                                     {
                                         DialogResult = true;
-                                        OnDone(new BackupRestoreArgs(3, true));
+                                        OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Delete, true));
                                     }
                                     else
                                     {
@@ -367,12 +367,12 @@ namespace ArtHistoryFlashcards
                                 if (args.Result == null)
                                 {
                                     DialogResult = true;
-                                    OnDone(new BackupRestoreArgs(4, true));
+                                    OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Import, true));
                                 }
                                 else
                                 {
                                     MessageBox.Show(((Exception)args.Result).Message);
-                                    OnDone(new BackupRestoreArgs(4, false));
+                                    OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Import, false));
                                 }
                             });
                         bw.RunWorkerAsync();
@@ -381,13 +381,13 @@ namespace ArtHistoryFlashcards
                 }
                 else
                 {
-                    OnDone(new BackupRestoreArgs(4, false));
+                    OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Import, false));
                 }
             }
             catch (Exception e)
             {
                 ShowException(e);
-                OnDone(new BackupRestoreArgs(4, false));
+                OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Import, false));
             }
         }
 
@@ -454,7 +454,7 @@ namespace ArtHistoryFlashcards
                                 if (args.Result == null)
                                 {
                                     DialogResult = true;
-                                    OnDone(new BackupRestoreArgs(5, true));
+                                    OnDone(new BackupRestoreArgs(BackupRestoreArgs.RestoreType.Export, true));
                                 }
                                 else
                                 {

@@ -17,30 +17,30 @@ namespace Telerik.Windows.Controls.ColorPicker
 
 		public Color FromHsv(double hsvValue)
 		{
-			double num = hsvValue;
+			double scaledValue = hsvValue;
 
-			num *= 6;
+			scaledValue *= 6;
 
-			byte num1 = (byte)(MaxColorPart - (byte)(num % MaxColorPart));
+			byte fallingPart = (byte)(MaxColorPart - (byte)(scaledValue % MaxColorPart));
 
-			int num2 = (int)(num / MaxColorPart);
+			int sector = (int)(scaledValue / MaxColorPart);
 
-			switch (num2)
+			switch (sector)
 			{
 				case 0:
-					return Color.FromArgb(0xff, 0xff, (byte)(num % MaxColorPart), MinColorPart);
+					return Color.FromArgb(MaxColorPart, MaxColorPart, (byte)(scaledValue % MaxColorPart), MinColorPart);
 				case 1:
-					return Color.FromArgb(0xff, num1, 0xff, MinColorPart);
+					return Color.FromArgb(MaxColorPart, fallingPart, MaxColorPart, MinColorPart);
 				case 2:
-					return Color.FromArgb(0xff, MinColorPart, 0xff, (byte)(num % MaxColorPart));
+					return Color.FromArgb(MaxColorPart, MinColorPart, MaxColorPart, (byte)(scaledValue % MaxColorPart));
 				case 3:
-					return Color.FromArgb(0xff, MinColorPart, num1, 0xff);
+					return Color.FromArgb(MaxColorPart, MinColorPart, fallingPart, MaxColorPart);
 				case 4:
-					return Color.FromArgb(0xff, (byte)(num % MaxColorPart), MinColorPart, 0xff);
+					return Color.FromArgb(MaxColorPart, (byte)(scaledValue % MaxColorPart), MinColorPart, MaxColorPart);
 				case 5:
-					return Color.FromArgb(0xff, 0xff, MinColorPart, num1);
+					return Color.FromArgb(MaxColorPart, MaxColorPart, MinColorPart, fallingPart);
 				case 6:
-					return Color.FromArgb(0xff, 0xff, (byte)(num % MaxColorPart), MinColorPart);
+					return Color.FromArgb(MaxColorPart, MaxColorPart, (byte)(scaledValue % MaxColorPart), MinColorPart);
 			}
 
 			return Colors.Black;

@@ -79,8 +79,8 @@ namespace ArtHistoryFlashcards
                         }
                     }
             
-                    double j = double.Parse(assetData.Attribute("X").Value, CultureInfo.InvariantCulture) * 400.0;
-                    double k = double.Parse(assetData.Attribute("Y").Value, CultureInfo.InvariantCulture) * 307.87;
+                    double x2 = double.Parse(assetData.Attribute("X").Value, CultureInfo.InvariantCulture) * 400.0;
+                    double y2 = double.Parse(assetData.Attribute("Y").Value, CultureInfo.InvariantCulture) * 307.87;
                     double width = double.Parse(assetData.Attribute("Z").Value, CultureInfo.InvariantCulture) * 400.0;
                     double height = double.Parse(assetData.Attribute("ZZ").Value, CultureInfo.InvariantCulture) * 307.87;
                     
@@ -88,8 +88,6 @@ namespace ArtHistoryFlashcards
 
                     rtb.Measure (new Size(double.PositiveInfinity, double.PositiveInfinity));
                     
-                    double x2 = j;
-                    double y2 = k;
                     double w2 = rtb.DesiredSize.Width;
                     double h2 = rtb.DesiredSize.Height;
                     
@@ -110,14 +108,14 @@ namespace ArtHistoryFlashcards
                         y2 = 307.87 - modMargin - h2;
                     }
                     
-                    if (x2 < 10.0)
+                    if (x2 < modMargin)
                     {
-                        x2 = 10.0;
+                        x2 = modMargin;
                     }
                     
-                    if (y2 < 10.0)
+                    if (y2 < modMargin)
                     {
-                        y2 = 10.0;
+                        y2 = modMargin;
                     }
                     
                     assetData.Attribute("X").SetValue(x2 / 400.0);

@@ -136,12 +136,12 @@ namespace ArtHistoryFlashcards
             Point actualLoc = gt.Inverse.Transform(new Point(bounder.Width, bounder.Height));
             SelectedElement.Width = actualLoc.X;
             SelectedElement.Height = actualLoc.Y;
-            if ((line & 2) == 2)
+            if ((line & (int)DragDirection.Left) == (int)DragDirection.Left)
             {
                 actualLoc = gt.Inverse.Transform(new Point(xa, 0));
                 Canvas.SetLeft(SelectedElement, Canvas.GetLeft(SelectedElement) - actualLoc.X);
             }
-            if ((line & 1) == 1)
+            if ((line & (int)DragDirection.Top) == (int)DragDirection.Top)
             {
                 actualLoc = gt.Inverse.Transform(new Point(0, ya));
                 Canvas.SetTop(SelectedElement, Canvas.GetTop(SelectedElement) - actualLoc.Y);
