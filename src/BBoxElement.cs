@@ -12,7 +12,7 @@ namespace ArtHistoryFlashcards
     public class BBoxElement : Grid
     {
         private Point? dragOffset;
-        private Point? rotateOffset;
+        private Point? moveOffset;
         private const int controlPointSize = 9;
 
         private static readonly Brush ControlPointStrokeBrush;
@@ -43,7 +43,7 @@ namespace ArtHistoryFlashcards
             frame.Cursor = Cursors.Hand;
             frame.MouseLeftButtonDown += new MouseButtonEventHandler(this.BeginDragging);
             frame.MouseLeftButtonUp += new MouseButtonEventHandler(this.EndDragging);
-            frame.MouseMove += new MouseEventHandler(this.OnRotatingControlPoint);
+            frame.MouseMove += new MouseEventHandler(this.OnDragging);
             this.Children.Add(frame);
 
             foreach (VerticalAlignment verticalAlignment in new[] { VerticalAlignment.Top, VerticalAlignment.Center, VerticalAlignment.Bottom })
@@ -67,14 +67,14 @@ namespace ArtHistoryFlashcards
             if (rectangle.HorizontalAlignment == HorizontalAlignment.Center || rectangle.VerticalAlignment != VerticalAlignment.Center)
             {
                 offsetY = (position.Y - this.dragOffset.Value.Y) * (rectangle.VerticalAlignment == VerticalAlignment.Top ? -1 : 1);
-                double num2 = this.Height + offsetY;
-                if (num2 > 0.0) this.Height = num2;
+                double newHeight = this.Height + offsetY;
+                if (newHeight > 0.0) this.Height = newHeight;
             }
             if (rectangle.VerticalAlignment == VerticalAlignment.Center || rectangle.HorizontalAlignment != HorizontalAlignment.Center)
             {
                 offsetX = (position.X - this.dragOffset.Value.X) * (rectangle.HorizontalAlignment == HorizontalAlignment.Left ? -1 : 1);
-                double num1 = this.Width + offsetX;
-                if (num1 > 0.0) this.Width = num1;
+                double newWidth = this.Width + offsetX;
+                if (newWidth > 0.0) this.Width = newWidth;
             }
             int draggingBits = 0;
             if (rectangle.VerticalAlignment == VerticalAlignment.Top)
@@ -147,25 +147,25 @@ namespace ArtHistoryFlashcards
         private void BeginDragging(object sender, MouseButtonEventArgs args)
         {
             Rectangle rectangle = sender as Rectangle;
-            this.rotateOffset = new Point?(args.GetPosition(null));
+            this.moveOffset = new Point?(args.GetPosition(null));
             rectangle.CaptureMouse();
             args.Handled = true;
         }
 
         private void EndDragging(object sender, MouseButtonEventArgs args)
         {
-            this.rotateOffset = new Point?();
+            this.moveOffset = new Point?();
             (sender as Rectangle).ReleaseMouseCapture();
         }
 
-        private void OnRotatingControlPoint(object sender, MouseEventArgs args)
+        private void OnDragging(object sender, MouseEventArgs args)
         {
-            if (!this.rotateOffset.HasValue)
+            if (!this.moveOffset.HasValue)
                 return;
             Point position = args.GetPosition(null);
             if (this.Dragged != null)
-                this.Dragged(this, position.X - this.rotateOffset.Value.X, position.Y - this.rotateOffset.Value.Y);
-            this.rotateOffset = new Point?(position);
+                this.Dragged(this, position.X - this.moveOffset.Value.X, position.Y - this.moveOffset.Value.Y);
+            this.moveOffset = new Point?(position);
         }
     }
 }

@@ -329,23 +329,23 @@ namespace ArtHistoryFlashcards
                                     int progress = 0;
                                     try
                                     {
-                                        StorageSystem i = StorageSystemLocal.Instance;
-                                        StorageSystem a = StorageSystemIsolated.Instance;
+                                        StorageSystem localStorage = StorageSystemLocal.Instance;
+                                        StorageSystem isolatedStorage = StorageSystemIsolated.Instance;
                                         {
-                                            a.DeleteFile(Constants.DBFileName);
-                                            a.DeleteDirectory(Constants.ImagesDir);
-                                            if (i.DirectoryExists(Constants.ImagesDir))
+                                            isolatedStorage.DeleteFile(Constants.DBFileName);
+                                            isolatedStorage.DeleteDirectory(Constants.ImagesDir);
+                                            if (localStorage.DirectoryExists(Constants.ImagesDir))
                                             {
-                                                a.CreateDirectory(Constants.ImagesDir);
-                                                foreach (string f in i.GetFileNames(Constants.ImagesDir))
+                                                isolatedStorage.CreateDirectory(Constants.ImagesDir);
+                                                foreach (string f in localStorage.GetFileNames(Constants.ImagesDir))
                                                 {
-                                                    a.CopyFrom(i,
+                                                    isolatedStorage.CopyFrom(localStorage,
                                                         Path.Combine(Constants.ImagesDir, f),
                                                         Path.Combine(Constants.ImagesDir, f));
                                                     b2.ReportProgress(++progress);
                                                 }
                                             }
-                                            a.CopyFrom(i,
+                                            isolatedStorage.CopyFrom(localStorage,
                                                 Constants.DBFileName,
                                                 Constants.DBFileName);
                                         }
@@ -416,23 +416,23 @@ namespace ArtHistoryFlashcards
                                     int progress = 0;
                                     try
                                     {
-                                        StorageSystem a = StorageSystemIsolated.Instance;
-                                        StorageSystem i = StorageSystemLocal.Instance;
+                                        StorageSystem isolatedStorage = StorageSystemIsolated.Instance;
+                                        StorageSystem localStorage = StorageSystemLocal.Instance;
                                         {
-                                            i.DeleteFile(Constants.DBFileName);
-                                            i.DeleteDirectory(Constants.ImagesDir);
-                                            i.CreateDirectory(Constants.ImagesDir);
-                                            if (a.DirectoryExists(Constants.ImagesDir))
+                                            localStorage.DeleteFile(Constants.DBFileName);
+                                            localStorage.DeleteDirectory(Constants.ImagesDir);
+                                            localStorage.CreateDirectory(Constants.ImagesDir);
+                                            if (isolatedStorage.DirectoryExists(Constants.ImagesDir))
                                             {
-                                                foreach (string f in a.GetFileNames(Constants.ImagesDir))
+                                                foreach (string f in isolatedStorage.GetFileNames(Constants.ImagesDir))
                                                 {
-                                                    i.CopyFrom(a,
+                                                    localStorage.CopyFrom(isolatedStorage,
                                                         Path.Combine(Constants.ImagesDir, f),
                                                         Path.Combine(Constants.ImagesDir, f));
                                                     b2.ReportProgress(++progress);
                                                 }
                                             }
-                                            i.CopyFrom(a,
+                                            localStorage.CopyFrom(isolatedStorage,
                                                 Constants.DBFileName,
                                                 Constants.DBFileName);
                                         }

@@ -42,7 +42,7 @@ namespace ArtHistoryFlashcards {
         if(WholeWord.IsChecked??false) p=@"\b"+p+@"\b";
         Regex exp=new Regex(p,RegexOptions.IgnoreCase);
         if(CaseSensitive.IsChecked??false) exp=new Regex(p);
-        _SearchData data=new _SearchData {
+        SearchData data=new SearchData {
           SearchText=exp,
           Cards=new List<CardSet>(),
           TotalCards=0
@@ -69,7 +69,7 @@ namespace ArtHistoryFlashcards {
     void SearchWorker_ProgressChanged(object sender,ProgressChangedEventArgs e) {
       SearchResult sr;
       SearchProgressBar.Value=e.ProgressPercentage;
-      _SearchData data=e.UserState as _SearchData;
+      SearchData data=e.UserState as SearchData;
       foreach(Card card in data.Results) {
         if(SearchWorker.CancellationPending) break;
         sr=new SearchResult();
@@ -106,7 +106,7 @@ namespace ArtHistoryFlashcards {
       e.Result=null;
       try {
         BackgroundWorker bw=sender as BackgroundWorker;
-        _SearchData data=e.Argument as _SearchData;
+        SearchData data=e.Argument as SearchData;
         int reportCount=0;
         foreach(CardSet s in data.Cards) {
           if(bw.CancellationPending) {
@@ -245,7 +245,7 @@ namespace ArtHistoryFlashcards {
 
     #region Private Classes
 
-    private class _SearchData {
+    private class SearchData {
       public Regex SearchText;
       public List<CardSet> Cards;
       public int ReportCount;

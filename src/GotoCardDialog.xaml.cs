@@ -8,7 +8,7 @@ namespace ArtHistoryFlashcards
 {
 	public partial class GotoCardDialog : ChildWindow
 	{
-		private void CardNumber_PreviewKeyDown(object sender, KeyEventArgs e)
+		private void CardNumber_KeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Enter)
 			{

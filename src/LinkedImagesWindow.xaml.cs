@@ -18,7 +18,7 @@ namespace ArtHistoryFlashcards
     public partial class LinkedImagesWindow : ChildWindow
     {
         // What a progress report asks the ui thread to do
-        private enum targetProgressPercentage_e
+        private enum ProgressRequest
         {
             requestedConnection,
             progressPercentage,
@@ -34,12 +34,12 @@ namespace ArtHistoryFlashcards
         private XElement currentElement;
         private int processedCount, numberOfAssets, failedCount;
         private long totalLenth;
-        private bool diskFull;
+        private bool hasFreeSpace;
         private bool downloadingImage;
         private bool nextImage;
 
         // Unload
-        private BackgroundWorker workerImport;
+        private BackgroundWorker unloadWorker;
         private List<XElement> unloadElements;
         private XElement currentUnloadElement;
         private int unloadedCount, numberOfUnloadAssets;
@@ -50,20 +50,20 @@ namespace ArtHistoryFlashcards
             InitializeComponent();
             fs = Storage.MainStorage;
             worker = new BackgroundWorker();
-            workerImport = new BackgroundWorker();
+            unloadWorker = new BackgroundWorker();
             client = new WebClient();
             xElements = new List<XElement>();
             unloadElements = new List<XElement>();
             setUpProgessHandlers();
             setupUnloading();
-            Closing += new EventHandler<CancelEventArgs>(ImportWindow_Closing);
+            Closing += new EventHandler<CancelEventArgs>(LinkedImagesWindow_Closing);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ImportWindow_Closing(object sender, CancelEventArgs e) {
+        private void LinkedImagesWindow_Closing(object sender, CancelEventArgs e) {
             if(client.IsBusy) { client.CancelAsync(); }
             if(worker.IsBusy) { worker.CancelAsync(); }
-            if(workerImport.IsBusy) { workerImport.CancelAsync(); }
+            if(unloadWorker.IsBusy) { unloadWorker.CancelAsync(); }
         }
 
         // Begins importing assets
@@ -97,7 +97,7 @@ namespace ArtHistoryFlashcards
             numberOfAssets = 0;
             failedCount = 0;
             totalLenth = 0L;
-            diskFull = true;
+            hasFreeSpace = true;
             downloadingImage = false;
             nextImage = false;
             ProgressMessage.Text = wcover2.Resource.downloadinginprogress;
@@ -110,7 +110,7 @@ namespace ArtHistoryFlashcards
 
         // Hands a progress update to the ui thread and waits until it has been handled
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void setProgress(targetProgressPercentage_e target) {
+        private void setProgress(ProgressRequest target) {
             nextImage = true;
             worker.ReportProgress(0, target);
             while(nextImage) {
@@ -120,12 +120,12 @@ namespace ArtHistoryFlashcards
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void updateProgress(object sender, ProgressChangedEventArgs e) {
-            targetProgressPercentage_e? target = e.UserState as targetProgressPercentage_e?;
+            ProgressRequest? target = e.UserState as ProgressRequest?;
             if(target == null)
                 return;
 
             switch(target.Value) {
-            case targetProgressPercentage_e.requestedConnection:
+            case ProgressRequest.requestedConnection:
                 processedCount++;
                 LoaderProgressBar1.Value = Convert.ToDouble(100 * processedCount / numberOfAssets);
                 LoaderProgressBar2.Value = 0;
@@ -136,15 +136,15 @@ namespace ArtHistoryFlashcards
                     numberOfAssets.ToString() +
                     wcover2.Resource.totalcovers;
                 break;
-            case targetProgressPercentage_e.progressPercentage:
+            case ProgressRequest.progressPercentage:
                 LoaderProgressBar2.Value = Convert.ToDouble(e.ProgressPercentage);
                 LoaderProgressBar2.IsIndeterminate = false;
                 return; // reported without setProgress: nothing waits for it
-            case targetProgressPercentage_e.errorMessage:
+            case ProgressRequest.errorMessage:
                 failedCount++;
                 break;
-            case targetProgressPercentage_e.requestFreeSpace:
-                diskFull = fs.RequestFreeSpace(totalLenth);
+            case ProgressRequest.requestFreeSpace:
+                hasFreeSpace = fs.RequestFreeSpace(totalLenth);
                 break;
             }
             nextImage = false;
@@ -182,7 +182,7 @@ namespace ArtHistoryFlashcards
             BackgroundWorker work = sender as BackgroundWorker;
             try {
                 foreach(XElement element in xElements) {
-                    setProgress(targetProgressPercentage_e.requestedConnection);
+                    setProgress(ProgressRequest.requestedConnection);
                     XAttribute urlAttribute;
                     urlAttribute = element.Attribute(wcover2.Resource.URL);
 
@@ -202,20 +202,20 @@ namespace ArtHistoryFlashcards
                         e.Cancel = true;
                         return;
                     }
-                    if(!diskFull) {
+                    if(!hasFreeSpace) {
                         return;
                     }
                 }
             } catch(Exception ex) {
                 e.Result = ex;
-                setProgress(targetProgressPercentage_e.errorMessage);
+                setProgress(ProgressRequest.errorMessage);
             }
         }
 
         // Called when the client reports download progress
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
-            worker.ReportProgress(e.ProgressPercentage, targetProgressPercentage_e.progressPercentage);
+            worker.ReportProgress(e.ProgressPercentage, ProgressRequest.progressPercentage);
         }
 
         // Called when the file IO from client is done 
@@ -225,7 +225,7 @@ namespace ArtHistoryFlashcards
             webClient.OpenReadCompleted -= new OpenReadCompletedEventHandler(client_OpenReadCompleted);
             webClient.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
             if(e.Error != null) {
-                setProgress(targetProgressPercentage_e.errorMessage);
+                setProgress(ProgressRequest.errorMessage);
             } else {
                 // Copy the response stream into a file
                 using(Stream readStream = e.Result) {
@@ -235,8 +235,8 @@ namespace ArtHistoryFlashcards
                     try {
                         // Copy the file
                         totalLenth = readStream.Length;
-                        setProgress(targetProgressPercentage_e.requestFreeSpace);
-                        if(diskFull) {
+                        setProgress(ProgressRequest.requestFreeSpace);
+                        if(hasFreeSpace) {
                             using(Stream writeStream = fs.OpenFileForWriting(storageFile)) {
                                 StorageSystem.CopyStreams(readStream, writeStream);
                             }
@@ -244,12 +244,12 @@ namespace ArtHistoryFlashcards
                             currentElement.SetAttributeValue(wcover2.Resource.Image, guid);
                             Storage.Save();
                         } else {
-                            setProgress(targetProgressPercentage_e.errorMessage);
+                            setProgress(ProgressRequest.errorMessage);
                         }
                     } catch {
                         //Discard and delete the file on exception
                         fs.DeleteFile(storageFile);
-                        setProgress(targetProgressPercentage_e.errorMessage);
+                        setProgress(ProgressRequest.errorMessage);
                     }
                 }
             }
@@ -264,18 +264,18 @@ namespace ArtHistoryFlashcards
             numberOfUnloadAssets = unloadElements.Count;
             OKButton.IsEnabled = false;
             Show();
-            workerImport.RunWorkerAsync();
+            unloadWorker.RunWorkerAsync();
         }
 
         // Hook up the progress handlers that call the functions that do the work
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void setupUnloading() {
             initializeUnloading();
-            workerImport.WorkerReportsProgress = true;
-            workerImport.WorkerSupportsCancellation = true;
-            workerImport.DoWork += new DoWorkEventHandler(unloadLinkedImages);
-            workerImport.ProgressChanged += new ProgressChangedEventHandler(progressUnload);
-            workerImport.RunWorkerCompleted += new RunWorkerCompletedEventHandler(unloadFinished);
+            unloadWorker.WorkerReportsProgress = true;
+            unloadWorker.WorkerSupportsCancellation = true;
+            unloadWorker.DoWork += new DoWorkEventHandler(unloadLinkedImages);
+            unloadWorker.ProgressChanged += new ProgressChangedEventHandler(progressUnload);
+            unloadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(unloadFinished);
         }
 
         // Get ready for unloading

@@ -45,7 +45,7 @@ namespace ArtHistoryFlashcards
             DesignerFront.SelectedElementChanged += OnFrontSelectedElementChanged;
             DesignerBack.SelectedElementChanged += OnBackSelectedElementChanged;
             StorageBrowser.SelectedCardSetChanged += StorageBrowser_SelectedCardSetChanged;
-            ColorPicker.SelectedBrushChanged += RBoxBrushPicker_SelectedBrushChanged;
+            ColorPicker.SelectedBrushChanged += ColorPicker_SelectedBrushChanged;
             ColorPicker.DropDownClosed += ColorPicker_DropDownClosed;
 
             var cardThumbnails = ThumbnailList.ListBoxCardThumbnails;
@@ -424,9 +424,9 @@ namespace ArtHistoryFlashcards
             var foreground = selection.GetPropertyValue(Inline.ForegroundProperty) as SolidColorBrush;
             if (foreground != null)
             {
-                ColorPicker.SelectedBrushChanged -= RBoxBrushPicker_SelectedBrushChanged;
+                ColorPicker.SelectedBrushChanged -= ColorPicker_SelectedBrushChanged;
                 ColorPicker.SelectedBrush = foreground;
-                ColorPicker.SelectedBrushChanged += RBoxBrushPicker_SelectedBrushChanged;
+                ColorPicker.SelectedBrushChanged += ColorPicker_SelectedBrushChanged;
             }
         }
 
@@ -629,10 +629,10 @@ namespace ArtHistoryFlashcards
         public void UpdateCardSelection()
         {
             Card selectedCard = ThumbnailList.ListBoxCardThumbnails.SelectedItem as Card;
-            var selectedCards = ThumbnailList.ListBoxCardThumbnails.SelectedItems.Count;
+            var selectedCount = ThumbnailList.ListBoxCardThumbnails.SelectedItems.Count;
             (Resources["DeleteCardCommand"] as DeleteCardCommand).SelectedCards = ThumbnailList.ListBoxCardThumbnails.SelectedItems;
 
-            if (selectedCards > 0)
+            if (selectedCount > 0)
             {
                 selectedCardIndex = ThumbnailList.ListBoxCardThumbnails.SelectedIndex;
                 CardViewPlaceholder.Visibility = Visibility.Collapsed;
@@ -741,7 +741,7 @@ namespace ArtHistoryFlashcards
             App.Instance.MainPage.TitleBar.TxtBlockTitlebarLabel.DataContext = cardSet;
         }
 
-        private void RBoxBrushPicker_SelectedBrushChanged(object sender, SelectedBrushEventArgs e)
+        private void ColorPicker_SelectedBrushChanged(object sender, SelectedBrushEventArgs e)
         {
             if (focusedCardFaceDesigner == null)
             {

@@ -19,8 +19,8 @@ namespace ArtHistoryFlashcards
         private List<Card> allCards;
         private List<int> playList;
         private int currentCardIndex;
-        private DispatcherTimer aTimerTimer;
-        private DispatcherTimer tTimerTimer;
+        private DispatcherTimer advanceTimer;
+        private DispatcherTimer clockTimer;
         private int newCount;
         private int missedCount;
         private int correctCount;
@@ -32,9 +32,9 @@ namespace ArtHistoryFlashcards
 
             allCards = new List<Card>();
             playList = new List<int>();
-            tTimerTimer = new DispatcherTimer();
-            tTimerTimer.Interval = new TimeSpan(0, 0, 1);
-            tTimerTimer.Tick += tTimer_Tick;
+            clockTimer = new DispatcherTimer();
+            clockTimer.Interval = new TimeSpan(0, 0, 1);
+            clockTimer.Tick += clockTimer_Tick;
             gotoCardForm = new GotoCardDialog();
 
             cbPlaySelection.SelectedIndex = 0;
@@ -47,17 +47,17 @@ namespace ArtHistoryFlashcards
 
         public void StopTimers()
         {
-            if (aTimerTimer != null)
+            if (advanceTimer != null)
             {
-                aTimerTimer.Stop();
+                advanceTimer.Stop();
             }
-            aTimerTimer = null;
+            advanceTimer = null;
 
-            if (tTimerTimer != null)
+            if (clockTimer != null)
             {
-                tTimerTimer.Stop();
+                clockTimer.Stop();
             }
-            tTimerTimer = null;
+            clockTimer = null;
 
         }
 
@@ -119,13 +119,13 @@ namespace ArtHistoryFlashcards
 
             ToolTipService.SetToolTip(btnPlay, "Stop play");
 
-            aTimerTimer = new DispatcherTimer();
-            aTimerTimer.Interval = new TimeSpan(0, 0, Settings.Instance.AdvanceDelay);
-            aTimerTimer.Tick += timer_Tick;
+            advanceTimer = new DispatcherTimer();
+            advanceTimer.Interval = new TimeSpan(0, 0, Settings.Instance.AdvanceDelay);
+            advanceTimer.Tick += advanceTimer_Tick;
 
-            aTimerTimer.Start();
+            advanceTimer.Start();
             ProgressBarClock.Value = 0;
-            tTimerTimer.Start();
+            clockTimer.Start();
         }
 
         /// <summary>
@@ -138,11 +138,11 @@ namespace ArtHistoryFlashcards
             ToolTipService.SetToolTip(btnPlay, "Start play");
             ProgressBarClock.Visibility = Visibility.Collapsed;
 
-            if (aTimerTimer != null)
+            if (advanceTimer != null)
             {
-                aTimerTimer.Stop();
-                aTimerTimer = null;
-                tTimerTimer.Stop();
+                advanceTimer.Stop();
+                advanceTimer = null;
+                clockTimer.Stop();
             }
 
             FillRandomizedList();
@@ -512,10 +512,10 @@ namespace ArtHistoryFlashcards
                 txtCardStatus.Text = allCards[playList[currentCardIndex]].SpacedStatus;
             }
 
-            if (aTimerTimer != null)
+            if (advanceTimer != null)
             {
-                aTimerTimer.Stop();
-                aTimerTimer.Start();
+                advanceTimer.Stop();
+                advanceTimer.Start();
                 ProgressBarClock.Value = 0;
             }
         }
@@ -525,7 +525,7 @@ namespace ArtHistoryFlashcards
         /// </summary>
         private void ShowCardFace()
         {
-            if (Face())
+            if (IsFrontShown())
             {
                 Canvas frontCanvas = allCards[playList[currentCardIndex]].FrontFace.GetCanvas();
                 SetCardFace(frontCanvas);
@@ -556,14 +556,14 @@ namespace ArtHistoryFlashcards
 
         private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (aTimerTimer != null)
+            if (advanceTimer != null)
             {
                 ResetCountdownTimer();
                 SetUpTimers();
             }
         }
 
-        private void timer_Tick(object sender, EventArgs e)
+        private void advanceTimer_Tick(object sender, EventArgs e)
         {
             if (currentCardIndex == -1 /*If card is the start card*/) return;
 
@@ -580,8 +580,8 @@ namespace ArtHistoryFlashcards
                 answerForm.Closed += new EventHandler(AnswerForm_Closed);
                 answerForm.Show();
                 ProgressBarClock.Value = 0;
-                aTimerTimer.Stop();
-                tTimerTimer.Stop();
+                advanceTimer.Stop();
+                clockTimer.Stop();
                 return;
             }
 
@@ -598,8 +598,8 @@ namespace ArtHistoryFlashcards
 
         private void AnswerForm_Closed(object sender, EventArgs e)
         {
-            aTimerTimer.Start();
-            tTimerTimer.Start();
+            advanceTimer.Start();
+            clockTimer.Start();
             Answer answerForm = sender as Answer;
             switch (answerForm.GetAnswer)
             {
@@ -624,7 +624,7 @@ namespace ArtHistoryFlashcards
             }
         }
 
-        private void tTimer_Tick(object sender, EventArgs e)
+        private void clockTimer_Tick(object sender, EventArgs e)
         {
             ProgressBarClock.Value += 1;
         }
@@ -763,7 +763,7 @@ namespace ArtHistoryFlashcards
                     }
                 }
                 currentCardIndex = 0;
-                if (aTimerTimer != null)
+                if (advanceTimer != null)
                 {
                     ResetCountdownTimer();
                     btnPlay.IsChecked = false;
@@ -772,7 +772,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
 
-            if (aTimerTimer == null)
+            if (advanceTimer == null)
             {
                 ShowCard(currentCardIndex + 1);
                 return;
@@ -813,7 +813,7 @@ namespace ArtHistoryFlashcards
                     }
                 }
                 currentCardIndex = 0;
-                if (aTimerTimer != null)
+                if (advanceTimer != null)
                 {
                     ResetCountdownTimer();
                     btnPlay.IsChecked = false;
@@ -822,7 +822,7 @@ namespace ArtHistoryFlashcards
                 return;
             }
 
-            if (aTimerTimer == null)
+            if (advanceTimer == null)
             {
                 ShowCard(currentCardIndex + 1);
                 return;
@@ -861,7 +861,7 @@ namespace ArtHistoryFlashcards
         private void AdvanceAfterMissedAnswer()
         {
             UpdateSpacedCounts();
-            if (aTimerTimer == null)
+            if (advanceTimer == null)
             {
                 ShowCard(currentCardIndex + 1);
                 return;
@@ -908,7 +908,7 @@ namespace ArtHistoryFlashcards
                 FillRandomizedList();
                 UpdateCounts();
                 currentCardIndex = 0;
-                if (aTimerTimer != null)
+                if (advanceTimer != null)
                 {
                     ResetCountdownTimer();
                     btnPlay.IsChecked = false;
@@ -918,7 +918,7 @@ namespace ArtHistoryFlashcards
             }
 
             UpdateSpacedCounts();
-            if (aTimerTimer == null)
+            if (advanceTimer == null)
             {
                 ShowCard(currentCardIndex);
                 return;
@@ -982,7 +982,7 @@ namespace ArtHistoryFlashcards
                             }
                             break;
                         default:
-                            card.IV = imod(card.EF, card.IV);
+                            card.IV = NextInterval(card.EF, card.IV);
                             break;
                     }
                     card.Iteration += 1;
@@ -998,9 +998,9 @@ namespace ArtHistoryFlashcards
             return (tempDouble < 1.3) ? 1.3 : tempDouble;
         }
 
-        private int imod(double efFactor, int iterationValue)
+        private int NextInterval(double easeFactor, int interval)
         {
-            double dTemp = iterationValue * efFactor;
+            double dTemp = interval * easeFactor;
             return (dTemp % 1.0 != 0.0) ? (int)dTemp + 1 : (int)dTemp;
         }
 
@@ -1035,7 +1035,7 @@ namespace ArtHistoryFlashcards
             set { isBack = value; }
         }
 
-        private bool Face()
+        private bool IsFrontShown()
         {
             if (IsBack)
             {

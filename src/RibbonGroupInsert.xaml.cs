@@ -13,7 +13,7 @@ namespace ArtHistoryFlashcards
 {
     public partial class RibbonGroupInsert : UserControl
     {
-        Popup aip = null;
+        Popup symbolsPopup = null;
 
         public RibbonGroupInsert()
         {
@@ -21,9 +21,9 @@ namespace ArtHistoryFlashcards
 
             SymbolsControl symbols = new SymbolsControl();
             symbols.Command = (InsertSymbolCommand)Resources["_cmd"];
-            aip = new Popup();
-            aip.Child = symbols;
-            aip.SetBinding(Popup.IsOpenProperty, new System.Windows.Data.Binding("IsChecked") { Source = BtnInsertSymbol, Mode = System.Windows.Data.BindingMode.TwoWay });
+            symbolsPopup = new Popup();
+            symbolsPopup.Child = symbols;
+            symbolsPopup.SetBinding(Popup.IsOpenProperty, new System.Windows.Data.Binding("IsChecked") { Source = BtnInsertSymbol, Mode = System.Windows.Data.BindingMode.TwoWay });
             BtnInsertSymbol.Visibility = Visibility.Collapsed;
         }
 
@@ -31,7 +31,7 @@ namespace ArtHistoryFlashcards
         {
             ((InsertSymbolCommand)Resources["_cmd"]).Element = element;
             if (!(element is RichTextBox))
-                aip.IsOpen = false;
+                symbolsPopup.IsOpen = false;
 
             if (element is RichTextBox)
                 BtnInsertSymbol.Visibility = Visibility.Visible;
@@ -106,10 +106,10 @@ namespace ArtHistoryFlashcards
         public void OnInsertSymbol()
         {
             // figure screen position of the card face designer
-            UIElement B = App.Instance.MainContent.CardFaceDesigner;
-            Point pt = B.TransformToVisual(App.Instance.MainContent).Transform(new Point(0, 0));
-            aip.HorizontalOffset = pt.X + 80;
-            aip.VerticalOffset = pt.Y + 80;
+            UIElement designer = App.Instance.MainContent.CardFaceDesigner;
+            Point pt = designer.TransformToVisual(App.Instance.MainContent).Transform(new Point(0, 0));
+            symbolsPopup.HorizontalOffset = pt.X + 80;
+            symbolsPopup.VerticalOffset = pt.Y + 80;
         }
     }
 }

@@ -17,22 +17,22 @@ namespace ArtHistoryFlashcards
         {
         }
 
-        private static StorageSystem _singularity = null;
+        private static StorageSystem _instance = null;
         
         /// <summary>
-        /// Singularity instance. Gets a storage system object that represents the storage systerm.
+        /// Singleton instance. Gets a storage system object that represents the storage systerm.
         /// </summary>
         public static StorageSystem Instance
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                if (_singularity == null)
+                if (_instance == null)
                 {
-                    _singularity = new StorageSystemLocal();
+                    _instance = new StorageSystemLocal();
                 }
 
-                return _singularity;
+                return _instance;
             }
         }
 

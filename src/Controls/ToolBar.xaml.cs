@@ -19,7 +19,7 @@ namespace ArtHistoryFlashcards
             InitializeComponent();
             this._sw = new CardSearchWindow();
             this._sw.SearchText.TextChanged += this.SearchText_TextChanged;
-            this.AutocompleteSearchBox.KeyDown += this.SearchText_KeyDown;
+            this.AutocompleteSearchBox.KeyDown += this.AutocompleteSearchBox_KeyDown;
         }
 
 
@@ -28,7 +28,7 @@ namespace ArtHistoryFlashcards
             this.AutocompleteSearchBox.Text = this._sw.SearchText.Text;
         }
 
-        private void SearchText_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void AutocompleteSearchBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {

@@ -17,26 +17,26 @@ namespace ArtHistoryFlashcards
         public static readonly DependencyProperty SelectedElementProperty = DependencyProperty.Register("SelectedElement", typeof(FrameworkElement), typeof(DesignerController), new PropertyMetadata(null, new PropertyChangedCallback(OnSelectedElementPropertyChanged)));
         private static void OnSelectedElementPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            DesignerController dc = obj as DesignerController;
-            FrameworkElement fn = e.NewValue as FrameworkElement;
-            FrameworkElement fo = e.OldValue as FrameworkElement;
-            if (fo != null)
+            DesignerController controller = obj as DesignerController;
+            FrameworkElement newElement = e.NewValue as FrameworkElement;
+            FrameworkElement oldElement = e.OldValue as FrameworkElement;
+            if (oldElement != null)
             {
-                fo.Visibility = System.Windows.Visibility.Collapsed;
-                fo.Visibility = System.Windows.Visibility.Visible;
+                oldElement.Visibility = System.Windows.Visibility.Collapsed;
+                oldElement.Visibility = System.Windows.Visibility.Visible;
             }
             if (e.OldValue != null)
             {
-                fo.SizeChanged -= dc.OnSelectedElementSizeChanged;
+                oldElement.SizeChanged -= controller.OnSelectedElementSizeChanged;
             }
-            if (fn != null)
+            if (newElement != null)
             {
-                dc.SelectedElement.SizeChanged += dc.OnSelectedElementSizeChanged;
+                controller.SelectedElement.SizeChanged += controller.OnSelectedElementSizeChanged;
             }
-            dc.UpdateSelectedElement();
-            if (dc.SelectedElementChanged != null)
+            controller.UpdateSelectedElement();
+            if (controller.SelectedElementChanged != null)
             {
-                dc.SelectedElementChanged(fn);
+                controller.SelectedElementChanged(newElement);
             }
         }
         public delegate void OnSelectedElementChanged(FrameworkElement elem);
@@ -129,21 +129,21 @@ namespace ArtHistoryFlashcards
             return a;
         }
 
-        void OnBBoxControlPointDragged(object sender, double xa, double ya, int line)
+        void OnBBoxControlPointDragged(object sender, double offsetX, double offsetY, int draggingBits)
         {
             Border border = (Border)VisualTreeHelper.GetChild(viewbox, 0);
             ScaleTransform gt = border.RenderTransform as ScaleTransform;
             Point actualLoc = gt.Inverse.Transform(new Point(bounder.Width, bounder.Height));
             SelectedElement.Width = actualLoc.X;
             SelectedElement.Height = actualLoc.Y;
-            if ((line & (int)DragDirection.Left) == (int)DragDirection.Left)
+            if ((draggingBits & (int)DragDirection.Left) == (int)DragDirection.Left)
             {
-                actualLoc = gt.Inverse.Transform(new Point(xa, 0));
+                actualLoc = gt.Inverse.Transform(new Point(offsetX, 0));
                 Canvas.SetLeft(SelectedElement, Canvas.GetLeft(SelectedElement) - actualLoc.X);
             }
-            if ((line & (int)DragDirection.Top) == (int)DragDirection.Top)
+            if ((draggingBits & (int)DragDirection.Top) == (int)DragDirection.Top)
             {
-                actualLoc = gt.Inverse.Transform(new Point(0, ya));
+                actualLoc = gt.Inverse.Transform(new Point(0, offsetY));
                 Canvas.SetTop(SelectedElement, Canvas.GetTop(SelectedElement) - actualLoc.Y);
             }
             UpdateSelectedElement();
